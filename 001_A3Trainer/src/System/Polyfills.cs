@@ -94,6 +94,14 @@ namespace System.Runtime.CompilerServices
     public sealed class ExtensionAttribute : Attribute
     {
     }
+
+    /// <summary>
+    /// Lets the compiler pass the calling member's name to an optional parameter.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Parameter)]
+    public sealed class CallerMemberNameAttribute : Attribute
+    {
+    }
 }
 
 namespace System.Collections.Concurrent
