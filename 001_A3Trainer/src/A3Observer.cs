@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Windows.Forms;
+using AnstossTrainer.Shared;
+using A3_Trainer.Controller;
+
+namespace A3_Trainer {
+/// <summary>
+/// Finds Anstoss 3 by its process name, attaches when the build is supported and tells the window;
+/// the window's methods run on its UI thread.
+/// </summary>
+sealed class A3Observer : GameObserver {
+    /// <summary>
+    /// Not known from the code: the game's process name (the executable's name without ".exe");
+    /// the game stand-in runs under this name.
+    /// </summary>
+    internal const string ProcessName = "Anstoss3";
+
+    private readonly MainWindow window;
+    private readonly ProcessMemory memory;
+    private readonly A3Game game;
+
+    internal A3Observer(MainWindow window, ProcessMemory memory, A3Game game) {
+        this.window = window;
+        this.memory = memory;
+        this.game = game;
+    }
+
+    protected override bool ShutDownRequested { get { return this.window.ShutDown; } }
+
+    internal override IEnumerable<Process> GetGameCandidates() { return Process.GetProcessesByName(ProcessName); }
+
+    protected override bool TryAttach(Process candidate) {
+        if (!this.memory.Attach(candidate)) return false;
+        if (this.game.IsSupportedBuild()) {
+            Logger.Info("Anstoss 3 gefunden (Prozess " + candidate.Id + ")");
+            this.OnUiThread(this.window.OnGameAttached);
+            return true;
+        }
+        // Another build or no game loaded yet: the markers don't match, so the window keeps
+        // waiting and says why.
+        this.memory.Detach();
+        this.OnUiThread(delegate {
+            this.window.ShowStatus("Anstoss 3 läuft, aber diese Version wird nicht unterstützt\noder es ist noch kein Spielstand geladen.\n\nUnterstützt wird Version 1.40.");
+        });
+        return false;
+    }
+
+    protected override void UpdateGameProcess() {
+        // FindGame keeps an exited process when no other one is found, so the loss is noticed
+        // here.
+        if (!this.gameProcess.HasExited) return;
+        Logger.Info("Anstoss 3 wurde beendet");
+        this.gameProcess = null;
+        this.memory.Detach();
+        this.OnUiThread(this.window.OnGameLost);
+    }
+
+    protected override void ClearGameProcess() { }
+
+    private void OnUiThread(Action action) {
+        if (this.window.ShutDown) return;
+        this.window.BeginInvoke((MethodInvoker)delegate { action(); });
+    }
+}
+}
