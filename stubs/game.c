@@ -11,7 +11,8 @@
  *
  * Description format, one item per line; numbers and addresses in hex (0x..) or decimal;
  * "#" starts a comment (outside a string); all multi-byte values little-endian:
- *   image SIZE               main module is 0x400000..+SIZE (default 0x8BD000); first line only
+ *   image SIZE               main module is 0x400000..+SIZE (default 0x8BD000); only before
+ *                            any other item
  *   map ADDR SIZE            extra zeroed RW region (below 0x20000000; pages already there stay)
  *   ADDR bytes 4D 5A 90 00   raw bytes (hex, 0x optional)
  *   ADDR u8|u16|u32|i16|i32 V...   one or more numbers in a row
@@ -104,7 +105,8 @@ static int line_ok(char *line, int first)
 		return v == (long long)IMAGE_MAX || !munmap((void *)(IMAGE_BASE + v), IMAGE_MAX - v);
 	}
 	if (!strcmp(a, "map"))
-		return num(kind, &addr) && num(strtok_r(NULL, " \t\r\n", &save), &v) && map_region(addr, v);
+		return num(kind, &addr) && num(strtok_r(NULL, " \t\r\n", &save), &v) &&
+		       !strtok_r(NULL, " \t\r\n", &save) && map_region(addr, v);
 	if (!num(a, &addr) || addr < 0 || !kind)
 		return 0;
 	if (!strcmp(kind, "str")) {
