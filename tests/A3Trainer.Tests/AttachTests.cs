@@ -30,7 +30,7 @@ public class AttachTests
         using (var trainer = new Trainer(start: false))
         {
             trainer.Start("0xC02550 u32 0\n");
-            Assert.True(trainer.WaitFor(() => trainer.Waiting.Text.Contains("nicht unterstützt")));
+            Assert.True(trainer.WaitFor(() => trainer.Waiting.Text.Contains("nicht unterstützt")), trainer.Waiting.Text);
             Assert.NotNull(trainer.Waiting.Parent);
         }
     }

@@ -26,11 +26,23 @@ sealed class Trainer : IDisposable
 
     internal Trainer(string extra = "", bool start = true)
     {
-        Window.Show();
-        if (start)
+        try
         {
+            Window.Show();
+            if (!start) return;
             Start(extra);
             Assert.True(WaitFor(() => Waiting.Parent == null), "nicht verbunden");
+            // Under Mono the list's first selection may come before its handle exists and then
+            // shows no player; reloading selects it again, as a user's click would.
+            object view = View<object>("playerView");
+            if (!WaitFor(() => Get<object>(view, "shown") != null, 1000))
+                Click((Control)view, "Neu laden");
+            Assert.True(WaitFor(() => Get<object>(view, "shown") != null), "kein Spieler gezeigt");
+        }
+        catch
+        {
+            Dispose();
+            throw;
         }
     }
 
@@ -76,10 +88,21 @@ sealed class Trainer : IDisposable
     internal int Dword(uint address) { return BitConverter.ToInt32(Read(address, 4), 0); }
     internal void Write(uint address, params byte[] data) { Assert.True(Memory.WriteBytesAtAddress(address, data)); }
 
+    /// <summary>Clicks the button with this text, first bringing its tab pages to the front.</summary>
     internal static void Click(Control root, string text)
     {
-        Find<Button>(root, b => b.Text == text).PerformClick();
+        Button button = Find<Button>(root, b => b.Text == text);
+        for (Control c = button; c != null; c = c.Parent)
+            if (c is TabPage) ((TabControl)c.Parent).SelectedTab = (TabPage)c;
         Application.DoEvents();
+        button.PerformClick();
+        Application.DoEvents();
+    }
+
+    internal string Text(uint address, int length)
+    {
+        byte[] data = Read(address, length);
+        return System.Text.Encoding.GetEncoding(1252).GetString(data, 0, Array.IndexOf(data, (byte)0));
     }
 
     internal static T Find<T>(Control root, Func<T, bool> match) where T : Control
@@ -95,8 +118,21 @@ sealed class Trainer : IDisposable
 
     public void Dispose()
     {
-        Window.Close();
-        Window.Dispose();
-        if (Game != null) Game.Dispose();
+        try
+        {
+            Window.Close();
+            // The observer notices the closing after its pause of a second; until then it may
+            // still call into this window, so it is waited for before the window goes.
+            WaitFor(() => false, 1200);
+            Window.Dispose();
+            // Views that were not on screen at the end are disposed too; under Mono their
+            // stale window handles otherwise disturb the next test's window.
+            foreach (FieldInfo field in typeof(MainWindow).GetFields(BindingFlags.NonPublic | BindingFlags.Instance))
+                if (typeof(Control).IsAssignableFrom(field.FieldType)) ((Control)field.GetValue(Window)).Dispose();
+        }
+        finally
+        {
+            if (Game != null) Game.Dispose();
+        }
     }
 }

@@ -74,17 +74,18 @@ namespace A3_Trainer.View
             clubOption.SetBounds(312, y, 270, 20); exitClause.SetBounds(312, y + 24, 270, 20);
             contract.Controls.AddRange(new Control[] { clubOption, exitClause });
             Controls.Add(contract);
-            var standing = new GroupBox { Text = "Ansehen", Bounds = new Rectangle(8, 220, 598, 108) };
-            string[] names = { "Beliebtheit Medien", "Beliebtheit Öffentlichkeit", "Beliebtheit Fans" };
+            var standing = new GroupBox { Text = "Beliebtheit und Vertrauen", Bounds = new Rectangle(8, 222, 598, 104) };
+            string[] names = { "Medien", "Öffentlichkeit", "Fans" };
             y = 22;
             for (int i = 0; i < 3; i++)
             {
-                popularityText[i].SetBounds(220, y + 3, 150, 18);
+                popularityText[i].SetBounds(215, y + 3, 95, 18);
                 standing.Controls.Add(popularityText[i]);
                 Add(standing, 0, names[i], popularity[i], 60);
             }
-            Add(standing, 0, "Vertrauen (Basis)", trust, 60);
-            trustText.SetBounds(220, y - 24, 360, 18);
+            y = 22;
+            Add(standing, 300, "Vertrauen (Basis)", trust, 60);
+            trustText.SetBounds(312, y + 3, 276, 36);
             standing.Controls.Add(trustText);
             Controls.Add(standing);
             save.SetBounds(8, 332, 110, 25); save.Click += delegate { Save(); };
