@@ -92,10 +92,16 @@ sealed class Trainer : IDisposable
     internal static void Click(Control root, string text)
     {
         Button button = Find<Button>(root, b => b.Text == text);
-        for (Control c = button; c != null; c = c.Parent)
-            if (c is TabPage) ((TabControl)c.Parent).SelectedTab = (TabPage)c;
-        Application.DoEvents();
+        Front(button);
         button.PerformClick();
+        Application.DoEvents();
+    }
+
+    /// <summary>Brings the tab pages that hold the control to the front.</summary>
+    internal static void Front(Control control)
+    {
+        for (Control c = control; c != null; c = c.Parent)
+            if (c is TabPage) ((TabControl)c.Parent).SelectedTab = (TabPage)c;
         Application.DoEvents();
     }
 
