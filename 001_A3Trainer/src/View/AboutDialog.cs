@@ -11,12 +11,6 @@ namespace A3_Trainer.View
     /// <summary>Programminformationen: Version, Onlinehilfe, Protokollordner.</summary>
     internal sealed class AboutDialog : Form
     {
-        /// <summary>Öffnet Links bzw. Ordner; austauschbar für die Tests.</summary>
-        internal static Action<string> Open = delegate(string target)
-        {
-            Process.Start(new ProcessStartInfo { FileName = target, UseShellExecute = true });
-        };
-
         /// <summary>fortlaufende Versionsnummer aus dem Assembly</summary>
         internal static string Version
         {
@@ -36,7 +30,7 @@ namespace A3_Trainer.View
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.CenterParent;
             Font = SystemFonts.MessageBoxFont;
-            ClientSize = new Size(400, 190);
+            ClientSize = new Size(400, 200);
 
             int left = 12, w = ClientSize.Width - 24;
             Label title = new Label { Name = "TitleLabel", Text = "A3-Trainer", Font = new Font(Font.FontFamily, Font.Size * 1.5f, FontStyle.Bold), AutoSize = false };
@@ -44,15 +38,15 @@ namespace A3_Trainer.View
             Label version = new Label { Name = "VersionLabel", Text = "v" + Version, AutoSize = false, TextAlign = ContentAlignment.MiddleRight, ForeColor = SystemColors.GrayText };
             version.SetBounds(ClientSize.Width - 122, 14, 110, 22);
             Label tagline = new Label { Text = "Echtzeit-Speichereditor für Anstoss 3 (Version 1.40).", AutoSize = false };
-            tagline.SetBounds(left, 44, w, 20);
+            tagline.SetBounds(left, 44, w, 36);
             Controls.Add(title); Controls.Add(version); Controls.Add(tagline);
 
-            AddLink(left, 72, w, 20, "Onlinehilfe: " + MainWindow.HelpUrl, MainWindow.HelpUrl);
+            AddLink(left, 84, w, 20, "Onlinehilfe: " + MainWindow.HelpUrl, MainWindow.HelpUrl);
             // The link target is the log folder itself, so OpenLink creates it before opening it.
-            AddLink(left, 100, w, 36, "Protokoll:\n" + Logger.LogFolder, Logger.LogFolder);
+            AddLink(left, 110, w, 36, "Protokoll:\n" + Logger.LogFolder, Logger.LogFolder);
 
             Button ok = new Button { Name = "OkButton", Text = "OK", DialogResult = DialogResult.OK };
-            ok.SetBounds(ClientSize.Width - 102, 150, 90, 28);
+            ok.SetBounds(ClientSize.Width - 102, 160, 90, 28);
             Controls.Add(ok);
             // The one button answers both Enter and Escape.
             CancelButton = AcceptButton = ok;
@@ -76,7 +70,7 @@ namespace A3_Trainer.View
             try
             {
                 if (target == Logger.LogFolder) { Directory.CreateDirectory(target); }
-                Open(target);
+                Process.Start(new ProcessStartInfo { FileName = target, UseShellExecute = true });
             }
             catch (Exception ex)
             {

@@ -19,10 +19,10 @@ namespace A3_Trainer.View
         private readonly TextBox clubName = new TextBox { MaxLength = 19 };
         private readonly TextBox shortName = new TextBox { MaxLength = 3 };
         private readonly TextBox city = new TextBox { MaxLength = 19 };
-        private readonly NumericUpDown startMoney = Money();
-        private readonly NumericUpDown ads = Money();
+        private readonly NumericUpDown startMoney = Money(int.MinValue);
+        private readonly NumericUpDown ads = Money(0);
         private readonly Label adsContract = new Label();
-        private readonly NumericUpDown outfitter = Money();
+        private readonly NumericUpDown outfitter = Money(0);
         private readonly Label outfitterContract = new Label();
         private readonly NumericUpDown image = new NumericUpDown { Maximum = 255 };
         private readonly Label imageText = new Label();
@@ -141,9 +141,9 @@ namespace A3_Trainer.View
             }
         }
 
-        private static NumericUpDown Money()
+        private static NumericUpDown Money(int minimum)
         {
-            return new NumericUpDown { Minimum = int.MinValue, Maximum = int.MaxValue, ThousandsSeparator = true };
+            return new NumericUpDown { Minimum = minimum, Maximum = int.MaxValue, ThousandsSeparator = true };
         }
 
         private static void SetNumber(NumericUpDown number, int value)
