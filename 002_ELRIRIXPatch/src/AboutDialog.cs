@@ -39,7 +39,7 @@ namespace ELRIRIXPatch {
             ShowInTaskbar = false;
             StartPosition = FormStartPosition.CenterParent;
             Font = SystemFonts.MessageBoxFont;
-            ClientSize = new Size(400, 156);
+            ClientSize = new Size(480, 156);
             BackColor = theme.Page;
             ForeColor = theme.Text;
 
