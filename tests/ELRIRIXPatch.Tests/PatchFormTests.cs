@@ -211,6 +211,17 @@ public class PatchFormTests {
                 Apply(form, gogPatches[2]);
                 Assert.Equal("RESDLL.dll: Das Ergebnis ist nicht wie erwartet, die Dialoge bleiben unverändert.", Messages.Single());
                 SameFiles(before, folder);
+
+                // Without write access, the program offers a restart as administrator on the folder.
+                Directory.CreateDirectory(backup);
+                DialogStyles.Result = GameFiles.Sha256(DialogStyles.Restore(plain));
+                string restarted = null;
+                form.RestartElevated = start => restarted = start;
+                form.ShowMessage = (text, buttons) => { Messages.Add(text); return DialogResult.Yes; };
+                Apply(form, gogPatches[2]);
+                Assert.Equal("Für diesen Ordner fehlen die Schreibrechte. Als Administrator neu starten?", Messages.Last());
+                Assert.Equal(folder, restarted);
+                Assert.True(form.IsDisposed);
             }
         }
         finally {
@@ -247,6 +258,20 @@ public class PatchFormTests {
             Assert.All(Patch.All.Where(p => p.Flag != 0), p => Assert.False(Tile(form, p).Enabled));
             Apply(form, Patch.All.OfType<Currency>().Single());
             Assert.Equal(new byte[64], File.ReadAllBytes(Path.Combine(folder, GameInstall.ProxyDll)));
+        }
+    }
+
+    [Fact]
+    public void ApplyWaitsForTheGameToEnd() {
+        string folder = GameFolder.Temp();
+        string game = Path.Combine(folder, "run");
+        File.Copy("/bin/sleep", game);
+        using (PatchForm form = Open(folder))
+        using (var running = System.Diagnostics.Process.Start(game, "30")) {
+            Thread.Sleep(200);
+            try { Apply(form, Patch.All.First()); } finally { running.Kill(); }
+            Assert.Equal(new[] { "Bitte zuerst das Spiel beenden." }, Messages);
+            Assert.False(form.Install.IsApplied(Patch.All.First()));
         }
     }
 
