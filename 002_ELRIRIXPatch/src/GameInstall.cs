@@ -73,7 +73,8 @@ namespace ELRIRIXPatch {
         // the Flag bits of the switched-on patches). stubs/msvfw32 is a stand-in with it.
         internal static readonly byte[] DllMarker = Encoding.ASCII.GetBytes("ELRIRIX-Patch msvfw32");
         internal const uint DllVersion = 1;
-        /// <summary>The shipped DLL, beside the program.</summary>
+        // Not known from the code: where the shipped DLL comes from. It is taken from beside the
+        // program; the build puts stubs/msvfw32 there in its place.
         internal static string ShippedDll = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ProxyDll);
 
         private readonly Dictionary<Patch, bool> applied = new Dictionary<Patch, bool>();
