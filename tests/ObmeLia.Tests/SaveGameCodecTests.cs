@@ -1,6 +1,7 @@
 extern alias ObmeLia;
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using ObmeLia::ObmeLia.Controller;
 using Xunit;
@@ -31,5 +32,43 @@ public class SaveGameCodecTests
         Assert.Throws<InvalidDataException>(() => SaveGameCodec.Decompress(new byte[] { 0xF0, 0xFF, 0xFF, 0xFF, 1 }));
         Assert.Throws<InvalidDataException>(() => SaveGameCodec.Decompress(new byte[] { 6, 0, 0, 0, 0x01, 0, 0, 0 }));
         Assert.Throws<InvalidDataException>(() => SaveGameCodec.Decompress(new byte[] { 60, 0, 0, 0, 0x82 }));
+    }
+
+    [Fact]
+    public void BlankSaveGameIsSavedLoadedAndADamagedOneRefused()
+    {
+        string path = Path.Combine(Path.GetTempPath(), "obme-" + Guid.NewGuid().ToString("N") + ".gld");
+        try
+        {
+            SaveGameFile blank = SaveGameFile.CreateBlank();
+            uint player = SaveGameFile.ModuleBase + 5334648u;
+            blank.WriteUInt16(player + 200 + 10, 7);
+            int name = blank.AddName("Müller");
+            blank.Save(path);
+            blank.Save(path);
+            Assert.True(File.Exists(path + ".bak"));
+            Assert.False(File.Exists(path + ".tmp"));
+
+            byte[] content = File.ReadAllBytes(path);
+            SaveGameFile loaded = SaveGameFile.Load(path);
+            Assert.Equal(122, loaded.BlockCount);
+            Assert.Equal(7, loaded.ReadUInt16(player + 200 + 10));
+            Assert.Equal("Müller", loaded.GetName(name));
+            Assert.Equal(content, loaded.Serialize());
+            // The first packed block goes through the codec: its stored bytes decode to 52 bytes.
+            Assert.Equal(52, SaveGameCodec.Decompress(content.Skip(4).Take(BitConverter.ToInt32(content, 0)).ToArray()).Length);
+
+            // A byte too many, a file cut short, a packed size that does not fit its block.
+            Assert.Throws<InvalidDataException>(() => SaveGameFile.Parse(content.Concat(new byte[1]).ToArray()));
+            Assert.Throws<InvalidDataException>(() => SaveGameFile.Parse(content.Take(content.Length - 1).ToArray()));
+            byte[] damaged = (byte[])content.Clone();
+            damaged[4]++;
+            Assert.Throws<InvalidDataException>(() => SaveGameFile.Parse(damaged));
+        }
+        finally
+        {
+            foreach (string file in new[] { path, path + ".bak" })
+                File.Delete(file);
+        }
     }
 }

@@ -54,11 +54,11 @@ namespace ObmeLia.View
 
     private void UpdateRequirementLimits()
     {
-      spectatorLimitInput.Enabled = requirementInputs[ClubEnums.Requirement.Spectators].Checked;
-      debtLimitInput.Enabled = requirementInputs[ClubEnums.Requirement.Debt].Checked;
-      transferSurplusInput.Enabled = requirementInputs[ClubEnums.Requirement.TransferSpending].Checked;
-      transferLimitInput.Enabled = requirementInputs[ClubEnums.Requirement.Transfer].Checked;
-      salaryLimitInput.Enabled = requirementInputs[ClubEnums.Requirement.Salaries].Checked;
+      spectatorLimitInput.Enabled = requirementInputs[ClubEnums.Requirement.SpectatorLimit].Checked;
+      debtLimitInput.Enabled = requirementInputs[ClubEnums.Requirement.DebtLimit].Checked;
+      transferSurplusInput.Enabled = requirementInputs[ClubEnums.Requirement.TransferSurplus].Checked;
+      transferLimitInput.Enabled = requirementInputs[ClubEnums.Requirement.TransferLimit].Checked;
+      salaryLimitInput.Enabled = requirementInputs[ClubEnums.Requirement.SalaryLimit].Checked;
     }
 
     private static ComboBox AddAppointmentChoice(Control box, string label, int y, out Label caption)
