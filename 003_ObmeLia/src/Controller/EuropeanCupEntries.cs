@@ -40,7 +40,7 @@ namespace ObmeLia.Controller
             if (fixedAddresses == null)
                 return entries;
             // One byte per country value, for every value of the Country enum.
-            int count = Enum.GetValues(typeof(Model.PlayerEnums.Country)).Length;
+            int count = Enum.GetValues(typeof(Model.PlayerEnums.Country)).Length - 1; // without Vacant
             byte[] counts = memory.ReadBytesAtAddress(fixedAddresses.Static(memory, Settings.EuropeanClubCountOffset), count);
             byte[] first = memory.ReadBytesAtAddress(fixedAddresses.Runtime(memory, Settings.EuropeanFirstClubOffset), count);
             if (counts == null || first == null)

@@ -192,7 +192,7 @@ namespace ObmeLia.Controller
             table.SetResults(order);
             // The whole grid is written back in one block.
             memory.WriteBytesAtAddress(LeagueAddress(memory, fixedAddresses, table.Index) + Settings.LeagueGridOffset, table.Grid);
-            Logger.Info("Ligatabelle " + table.Name + ": Ergebnisse für die Reihenfolge " + string.Join(",", order.Select(n => n.ToString())) + " geschrieben.");
+            Logger.Info("Ligatabelle " + table.Name + ": Ergebnisse für die Reihenfolge " + string.Join(",", order.Select(n => n.ToString()).ToArray()) + " geschrieben.");
             return true;
         }
 

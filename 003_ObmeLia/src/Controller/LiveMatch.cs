@@ -234,7 +234,7 @@ namespace ObmeLia.Controller
             foreach (uint copy in ClubCopies()) memory.WriteBytesAtAddress(copy + Settings.ClubBenchOffset, bytes);
             if (ClubRecords.RecordAddress(memory, fixedAddresses, Country, ClubId) is uint record && ClubRecords.RecordField(record, Settings.ClubBenchOffset, bytes.Length) is uint recordBench)
                 memory.WriteBytesAtAddress(recordBench, bytes);
-            Logger.Debug($"LiveMatch: bench of {Country}/{ClubId} set to {string.Join(", ", bench.Select(n => n.ToString()))}.");
+            Logger.Debug($"LiveMatch: bench of {Country}/{ClubId} set to {string.Join(", ", bench.Select(n => n.ToString()).ToArray())}.");
         }
 
         /// <summary>The managed club's working copies, as the game's cache lists them.</summary>

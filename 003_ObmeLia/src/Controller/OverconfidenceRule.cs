@@ -100,7 +100,7 @@ namespace ObmeLia.Controller {
                 if (!this.memory.WriteCode(site + 1,
                         BitConverter.GetBytes((int)stub.Value + CodeOffset - (int)(site + 5))))
                     return null;
-            Logger.Debug($"OverconfidenceRule: redirected {string.Join(", ", callSites.Select(s => $"0x{s:X}"))} to a stub at 0x{stub.Value:X}.");
+            Logger.Debug($"OverconfidenceRule: redirected {string.Join(", ", callSites.Select(s => $"0x{s:X}").ToArray())} to a stub at 0x{stub.Value:X}.");
             return stub;
         }
 

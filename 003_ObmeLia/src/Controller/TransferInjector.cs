@@ -6,7 +6,7 @@ using System.Text;
 using AnstossTrainer.Shared;
 
 using ObmeLia.Model;
-using ObmeLia.Model.PlayerEnums;
+using static ObmeLia.Model.PlayerEnums;
 
 namespace ObmeLia.Controller
 {

@@ -755,26 +755,26 @@ namespace ObmeLia.Model
 		/// Reads through the public getter. The cast unboxes, so the property has to stay a short.
 		/// </summary>
 		public short GetStandings(int block) =>
-			(short)BlockProperty(block, "Standings").GetValue(this);
+			(short)BlockProperty(block, "Standings").GetValue(this, null);
 
 		/// <summary>
 		/// Writes through the public setter, so PropertyChanged fires for the named block property
 		/// just as a direct assignment would.
 		/// </summary>
 		public void SetStandings(int block, short value) =>
-			BlockProperty(block, "Standings").SetValue(this, value);
+			BlockProperty(block, "Standings").SetValue(this, value, null);
 
 		public short GetSeats(int block) =>
-			(short)BlockProperty(block, "Seats").GetValue(this);
+			(short)BlockProperty(block, "Seats").GetValue(this, null);
 
 		public void SetSeats(int block, short value) =>
-			BlockProperty(block, "Seats").SetValue(this, value);
+			BlockProperty(block, "Seats").SetValue(this, value, null);
 
 		public byte GetWeeks(int block) =>
-			(byte)BlockProperty(block, "Weeks").GetValue(this);
+			(byte)BlockProperty(block, "Weeks").GetValue(this, null);
 
 		public void SetWeeks(int block, byte value) =>
-			BlockProperty(block, "Weeks").SetValue(this, value);
+			BlockProperty(block, "Weeks").SetValue(this, value, null);
 
 		/// <summary>
 		/// Tests bit number block of Roof directly, so it matches IsBlockARoof through IsBlockLRoof
@@ -786,7 +786,7 @@ namespace ObmeLia.Model
 		/// Goes through the IsBlock…Roof setter, so both Roof and the per-block name are raised.
 		/// </summary>
 		public void SetRoof(int block, bool value) =>
-			typeof(Club).GetProperty($"IsBlock{BlockLetters[block]}Roof").SetValue(this, value);
+			typeof(Club).GetProperty($"IsBlock{BlockLetters[block]}Roof").SetValue(this, value, null);
 
 		public int Wealth
 		{

@@ -477,7 +477,8 @@ namespace ObmeLia.Model
             Venezuela = 72,
             Wales = 73,
             Zaire = 74,
-            Zypern = 75
+            Zypern = 75,
+            Vacant = 0xFF
         }
 
         /// <summary>

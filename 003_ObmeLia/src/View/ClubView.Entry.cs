@@ -256,12 +256,6 @@ namespace ObmeLia.View
       appointmentMoveInput.Enabled = appointmentMoveButton.Enabled = days.Count > 0;
     }
 
-    private class DayChoice
-    {
-      public int Day { get; set; }
-      public string Text { get; set; }
-    }
-
     /// <summary>
     /// Only the 42 days from the plan's reference day are offered. When moving, the appointment's
     /// own current day is excluded.
