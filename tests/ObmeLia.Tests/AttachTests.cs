@@ -64,7 +64,8 @@ public class AttachTests
             Assert.True(attached);
             Assert.False(isGog);
             Assert.False(memory.Build.IsKnown);
-            Assert.True(memory.Layout.HasOriginalBuildAnchors);
+            Assert.True(memory.Layout.IsVerified && !memory.Layout.HasOriginalBuildAnchors);
+            Assert.Equal(0u, FixedAddresses.RuntimeShiftFor(memory, memory.Layout));
         }
     }
 }

@@ -15,7 +15,8 @@ namespace ObmeLia.Controller
         /// The known original build keeps its fixed layout. Otherwise the build's addressings are
         /// tried in order and the first whose anchors hold is taken; when none holds, the first
         /// stays as an unverified guess with FailedCalibrationSignature set, so its offsets stay
-        /// off.
+        /// off. Only the known original build has the original's anchors, so on any other build
+        /// FixedAddresses looks its code sites up instead of assuming them.
         /// </summary>
         internal static PersistentLayout Calibrate(ProcessMemory memory, out bool isGog)
         {
@@ -34,12 +35,12 @@ namespace ObmeLia.Controller
                 {
                     isGog = candidate;
                     Logger.Info("Layout von " + memory.Build.Name + (candidate ? " (GOG-Adressen)" : " (Original-Adressen)") + " bestätigt.");
-                    return new PersistentLayout(table, names, year, trainers, true, !candidate);
+                    return new PersistentLayout(table, names, year, trainers, true);
                 }
                 Logger.Warn("Layout von " + memory.Build.Name + " nicht bestätigt: " + failure);
                 if (first == null)
                 {
-                    first = new PersistentLayout(table, names, year, trainers, false, !candidate);
+                    first = new PersistentLayout(table, names, year, trainers, false);
                     first.FailedCalibrationSignature = failure;
                 }
             }
