@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using ObmeLia.Model;
-using ObmeLia.Model.PlayerEnums;
+using static ObmeLia.Model.PlayerEnums;
 
 namespace ObmeLia.Controller
 {

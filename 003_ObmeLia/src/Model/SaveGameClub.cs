@@ -284,7 +284,7 @@ namespace ObmeLia.Model
         /// twelve blocks. Writes go straight to File rather than through the Set helpers, so no
         /// per-field change event fires; the two events at the end cover the grid instead.
         /// </summary>
-        internal void SetBlock(int block, short? standings, short? seats, byte? weeks, bool? roof) {
+        internal void SetBlock(int block, short? standings, short? seats = null, byte? weeks = null, bool? roof = null) {
             if (standings != null) { File.WriteInt16(Address + Stadium("854") + (uint)block * 2, standings.Value); }
             if (seats != null) { File.WriteInt16(Address + Stadium("86C") + (uint)block * 2, seats.Value); }
             if (weeks != null) { File.WriteByte(Address + Stadium("884") + (uint)block, weeks.Value); }
