@@ -2,25 +2,91 @@ extern alias ObmeLia;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using ObmeLia::ObmeLia.Controller;
 using ObmeLia::ObmeLia.Model;
+using ObmeLia::ObmeLia.View;
 using Xunit;
 
-using Position = ObmeLia::ObmeLia.Model.PlayerEnums.Position;
+using Country = ObmeLia::ObmeLia.Model.PlayerEnums.Country;
 
-public class SaveGameTests
+public class SaveGameTests : IDisposable
 {
     private const uint Ram = SaveGameFile.ModuleBase;
+    private readonly string folder = Path.Combine(Path.GetTempPath(), "savegame-" + Guid.NewGuid().ToString("N"));
+    private readonly string path;
 
-    /// <summary>A blank save game in the year 2001.</summary>
-    private static SaveGameFile Blank()
+    /// <summary>
+    /// A save game as the editor fills it, written by SaveGameFile: the year 2001 with England as
+    /// main country, two clubs in Deutschland (one with two players and an amateur), one in
+    /// England, and two managers, the second without a name.
+    /// </summary>
+    public SaveGameTests()
     {
+        Directory.CreateDirectory(folder);
+        path = Path.Combine(folder, "liga.gld");
         SaveGameFile file = SaveGameFile.CreateBlank();
         file.WriteInt16(Ram + Settings.AgeReferenceYearOffset, 2001);
-        return file;
+        file.WriteInt16(Ram + Settings.BonusCountryCountOffset + 2, (short)Country.England);
+        file.WriteInt16(Ram + Settings.ActiveTrainerCountOffset, 2);
+        // England plays league system 1, whose clubs start at slot 124; Deutschland keeps system 0.
+        file.WriteByte(Ram + Settings.LeagueSystemByCountryOffset + (uint)Country.England, 1);
+        SaveGameEditor editor = SaveGameEditor.For(file);
+        string[] names = { "Jürgen Müller", "Hans Meier", "Kai Müllner" };
+        for (ushort id = 1; id <= names.Length; id++)
+        {
+            editor.Player(id).Firstname = names[id - 1].Split(' ')[0];
+            editor.Player(id).Lastname = names[id - 1].Split(' ')[1];
+        }
+        Club(editor, 3, 1, Country.Deutschland, "Zebra Zwickau", new ushort[] { 1, 2 }, new ushort[] { 3 });
+        Club(editor, 7, 2, Country.Deutschland, "Adler Aachen", new ushort[0], new ushort[0]);
+        Club(editor, 130, 1, Country.England, "Lions Leeds", new ushort[0], new ushort[0]);
+        editor.Coaches[0].Lastname = "Hansen";
+        file.Save(path);
+    }
+
+    /// <summary>Id, country, squad and amateurs have no setter: they are written as SaveGameClub lays them out.</summary>
+    private static void Club(SaveGameEditor editor, int slot, byte id, Country country, string name, ushort[] squad, ushort[] amateurs)
+    {
+        var club = new SaveGameClub(editor, slot) { Name = name };
+        editor.File.WriteByte(club.Address + 0xF4, id);
+        editor.File.WriteByte(club.Address + 0xF8, (byte)country);
+        editor.File.WriteInt16(club.Address + 0xDE, (short)squad.Length);
+        editor.File.WriteByte(club.Address + 0x5BD, (byte)amateurs.Length);
+        for (int i = 0; i < squad.Length; i++)
+            editor.File.WriteUInt16(club.Address + 0x570 + (uint)i * 2, squad[i]);
+        for (int i = 0; i < amateurs.Length; i++)
+            editor.File.WriteUInt16(club.Address + 0x5BE + (uint)i * 2, amateurs[i]);
+    }
+
+    public void Dispose()
+    {
+        Directory.Delete(folder, true);
+    }
+
+    private static SaveGameView Opened(SaveGameEditor editor)
+    {
+        var form = new Form();
+        var view = new SaveGameView();
+        form.Controls.Add(view);
+        form.Show();
+        view.ShowSaveGame(editor);
+        return view;
+    }
+
+    private static PropertyGrid Grid(SaveGameView view) => (PropertyGrid)view.Controls["SaveGameGrid"];
+
+    private static string[] Labels(TreeNodeCollection nodes) => nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
+
+    private static TreeNode Node(TreeNodeCollection nodes, string text) => nodes.Cast<TreeNode>().Single(n => n.Text == text);
+
+    private static void Search(SaveGameView view, string text)
+    {
+        view.Controls["SearchInput"].Text = text;
+        ((Button)view.Controls["SearchButton"]).PerformClick();
     }
 
     private static IEnumerable<GridItem> All(GridItem item)
@@ -82,18 +148,97 @@ public class SaveGameTests
     }
 
     [Fact]
-    public void PlayerFieldsShowDescriptionsFlagsOfTheirPositionAndPooledNames()
+    public void SaveGameOpensAsATreeAndADamagedOneIsRefused()
     {
-        SaveGameFile file = Blank();
-        var calendar = new SaveGameCalendar(file);
-        var player = new SaveGamePlayer(file, calendar, 5);
-        var other = new SaveGamePlayer(file, calendar, 6);
-        using (var form = new Form())
+        SaveGameView view = Opened(SaveGameEditor.Open(path));
+        using (view.FindForm())
         {
-            var grid = new PropertyGrid();
-            form.Controls.Add(grid);
-            form.Show();
-            grid.SelectedObject = player;
+            TreeView tree = view.Tree;
+            // The main country comes first; countries without clubs are left out.
+            Assert.Equal(new[] { "Spielstand", "Manager", "England", "Deutschland" }, Labels(tree.Nodes));
+            Assert.IsType<SaveGameOverview>(view.SelectedEntry);
+            Assert.Equal("England", Shown(Grid(view), "Hauptland"));
+            Assert.Equal(new[] { "Hansen", "Manager 2" }, Labels(tree.Nodes[1].Nodes));
+            TreeNode germany = tree.Nodes[3];
+            Assert.Equal(new[] { "Adler Aachen", "Zebra Zwickau" }, Labels(germany.Nodes));
+
+            // A club's squad comes on expanding, its amateurs in their own node.
+            germany.Nodes[1].Expand();
+            germany.Nodes[0].Expand();
+            Assert.Equal(new[] { "Jürgen Müller", "Hans Meier", "Amateure" }, Labels(germany.Nodes[1].Nodes));
+            Assert.Equal(new[] { "Kai Müllner" }, Labels(germany.Nodes[1].Nodes[2].Nodes));
+            Assert.Empty(germany.Nodes[0].Nodes);
+
+            tree.SelectedNode = germany.Nodes[1].Nodes[1];
+            Assert.Equal((ushort)2, ((SaveGamePlayer)view.SelectedEntry).Id);
+            tree.SelectedNode = germany;
+            Assert.Null(view.SelectedEntry);
+
+            byte[] content = File.ReadAllBytes(path);
+            string damaged = Path.Combine(folder, "kaputt.gld");
+            File.WriteAllBytes(damaged, content.Take(content.Length - 1).ToArray());
+            Assert.Throws<InvalidDataException>(() => SaveGameEditor.Open(damaged));
+            File.WriteAllBytes(damaged, new byte[10]);
+            Assert.Throws<InvalidDataException>(() => SaveGameEditor.Open(damaged));
+        }
+    }
+
+    [Fact]
+    public void PlayersAreFoundByName()
+    {
+        SaveGameView view = Opened(SaveGameEditor.Open(path));
+        using (view.FindForm())
+        {
+            Search(view, " müll ");
+            Assert.Equal("Suche (2)", view.Tree.Nodes[0].Text);
+            Assert.Equal(new[] { "Jürgen Müller", "Kai Müllner" }, Labels(view.Tree.Nodes[0].Nodes));
+            Assert.Same(view.Tree.Nodes[0].Nodes[0], view.Tree.SelectedNode);
+            Assert.Equal((ushort)1, ((SaveGamePlayer)view.SelectedEntry).Id);
+
+            // The search node is reused; a blank text finds nothing.
+            Search(view, "");
+            Assert.Equal(new[] { "Suche (0)", "Spielstand", "Manager", "England", "Deutschland" }, Labels(view.Tree.Nodes));
+
+            // More hits than the limit are cut and marked.
+            SaveGameFile file = view.Editor.File;
+            for (ushort id = 10; id < 260; id++)
+                file.WriteUInt16(SaveGamePlayer.AddressOf(id) + 2, 1);
+            Search(view, "Müller");
+            Assert.Equal("Suche (200+)", view.Tree.Nodes[0].Text);
+            Assert.Equal(200, view.Tree.Nodes[0].Nodes.Count);
+
+            view.Clear();
+            Assert.Empty(view.Tree.Nodes);
+            Assert.False(view.Controls["SearchButton"].Enabled);
+        }
+    }
+
+    [Fact]
+    public void FieldsAreEditedInTheGridAndTheEditsSaved()
+    {
+        SaveGameView view = Opened(SaveGameEditor.Open(path));
+        using (view.FindForm())
+        {
+            PropertyGrid grid = Grid(view);
+            int modified = 0;
+            view.Modified += (s, e) => modified++;
+            TreeNode zebra = view.Tree.Nodes[3].Nodes[1];
+            zebra.Expand();
+            Search(view, "Jürgen");
+            var player = (SaveGamePlayer)view.SelectedEntry;
+
+            // A name goes through the name pool and relabels every node of the player.
+            int names = view.Editor.File.NameCount;
+            Assert.True(Enter(grid, "Nachname", "Meier"));
+            Assert.Equal(names, view.Editor.File.NameCount);
+            Assert.True(Enter(grid, "Nachname", "Schäfer"));
+            Assert.Equal(names + 1, view.Editor.File.NameCount);
+            Assert.False(Enter(grid, "Vorname", "Maximilian"));
+            Assert.False(Enter(grid, "Vorname", " "));
+            Assert.Equal("Jürgen Schäfer", view.Tree.Nodes[0].Nodes[0].Text);
+            Assert.Equal("Jürgen Schäfer", zebra.Nodes[0].Text);
+            Assert.Equal(2, modified);
+            Assert.True(view.Editor.File.IsModified);
 
             // Enum values show and take their description; the list offers every member's.
             Assert.Equal("keine", Shown(grid, "Verletzung"));
@@ -112,24 +257,47 @@ public class SaveGameTests
             Tick(grid, "Schwächen", "Herauslaufen");
             Assert.Equal(new[] { "Elfmetertoeter", "StarkeReflexe", "Herauslaufen", "Fangsicherheit", "Fausten", "Ballsicherheit" }, DropDown.Offered);
             Assert.Equal((PlayerEnums.Skills)0x04, player.NegativeSkills);
-
             Assert.True(Enter(grid, "Position", "S"));
             Assert.Equal("Zweikampf, Freistoesse", Shown(grid, "Fähigkeiten"));
-            file.WriteUInt16(player.Address + Settings.PlayerRecordSkillsOffset, 0x4002);
+            view.Editor.File.WriteUInt16(player.Address + Settings.PlayerRecordSkillsOffset, 0x4002);
             Tick(grid, "Fähigkeiten", "Zweikampf", "Technik");
             Assert.Equal(11, DropDown.Offered.Count);
             Assert.Equal((PlayerEnums.Skills)0x4100, player.Skills);
 
-            // Names go through the save game's name pool: one entry serves both players.
-            Assert.True(Enter(grid, "Vorname", "Jürgen"));
-            Assert.True(Enter(grid, "Nachname", "Müller"));
-            grid.SelectedObject = other;
-            Assert.True(Enter(grid, "Nachname", "Müller"));
-            Assert.False(Enter(grid, "Vorname", "Maximilian"));
-            Assert.False(Enter(grid, "Vorname", " "));
-            Assert.Equal(new[] { "Jürgen", "Müller" }, new[] { file.GetName(0), file.GetName(1) });
-            Assert.Equal(2, file.NameCount);
-            Assert.Equal(1, file.ReadUInt16(other.Address + 2));
+            // A club: its name relabels the node, rivals are picked by name, a stand block
+            // changes the capacity.
+            view.Tree.SelectedNode = zebra;
+            Assert.True(Enter(grid, "Name", "Zebra Zwönitz"));
+            Assert.Equal("Zebra Zwönitz", zebra.Text);
+            Assert.True(Enter(grid, "Vorstand", "Ungeduldig"));
+            Assert.True(Enter(grid, "Erzrivale", "Adler Aachen"));
+            Assert.Equal((byte)2, ((SaveGameClub)zebra.Tag).ArchRivalId);
+            Assert.False(Enter(grid, "Erzrivale", "Lions Leeds"));
+            Assert.True(Enter(grid, "Sitzplätze", "500"));
+            Assert.True(Enter(grid, "Stehplätze", "1000"));
+            Assert.Equal("1500", Shown(grid, "Kapazität"));
+
+            // A manager.
+            view.Tree.SelectedNode = view.Tree.Nodes[2].Nodes[1];
+            Assert.True(Enter(grid, "Vorname", "Uwe"));
+            Assert.Equal("Uwe", view.Tree.Nodes[2].Nodes[1].Text);
+
+            // Speichern keeps the old file as .bak; Speichern unter moves on to the new file.
+            view.Editor.File.Save(null, true);
+            Assert.False(view.Editor.File.IsModified);
+            Assert.True(File.Exists(path + ".bak"));
+            Assert.True(Enter(grid, "Alter", "44"));
+            string other = Path.Combine(folder, "neu.gld");
+            view.Editor.File.Save(other, false);
+            Assert.Equal(other, view.Editor.File.Path);
+
+            view.ShowSaveGame(SaveGameEditor.Open(other));
+            Assert.Equal(new[] { "Hansen", "Uwe" }, Labels(view.Tree.Nodes[1].Nodes));
+            Assert.Equal(44, view.Editor.Coaches[1].Age);
+            Assert.Equal(new[] { "Adler Aachen", "Zebra Zwönitz" }, Labels(view.Tree.Nodes[3].Nodes));
+            Assert.Equal("Jürgen Schäfer", view.Editor.Player(1).ToString());
+            Assert.Equal(1500, ((SaveGameClub)view.Tree.Nodes[3].Nodes[1].Tag).Capacity);
+            Assert.Equal(0, SaveGameEditor.Open(path).Coaches[1].Age);
         }
     }
 }

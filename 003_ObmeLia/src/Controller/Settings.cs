@@ -493,6 +493,11 @@ namespace ObmeLia.Controller
         internal static uint MitspielerOrderTableOffset { get { return mitspielerOrderTableOffset; } }
         internal static uint CoachSlotTableOffset { get { return coachSlotTableOffset; } }
         internal static uint CoachSlotStride { get { return coachSlotStride; } }
+        /// <summary>
+        /// Where the game's module starts: the offsets above count from here, as in the save game's
+        /// blocks (SaveGameFile.ModuleBase).
+        /// </summary>
+        internal static uint RamBegin { get { return SaveGameFile.ModuleBase; } }
         internal static uint CoachRecordTableOffset { get { return coachRecordTableOffset; } }
         internal static uint CoachRecordStride { get { return coachRecordStride; } }
         internal static uint CoachCompetencyRecordOffset { get { return coachCompetencyRecordOffset; } }
