@@ -81,8 +81,6 @@ public class SaveGameTests : IDisposable
 
     private static string[] Labels(TreeNodeCollection nodes) => nodes.Cast<TreeNode>().Select(n => n.Text).ToArray();
 
-    private static TreeNode Node(TreeNodeCollection nodes, string text) => nodes.Cast<TreeNode>().Single(n => n.Text == text);
-
     private static void Search(SaveGameView view, string text)
     {
         view.Controls["SearchInput"].Text = text;
@@ -263,6 +261,8 @@ public class SaveGameTests : IDisposable
             Tick(grid, "Fähigkeiten", "Zweikampf", "Technik");
             Assert.Equal(11, DropDown.Offered.Count);
             Assert.Equal((PlayerEnums.Skills)0x4100, player.Skills);
+            Assert.True(Enter(grid, "Eigenschaften", "Talent, Treter"));
+            Assert.Equal("Treter, Talent", Shown(grid, "Eigenschaften"));
 
             // A club: its name relabels the node, rivals are picked by name, a stand block
             // changes the capacity.
