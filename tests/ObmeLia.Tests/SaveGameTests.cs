@@ -277,10 +277,14 @@ public class SaveGameTests : IDisposable
             Assert.True(Enter(grid, "Stehplätze", "1000"));
             Assert.Equal("1500", Shown(grid, "Kapazität"));
 
-            // A manager.
+            // A manager: the name relabels the node, the level picks the row of competencies.
             view.Tree.SelectedNode = view.Tree.Nodes[2].Nodes[1];
             Assert.True(Enter(grid, "Vorname", "Uwe"));
             Assert.Equal("Uwe", view.Tree.Nodes[2].Nodes[1].Text);
+            Assert.True(Enter(grid, "Verhandlungsgeschick", "7"));
+            Assert.True(Enter(grid, "Trainerstufe", "2"));
+            Assert.Equal("0", Shown(grid, "Verhandlungsgeschick"));
+            Assert.False(Enter(grid, "Trainerstufe", "16"));
 
             // Speichern keeps the old file as .bak; Speichern unter moves on to the new file.
             view.Editor.File.Save(null, true);
