@@ -24,6 +24,9 @@ namespace ObmeLia.View
             overconfidenceOwnInput, overconfidenceOpponentInput,
             weeklyLimitInput;
         private readonly CheckBox clubLimitInput;
+        private readonly GroupBox bonusCountryBox;
+        private readonly CheckBox dismissalsInput;
+        private readonly Label leagueStatus;
         private readonly Button jobOfferButton;
         private readonly Label jobOfferStatus;
 
@@ -37,6 +40,7 @@ namespace ObmeLia.View
         private Coach coach;
         private int trainerIndex;
         private LeagueSettings league;
+        private LeagueController leagueController;
         private BindingList<Club> allClubs;
 
         /// <summary>
@@ -184,6 +188,18 @@ namespace ObmeLia.View
             schedule.Controls.AddRange(new Control[] { weeklyLimitInput, clubLimitInput });
             appointments.Controls.Add(schedule);
 
+            // Bonus countries and dismissals are written at once, like every switch here, but
+            // stay in the game when the view closes.
+            TabPage leagueSettings = new TabPage { Text = "Ligen", UseVisualStyleBackColor = true, AutoScroll = true, Padding = new Padding(3) };
+            tabControl.TabPages.Add(leagueSettings);
+            bonusCountryBox = new GroupBox { Text = "Zusatzländer", Location = new Point(6, 6), Size = new Size(272, 150) };
+            GroupBox coaches = new GroupBox { Text = "Trainer", Location = new Point(284, 6), Size = new Size(272, 46) };
+            dismissalsInput = new CheckBox { Text = "Entlassungen", Location = new Point(10, 20), AutoSize = true };
+            dismissalsInput.CheckedChanged += (s, e) => SaveLeague();
+            coaches.Controls.Add(dismissalsInput);
+            leagueStatus = new Label { Name = "LeagueStatus", Location = new Point(6, 162), Size = new Size(550, 60), Text = "" };
+            leagueSettings.Controls.AddRange(new Control[] { bonusCountryBox, coaches, leagueStatus });
+
             reloadButton = new Button { Name = "ReloadBtn", Text = "Werte neuladen", Location = new Point(20, 391), Size = new Size(114, 23), UseVisualStyleBackColor = true };
             reloadButton.Click += (s, e) => RefreshValues();
             Controls.AddRange(new Control[] { reloadButton, tabControl });
@@ -284,16 +300,66 @@ namespace ObmeLia.View
             {
                 allClubs = null;
                 league = null;
+                leagueController = null;
+                ShowLeagueSettings();
                 coach = null;
                 jobOfferBox.Enabled = false;
                 return;
             }
 
-            league = new LeagueController(Memory, processController.IsGog, PlayerEnums.AddressType.OWN).League;
+            LoadLeague();
             allClubs = new ClubController(Memory, processController.IsGog, PlayerEnums.AddressType.ALL, true).EntityList;
             // League and clubs must be loaded first, because the country and club lists are built
             // from them.
             LoadJobOfferTrainer();
+        }
+
+        private void LoadLeague()
+        {
+            leagueController = new LeagueController(Memory, processController.IsGog, PlayerEnums.AddressType.OWN);
+            league = leagueController.League;
+            ShowLeagueSettings();
+        }
+
+        private void ShowLeagueSettings()
+        {
+            ShowWithoutHandlers(() =>
+            {
+                dismissalsInput.Checked = league != null && league.WithDismissals;
+                dismissalsInput.Enabled = league != null;
+                bonusCountryBox.Controls.Clear();
+                if (league == null)
+                    return;
+                AddLabel(bonusCountryBox, "Hauptland: " + PlayerEnums.GetDescription(league.MainCountry), 7, 17);
+                int y = 43;
+                foreach (BonusCountry country in league.BonusCountries)
+                {
+                    CheckBox input = new CheckBox { Text = PlayerEnums.GetDescription(country.Country), Location = new Point(10, y), AutoSize = true, Checked = country.IsActive, Tag = country };
+                    input.CheckedChanged += (s, e) =>
+                    {
+                        ((BonusCountry)input.Tag).IsActive = input.Checked;
+                        SaveLeague();
+                    };
+                    bonusCountryBox.Controls.Add(input);
+                    y += 23;
+                }
+            });
+        }
+
+        /// <summary>
+        /// Writes dismissals and bonus countries, then reads them again: a refused country shows
+        /// its state in the game again, and the job offer countries follow the new set.
+        /// </summary>
+        private void SaveLeague()
+        {
+            if (showing || leagueController == null) return;
+            league.WithDismissals = dismissalsInput.Checked;
+            List<PlayerEnums.Country> refused = leagueController.Save();
+            leagueStatus.Text = string.Join(Environment.NewLine, refused.Select(c =>
+                PlayerEnums.GetDescription(c) + " nicht umgeschaltet: " +
+                (league.BonusCountries.First(b => b.Country == c).ToggleBlockedReason ?? "Details in der Logdatei.")).ToArray());
+            LoadLeague();
+            PopulateJobOfferCountryCombo();
         }
 
         private void LoadJobOfferTrainer()
