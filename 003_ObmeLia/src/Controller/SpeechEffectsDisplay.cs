@@ -88,7 +88,10 @@ namespace ObmeLia.Controller
                     && memory.WriteBytesAtAddress(listStub.Value + CallHook.DataOffset, ClubWords())
                     && list.Switch(listSite, listFunction, true);
                 if (!done)
+                {
                     Logger.Warn("SpeechEffectsDisplay: Ansprachen-Code nicht änderbar - nicht eingeschaltet.");
+                    release.Switch(memory.ModuleBase + code.ReleaseSite, memory.ModuleBase + code.ReleaseFunction, false);
+                }
                 switchedOn = done;
                 return done;
             }
