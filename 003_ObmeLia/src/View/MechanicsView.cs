@@ -334,10 +334,10 @@ namespace ObmeLia.View
                 int y = 43;
                 foreach (BonusCountry country in league.BonusCountries)
                 {
-                    CheckBox input = new CheckBox { Text = PlayerEnums.GetDescription(country.Country), Location = new Point(10, y), AutoSize = true, Checked = country.IsActive, Tag = country };
+                    CheckBox input = new CheckBox { Text = PlayerEnums.GetDescription(country.Country), Location = new Point(10, y), AutoSize = true, Checked = country.IsActive };
                     input.CheckedChanged += (s, e) =>
                     {
-                        ((BonusCountry)input.Tag).IsActive = input.Checked;
+                        country.IsActive = input.Checked;
                         SaveLeague();
                     };
                     bonusCountryBox.Controls.Add(input);
