@@ -45,7 +45,9 @@ namespace ObmeLia.Controller
             this.humanClubs = humanClubs;
             list = new CallHook(memory, ListSignature, (a, stub) =>
             {
-                // ecx is the dialog at the list call; its club's id and country lie side by side.
+                // The lead bytes load ecx right before the list call (this); it is taken as the
+                // dialog, whose club's id and country lie side by side. Not known from the code
+                // beyond those bytes and Settings.SpeechDialogClubOffset.
                 a.Emit(0x8B, 0x81); a.Dword(Settings.SpeechDialogClubOffset);    // mov eax, [ecx + club]
                 a.Emit(0x85, 0xC0);                                              // test eax, eax
                 a.Jump(0x74, "game");
