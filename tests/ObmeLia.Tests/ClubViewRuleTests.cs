@@ -96,7 +96,7 @@ public class ClubViewRuleTests
 
         // Clubs at (100, 50) and (300, 250) span the map; a click half way lies half way.
         var map = new ClubMap { Size = new Size(224, 224) };
-        Invoke(map, typeof(ClubMap), "set_Clubs", new List<ClubRecords.Entry> { new ClubRecords.Entry { MapX = 100, MapY = 50 }, new ClubRecords.Entry { MapX = 300, MapY = 250 } });
+        map.Clubs = new List<ClubRecords.Entry> { new ClubRecords.Entry { MapX = 100, MapY = 50 }, new ClubRecords.Entry { MapX = 300, MapY = 250 } };
         MapPositionEventArgs picked = null;
         map.PositionPicked += (s, e) => picked = e;
         Invoke(map, typeof(Control), "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 112, 12, 0));

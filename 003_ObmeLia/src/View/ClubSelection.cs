@@ -30,7 +30,6 @@ namespace ObmeLia.View
         {
             this.countryBox = countryBox;
             this.clubBox = clubBox;
-            countryBox.DropDownStyle = clubBox.DropDownStyle = ComboBoxStyle.DropDownList;
             countryBox.SelectedIndexChanged += (s, e) => CountryPicked();
             clubBox.SelectedIndexChanged += (s, e) => ClubPicked();
         }

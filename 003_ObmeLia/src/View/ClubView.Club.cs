@@ -55,6 +55,12 @@ namespace ObmeLia.View
         internal const uint SharePriceOffset = 0u, IssuedSharesOffset = 2u;
 
         /// <summary>
+        /// The stadium blocks in the working copy (SaveGameClub's keys 854, 86C and 884): twelve
+        /// shorts of standing places, twelve of seats, twelve bytes of weeks left to build.
+        /// </summary>
+        private const uint BlockStandingsOffset = 2132u, BlockSeatsOffset = 2156u, BlockWeeksOffset = 2180u;
+
+        /// <summary>
         /// The club values with a fixed place: offsets in the working copy (as ClubRecords.Segments
         /// and SaveGameClub give them), or in the record for the fields the working copy lacks.
         /// Text fields hold one byte more than the text for the terminating zero.
@@ -195,17 +201,13 @@ namespace ObmeLia.View
             shownCopies = entry == null ? new List<uint>() : ClubRecords.WorkingCopies(Memory, fixedAddresses, entry.Country, entry.Id);
             club = entry == null ? null : ReadClub(fixedAddresses, entry);
             ClubTabControl.Enabled = SaveBtn.Enabled = club != null;
-            if (club == null)
-            {
-                if (bindingSource != null) bindingSource.DataSource = typeof(Club);
-            }
-            else if (bindingSource == null)
+            if (club != null && bindingSource == null)
             {
                 InitClubTabControl();
             }
-            else
+            else if (bindingSource != null)
             {
-                bindingSource.DataSource = club;
+                bindingSource.DataSource = (object)club ?? typeof(Club);
                 ShowStadium();
                 ShowEditorSettings();
                 ShowBudget();
@@ -228,12 +230,11 @@ namespace ObmeLia.View
                 byte[] source = field.InRecord ? record : InSegment(field.Offset, field.Length) || copy == null ? image : copy;
                 field.Set(loaded, source.Skip((int)field.Offset).Take(field.Length).ToArray());
             }
-            byte[] blocks = image.Skip(2132).Take(Club.BlockCount * 5).ToArray();
             for (int block = 0; block < Club.BlockCount; block++)
             {
-                loaded.SetStandings(block, BitConverter.ToInt16(blocks, block * 2));
-                loaded.SetSeats(block, BitConverter.ToInt16(blocks, 24 + block * 2));
-                loaded.SetWeeks(block, blocks[48 + block]);
+                loaded.SetStandings(block, BitConverter.ToInt16(image, (int)BlockStandingsOffset + block * 2));
+                loaded.SetSeats(block, BitConverter.ToInt16(image, (int)BlockSeatsOffset + block * 2));
+                loaded.SetWeeks(block, image[BlockWeeksOffset + block]);
             }
             for (int kind = 0; kind < ClubInvestment.KindNames.Length; kind++)
                 loaded.InvestmentIndices[kind] = GameRates.InvestmentIndex(Memory, fixedAddresses, kind);
@@ -321,9 +322,9 @@ namespace ObmeLia.View
                 Write(field.Offset, field.Get(club), field.InRecord);
             for (int block = 0; block < Club.BlockCount; block++)
             {
-                Write(2132 + (uint)block * 2, BitConverter.GetBytes(club.GetStandings(block)), false);
-                Write(2156 + (uint)block * 2, BitConverter.GetBytes(club.GetSeats(block)), false);
-                Write(2180 + (uint)block, new[] { club.GetWeeks(block) }, false);
+                Write(BlockStandingsOffset + (uint)block * 2, BitConverter.GetBytes(club.GetStandings(block)), false);
+                Write(BlockSeatsOffset + (uint)block * 2, BitConverter.GetBytes(club.GetSeats(block)), false);
+                Write(BlockWeeksOffset + (uint)block, new[] { club.GetWeeks(block) }, false);
             }
             for (int slot = 0; slot < Settings.ClubLoanSlots; slot++)
             {
@@ -465,10 +466,19 @@ namespace ObmeLia.View
             /// <summary>Latin-1 text of at most length characters, zero-padded to length + 1 bytes.</summary>
             internal static ClubField Text(uint offset, int length, Func<Club, string> get, Action<Club, string> set, bool inRecord = false)
             {
-                return new ClubField(offset, length + 1,
-                    c => { var bytes = new byte[length + 1]; Latin1.GetBytes((get(c) ?? "").Length > length ? get(c).Substring(0, length) : get(c) ?? "").CopyTo(bytes, 0); return bytes; },
-                    (c, b) => set(c, Latin1.GetString(b, 0, Math.Max(0, Array.IndexOf(b, (byte)0) < 0 ? length : Array.IndexOf(b, (byte)0)))),
-                    inRecord);
+                Func<Club, byte[]> write = c =>
+                {
+                    string text = get(c) ?? "";
+                    var bytes = new byte[length + 1];
+                    Latin1.GetBytes(text.Length > length ? text.Substring(0, length) : text).CopyTo(bytes, 0);
+                    return bytes;
+                };
+                Action<Club, byte[]> read = (c, b) =>
+                {
+                    int end = Array.IndexOf(b, (byte)0);
+                    set(c, Latin1.GetString(b, 0, end < 0 ? length : end));
+                };
+                return new ClubField(offset, length + 1, write, read, inRecord);
             }
         }
     }

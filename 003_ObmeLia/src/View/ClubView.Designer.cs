@@ -213,12 +213,19 @@ namespace ObmeLia.View
             // Auswahl und Knöpfe
             ReloadBtn = new Button { Name = "ReloadBtn", Text = "Werte neuladen", Location = new Point(20, 391), Size = new Size(114, 23), UseVisualStyleBackColor = true };
             ReloadBtn.Click += ReloadBtn_Click;
-            ClubCountryInput = new ComboBox { Name = "ClubCountryInput", Location = new Point(146, 392), Size = new Size(120, 21) };
-            ClubInput = new ComboBox { Name = "ClubInput", Location = new Point(272, 392), Size = new Size(208, 21) };
+            ClubCountryInput = new ComboBox { Name = "ClubCountryInput", DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(146, 392), Size = new Size(120, 21) };
+            ClubInput = new ComboBox { Name = "ClubInput", DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(272, 392), Size = new Size(208, 21) };
             SaveBtn = new Button { Name = "SaveBtn", Text = "Speichern", Location = new Point(500, 391), Size = new Size(114, 23), UseVisualStyleBackColor = true };
             SaveBtn.Click += SaveBtn_Click;
             Controls.AddRange(new Control[] { ClubTabControl, ReloadBtn, ClubCountryInput, ClubInput, SaveBtn });
             ResumeLayout(false);
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && components != null)
+                components.Dispose();
+            base.Dispose(disposing);
         }
 
         private static TabPage Page(string name, string text)

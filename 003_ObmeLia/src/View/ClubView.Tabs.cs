@@ -172,7 +172,7 @@ namespace ObmeLia.View
                     boardCoachController = new CoachController(Memory, isGog, PlayerEnums.AddressType.OWN, trainer);
             }
             Coach coach = boardCoachController?.Coach;
-            ManagerValue.Text = coach != null ? Trainer.TrainerName(new KeyValuePair<int, Coach>(0, coach)) : "Computer";
+            ManagerValue.Text = coach != null ? Trainer.TrainerName(new KeyValuePair<int, Coach>(0, coach)) : club != null ? "Computer" : "-";
             BoardTrustInput.Text = coach != null ? coach.BoardTrust.ToString() : "";
             BoardTrustInput.Enabled = coach != null;
         }
