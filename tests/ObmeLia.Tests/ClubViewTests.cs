@@ -199,7 +199,7 @@ public class ClubViewTests
     }
 
     [Fact]
-    public void PlannerAddsMovesAndCancelsAnAppointment()
+    public void PlannerAddsMovesAndCancelsAppointments()
     {
         using (var game = new GameStandIn("anstoss2", GameControllerTests.Sample))
         using (Trainer trainer = Start(game, "Verein", "Eigener"))
@@ -226,6 +226,16 @@ public class ClubViewTests
             Press(view, "appointmentCancelButton");
             Assert.Empty(list.Items);
             Assert.Equal(new byte[42 * 8], Read(trainer.Memory, Copy + 3112, 42 * 8));
+
+            // A camp starts on a week's first day; a friendly is against a club of the list.
+            Get<ComboBox>(view, "newKindInput").SelectedIndex = 0;
+            Assert.Equal("So Tag 14", Get<ComboBox>(view, "newDayInput").Text);
+            Press(view, "appointmentAddButton");
+            Get<ComboBox>(view, "newKindInput").SelectedIndex = 1;
+            Assert.Equal("FC Musterstadt", Get<ComboBox>(view, "newOpponentInput").Text);
+            Press(view, "appointmentAddButton");
+            Assert.Equal(new[] { "Freundschaftsspiel", "Trainingslager" }, list.Items.Cast<ListViewItem>().Select(i => i.SubItems[2].Text));
+            Assert.Equal("gegen FC Musterstadt", list.Items[0].SubItems[3].Text);
         }
     }
 
