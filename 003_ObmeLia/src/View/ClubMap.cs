@@ -52,16 +52,15 @@ namespace ObmeLia.View
         }
 
         /// <summary>
-        /// The map area the points span: every club of the country and the shown club, at least
-        /// one unit wide and high so that the scale stays finite.
+        /// The map area the country's clubs span, at least one unit wide and high so that the
+        /// scale stays finite. An edited position of the shown club does not move it.
         /// </summary>
         private RectangleF Area()
         {
-            var xs = clubs.Select(c => (float)c.MapX).ToList();
-            var ys = clubs.Select(c => (float)c.MapY).ToList();
-            if (club != null) { xs.Add(club.MapX); ys.Add(club.MapY); }
-            if (xs.Count == 0) return new RectangleF(0, 0, 1, 1);
-            return RectangleF.FromLTRB(xs.Min(), ys.Min(), Math.Max(xs.Max(), xs.Min() + 1), Math.Max(ys.Max(), ys.Min() + 1));
+            if (clubs.Count == 0)
+                return new RectangleF(club == null ? 0 : club.MapX, club == null ? 0 : club.MapY, 1, 1);
+            float left = clubs.Min(c => c.MapX), top = clubs.Min(c => c.MapY);
+            return RectangleF.FromLTRB(left, top, Math.Max(clubs.Max(c => c.MapX), left + 1), Math.Max(clubs.Max(c => c.MapY), top + 1));
         }
 
         internal PointF ToScreen(RectangleF area, float x, float y)

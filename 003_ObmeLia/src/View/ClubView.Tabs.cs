@@ -133,8 +133,9 @@ namespace ObmeLia.View
         {
             JerseyEditor.Club = club;
             FixedAddresses fixedAddresses = club != null && IsGameRunning(true) ? FixedAddresses.For(Memory) : null;
-            List<ClubRecords.Entry> neighbours = fixedAddresses == null ? new List<ClubRecords.Entry>()
-                : ClubRecords.CountryClubs(Memory, fixedAddresses, club.Country).Where(c => c.Id != club.Id).ToList();
+            List<ClubRecords.Entry> countryClubs = fixedAddresses == null ? new List<ClubRecords.Entry>()
+                : ClubRecords.CountryClubs(Memory, fixedAddresses, club.Country);
+            List<ClubRecords.Entry> neighbours = countryClubs.Where(c => c.Id != club.Id).ToList();
             showingBlock = true;
             try
             {
@@ -148,7 +149,7 @@ namespace ObmeLia.View
                 FanFriendshipInput.SelectedValue = club?.FanFriendshipId ?? Club.NoClub;
                 MapXInput.Text = club?.MapX.ToString() ?? "";
                 MapYInput.Text = club?.MapY.ToString() ?? "";
-                ClubMapView.Clubs = neighbours;
+                ClubMapView.Clubs = countryClubs;
                 ClubMapView.Club = club;
                 ShowBoard(fixedAddresses);
             }
