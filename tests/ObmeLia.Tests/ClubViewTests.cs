@@ -181,7 +181,10 @@ public class ClubViewTests
             Press(view, "addLoanButton");
             Type(view, "overdraftRateInput", "11");
             Type(view, "standingPriceInput", "18");
+            club.LawFirm = 4;
             Save(view);
+            // The changed law firm is planned too; the statistics keep the game's plan.
+            Assert.Equal(new byte[] { 4, 2, 1, 4, 1, 1 }, Read(memory, Copy + 880, 6));
             Assert.Equal(ClubEnums.Requirement.SpectatorLimit | ClubEnums.Requirement.TransferSurplus, (ClubEnums.Requirement)Read(memory, Copy + 256, 1)[0]);
             Assert.Equal(Read(memory, Copy + 255, 3), Read(memory, Record + 245, 3));
             Assert.Equal(8, Read(memory, Copy + 255, 1)[0]);

@@ -117,14 +117,9 @@ namespace ObmeLia.View
             ClubField.Int16(Settings.ClubStandingPriceOffset, c => c.StandingPrice, (c, v) => c.StandingPrice = v),
             ClubField.Int16(Settings.ClubSeatPriceOffset, c => c.SeatPrice, (c, v) => c.SeatPrice = v),
             ClubField.Int16(Settings.ClubSecurityOffset, c => c.Security, (c, v) => c.Security = v),
-            // The planned departments are written with the current ones, so the choice also holds
-            // for the next season.
             ClubField.Byte(Settings.ClubLawFirmOffset, c => c.LawFirm, (c, v) => c.LawFirm = v),
-            ClubField.Byte(Settings.ClubPlannedLawFirmOffset, c => c.LawFirm, null),
             ClubField.Byte(Settings.ClubStatisticsOffset, c => c.StatisticsDepartment, (c, v) => c.StatisticsDepartment = v),
-            ClubField.Byte(Settings.ClubPlannedStatisticsOffset, c => c.StatisticsDepartment, null),
             ClubField.Byte(Settings.ClubComputerOffset, c => (byte)(c.HasComputerDepartment ? 1 : 0), (c, v) => c.HasComputerDepartment = v != 0),
-            ClubField.Byte(Settings.ClubPlannedComputerOffset, c => (byte)(c.HasComputerDepartment ? 1 : 0), null),
             ClubField.Int32(Settings.ClubSlushFundOffset, c => c.SlushFund, (c, v) => c.SlushFund = v),
             ClubField.Int16(Settings.ClubSlushFundRateOffset, c => c.SlushFundRate, (c, v) => c.SlushFundRate = v),
             ClubField.Int32(Settings.ClubLegalCostsOffset, c => c.LegalCosts, (c, v) => c.LegalCosts = v),
@@ -141,10 +136,22 @@ namespace ObmeLia.View
             ClubField.Int32(Settings.ClubScoutSpendingOffset, c => c.ScoutSpending, (c, v) => c.ScoutSpending = v),
         };
 
-        /// <summary>The club's places in the game, found once per read and kept for the save.</summary>
+        /// <summary>
+        /// Each department beside its plan for the next season. A department changed here is also
+        /// planned, so the choice holds; an unchanged one leaves the game's plan alone.
+        /// </summary>
+        private static readonly KeyValuePair<uint, uint>[] PlannedDepartments =
+        {
+            new KeyValuePair<uint, uint>(Settings.ClubLawFirmOffset, Settings.ClubPlannedLawFirmOffset),
+            new KeyValuePair<uint, uint>(Settings.ClubStatisticsOffset, Settings.ClubPlannedStatisticsOffset),
+            new KeyValuePair<uint, uint>(Settings.ClubComputerOffset, Settings.ClubPlannedComputerOffset),
+        };
+
+        /// <summary>The club's places in the game and its data as read, kept for the save.</summary>
         private ClubSquads.Entry shownEntry;
         private uint shownRecord;
         private List<uint> shownCopies = new List<uint>();
+        private byte[] shownImage;
 
         internal ClubSquads.Entry ChosenClub
         {
@@ -220,11 +227,11 @@ namespace ObmeLia.View
         private Club ReadClub(FixedAddresses fixedAddresses, ClubSquads.Entry entry)
         {
             shownRecord = fixedAddresses.Runtime(Memory, Settings.ClubRecordTableOffset) + (uint)entry.Index * Settings.ClubRecordStride;
-            byte[] image = ClubRecords.Image(Memory, fixedAddresses, entry.Index, entry.Country, entry.Id);
+            byte[] image = shownImage = ClubRecords.Image(Memory, fixedAddresses, entry.Index, entry.Country, entry.Id);
             byte[] copy = shownCopies.Count > 0 ? Memory.ReadBytesAtAddress(shownCopies[0], ClubRecords.WorkingCopyLength) : null;
             byte[] record = Memory.ReadBytesAtAddress(shownRecord, (int)Settings.ClubRecordStride) ?? new byte[Settings.ClubRecordStride];
             var loaded = new Club { Id = entry.Id, Country = entry.Country, HasRecord = true };
-            foreach (ClubField field in Fields.Where(f => f.Set != null))
+            foreach (ClubField field in Fields)
             {
                 // Working-copy fields outside the segments are only in the working copy itself.
                 byte[] source = field.InRecord ? record : InSegment(field.Offset, field.Length) || copy == null ? image : copy;
@@ -320,6 +327,12 @@ namespace ObmeLia.View
         {
             foreach (ClubField field in Fields)
                 Write(field.Offset, field.Get(club), field.InRecord);
+            foreach (KeyValuePair<uint, uint> department in PlannedDepartments)
+            {
+                byte[] current = Fields.First(f => f.Offset == department.Key).Get(club);
+                if (current[0] != shownImage[department.Key])
+                    Write(department.Value, current, false);
+            }
             for (int block = 0; block < Club.BlockCount; block++)
             {
                 Write(BlockStandingsOffset + (uint)block * 2, BitConverter.GetBytes(club.GetStandings(block)), false);
@@ -423,7 +436,6 @@ namespace ObmeLia.View
 
         /// <summary>
         /// One club value at a fixed place: Get gives the bytes to write, Set takes the bytes read.
-        /// A field without Set is only written, next to the field it mirrors.
         /// </summary>
         private sealed class ClubField
         {
@@ -440,7 +452,7 @@ namespace ObmeLia.View
 
             internal static ClubField Byte(uint offset, Func<Club, byte> get, Action<Club, byte> set)
             {
-                return new ClubField(offset, 1, c => new[] { get(c) }, set == null ? null : (Action<Club, byte[]>)((c, b) => set(c, b[0])));
+                return new ClubField(offset, 1, c => new[] { get(c) }, (c, b) => set(c, b[0]));
             }
 
             internal static ClubField Int16(uint offset, Func<Club, short> get, Action<Club, short> set)
