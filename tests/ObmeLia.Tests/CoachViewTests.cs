@@ -66,4 +66,40 @@ public class CoachViewTests
             Assert.Equal("Moritz", Input<TextBox>(view, "Vorname").Text);
         }
     }
+
+    [Fact]
+    public void NationalPostIsRequestedThroughTheStubAndTheSquadShown()
+    {
+        using (var game = new GameStandIn("anstoss2", GameControllerTests.Sample))
+        using (CoachView view = Open(GameControllerTests.Attach(game, out _, out _)))
+        {
+            ProcessMemory memory = GameControllerTests.Attach(game, out _, out _);
+            // Germany's national record (0x3DD1C0 + 14 * 1904): two players.
+            uint record = 0x7DD1C0 + 14 * 1904;
+            memory.WriteBytesAtAddress(record + 222, BitConverter.GetBytes((short)2));
+            memory.WriteBytesAtAddress(record + 1392, new byte[] { 10, 0, 12, 0 });
+            Label status = All(view).OfType<Label>().Single(l => l.Name == "NationalStatus");
+
+            view.RefreshValues(AddressType.OWN, 0);
+            Page(view, "Nationaltrainer");
+            ComboBox country = Input<ComboBox>(view, "Land");
+            country.SelectedItem = country.Items.Cast<object>().First(i => i.ToString() == "Deutschland");
+            Assert.Equal(new[] { "Hans Muster (TO, 8, 28 J.)", "Otto Probe (S, 5, 20 J.)" }, All(view).OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(i => i.Text));
+            Assert.Equal("", status.Text);
+
+            GroupBox request = All(view).OfType<GroupBox>().Single(b => b.Text == "Posten anfragen");
+            Input<TextBox>(request, "Gehalt").Text = "3000";
+            Input<TextBox>(request, "Prämie").Text = "500";
+            ButtonOf(view, "Anfragen").PerformClick();
+            Assert.StartsWith("Angefragt: Deutschland.", status.Text);
+            // The offer call leads into the stub; Max (Mitspieler 2) has the second slot: flag,
+            // country, salary, bonus and where the salary goes in his record.
+            uint stub = (uint)(0x5E5FE4 + 5 + BitConverter.ToInt32(memory.ReadBytesAtAddress(0x5E5FE5, 4), 0)) - 128;
+            Assert.Equal("A2GNAT01", System.Text.Encoding.ASCII.GetString(memory.ReadBytesAtAddress(stub, 8)));
+            Assert.Equal(new uint[] { 1, 14, 3000, 500, 0x400000 + 3811120 + 2 * 8448 + 8440 },
+                Enumerable.Range(0, 5).Select(i => BitConverter.ToUInt32(memory.ReadBytesAtAddress(stub + 0x10 + 24 + (uint)i * 4, 4), 0)));
+            view.RefreshValues(AddressType.OWN, 0);
+            Assert.StartsWith("Angefragt: Deutschland.", status.Text);
+        }
+    }
 }

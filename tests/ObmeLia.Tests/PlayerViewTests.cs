@@ -33,6 +33,13 @@ public class PlayerViewTests
         return text.Parent.Controls.OfType<T>().First(c => c.Top == text.Top - 3 || c.Top == text.Top + 16 && c.Left == text.Left);
     }
 
+    /// <summary>Brings a tab page to the front, as a click on its tab does.</summary>
+    internal static void Page(Control view, string text)
+    {
+        TabPage page = All(view).OfType<TabPage>().Single(p => p.Text == text);
+        ((TabControl)page.Parent).SelectedTab = page;
+    }
+
     internal static Button ButtonOf(Control view, string text) => All(view).OfType<Button>().First(b => b.Text == text);
 
     internal static string[] Rows(ListView list) =>
@@ -99,6 +106,123 @@ public class PlayerViewTests
             Assert.Equal(0, memory.ReadBytesAtAddress(copy + 30 - 4, 1)[0]);
             Assert.Equal("Gespeichert.", status.Text);
             Assert.Equal("Karl Beispiel|LV|9|23", Rows(list)[1]);
+        }
+    }
+
+    private static string Name(ProcessMemory memory, ushort? index) => new NamePoolResolver(memory).ReadName(index.Value, Encoding.GetEncoding("iso-8859-1"));
+
+    [Fact]
+    public void RenameInjuryYouthGroupAndTransferList()
+    {
+        using (var game = new GameStandIn("anstoss2", GameControllerTests.Sample))
+        using (PlayerView view = Open(GameControllerTests.Attach(game, out _, out _)))
+        {
+            ProcessMemory memory = GameControllerTests.Attach(game, out _, out _);
+            ListView list = All(view).OfType<ListView>().Single();
+            Label status = All(view).OfType<Label>().Single(l => l.Name == "Status");
+            Label transferStatus = All(view).OfType<Label>().Single(l => l.Name == "TransferStatus");
+            var pool = new NamePoolResolver(memory);
+            uint karl = Records + 11 * 200;
+
+            // A name the pool holds is reused, a new one is added at its end.
+            view.RefreshPlayerListView(AddressType.OWN);
+            Select(list, "Karl Beispiel");
+            Input<TextBox>(view, "Vorname").Text = "Otto";
+            Input<TextBox>(view, "Nachname").Text = " Neumann";
+            // 20 days from day 100 end on the calendar's day 120; the injury starts at the counter.
+            Input<TextBox>(view, "Verletzt (Tage)").Text = "20";
+            ButtonOf(view, "Speichern").PerformClick();
+            Assert.Equal((ushort)4, pool.ReadFirstnameIndex(11));
+            Assert.Equal((ushort)12, pool.ReadLastnameIndex(11));
+            Assert.Equal("Neumann", Name(memory, 12));
+            Assert.Equal(new short[] { 1000, 1998, 120 }, new uint[] { 42, 44, 46 }.Select(o => BitConverter.ToInt16(memory.ReadBytesAtAddress(karl + o, 2), 0)));
+            Assert.Equal("Otto Neumann|LV|6|23", Rows(list)[1]);
+            Assert.Equal("20", Input<TextBox>(view, "Verletzt (Tage)").Text);
+            // The calendar has no day 130; healing clears start, end and the cleared flag.
+            Input<TextBox>(view, "Verletzt (Tage)").Text = "30";
+            ButtonOf(view, "Speichern").PerformClick();
+            Assert.Equal("So viele Verletzungstage reicht der Kalender des Spiels nicht.", status.Text);
+            memory.WriteBytesAtAddress(karl + 173, new byte[] { 1 });
+            Input<TextBox>(view, "Verletzt (Tage)").Text = "0";
+            ButtonOf(view, "Speichern").PerformClick();
+            Assert.Equal(new byte[7], memory.ReadBytesAtAddress(karl + 42, 6).Concat(memory.ReadBytesAtAddress(karl + 173, 1)));
+
+            // Younger by two years, Tim moves from the A- to the end of the B-Jugend.
+            view.RefreshPlayerListView(AddressType.TRAINEE);
+            Select(list, "Tim Jung");
+            Input<TextBox>(view, "Alter").Text = "15";
+            ButtonOf(view, "Speichern").PerformClick();
+            Assert.Equal("Gespeichert, von der A-Jugend in die B-Jugend gesetzt.", status.Text);
+            Assert.Equal(new byte[] { 0, 2, 0 }, memory.ReadBytesAtAddress(0x876FB1, 3));
+            Assert.Equal(new ushort[] { 16, 15 }, new uint[] { 12, 14 }.Select(o => BitConverter.ToUInt16(memory.ReadBytesAtAddress(0x876FB0 + o, 2), 0)));
+            Assert.Equal(new[] { "Ole Klein|S|1|15", "Tim Jung|MD|2|15" }, Rows(list));
+
+            // Otto goes on the transfer list once, and off again.
+            view.RefreshPlayerListView(AddressType.OWN);
+            Select(list, "Otto Probe");
+            Page(view, "Wechsel");
+            ButtonOf(view, "Daraufsetzen").PerformClick();
+            Assert.Equal("Auf die Transferliste gesetzt.", transferStatus.Text);
+            Assert.Equal(1, BitConverter.ToInt16(memory.ReadBytesAtAddress(0xCA2280, 2), 0));
+            Assert.Equal(new byte[] { 12, 0, 14, 0, 1, 0, 10, 5 }, memory.ReadBytesAtAddress(0xCA2288, 8));
+            ButtonOf(view, "Daraufsetzen").PerformClick();
+            Assert.StartsWith("Nicht gesetzt", transferStatus.Text);
+            ButtonOf(view, "Herunternehmen").PerformClick();
+            Assert.Equal("Von der Transferliste genommen.", transferStatus.Text);
+            Assert.Equal(0, BitConverter.ToInt16(memory.ReadBytesAtAddress(0xCA2280, 2), 0));
+            ButtonOf(view, "Herunternehmen").PerformClick();
+            Assert.Equal("Er steht nicht auf der Transferliste.", transferStatus.Text);
+        }
+    }
+
+    [Fact]
+    public void TransferIsRequestedThroughTheStubAndItsOutcomeShown()
+    {
+        using (var game = new GameStandIn("anstoss2", GameControllerTests.Sample))
+        using (PlayerView view = Open(GameControllerTests.Attach(game, out _, out _)))
+        {
+            ProcessMemory memory = GameControllerTests.Attach(game, out _, out _);
+            ListView list = All(view).OfType<ListView>().Single();
+            Label transferStatus = All(view).OfType<Label>().Single(l => l.Name == "TransferStatus");
+            GroupBox move = All(view).OfType<GroupBox>().Single(b => b.Text.StartsWith("Wechsel"));
+            view.RefreshPlayerListView(AddressType.OWN);
+            Select(list, "Karl Beispiel");
+            Page(view, "Wechsel");
+
+            void Choose(string label, string item)
+            {
+                ComboBox combo = Input<ComboBox>(move, label);
+                combo.SelectedItem = combo.Items.Cast<object>().First(i => i.ToString() == item);
+            }
+            Choose("Land", "Deutschland");
+            Choose("Verein", "FC Musterstadt");
+            ButtonOf(view, "Wechsel anfordern").PerformClick();
+            Assert.Equal("Der Spieler spielt schon dort.", transferStatus.Text);
+
+            Choose("Land", "England");
+            Choose("Verein", "Teststadt United");
+            Choose("Art", "Leihe");
+            Input<TextBox>(move, "Ablöse").Text = "250";
+            ButtonOf(view, "Wechsel anfordern").PerformClick();
+            Assert.StartsWith("Angefordert", transferStatus.Text);
+
+            // Both market calls and the deadline call lead into one stub holding the request.
+            uint Target(uint site) => (uint)(site + 5 + BitConverter.ToInt32(memory.ReadBytesAtAddress(site + 1, 4), 0));
+            uint stub = Target(0x58F8E4) - 112;
+            Assert.Equal(stub, Target(0x590002) - 112);
+            Assert.Equal(stub, Target(0x5FB487) - 80);
+            Assert.Equal("A2GXFR01", Encoding.ASCII.GetString(memory.ReadBytesAtAddress(stub, 8)));
+            // Flag, outcome, then player, old and new club, kind (loan), fee times the money factor
+            // (100 while the game's is unset), buy price and immediate.
+            Assert.Equal(new uint[] { 1, 0, 11, 14, 1, 16, 1, 1, 25000, 0, 0 },
+                Enumerable.Range(0, 11).Select(i => BitConverter.ToUInt32(memory.ReadBytesAtAddress(stub + 8 + (uint)i * 4, 4), 0)));
+
+            // The game's market processing takes the request and writes its outcome.
+            memory.WriteBytesAtAddress(stub + 8, BitConverter.GetBytes(0u));
+            memory.WriteBytesAtAddress(stub + 12, BitConverter.GetBytes(3u));
+            ButtonOf(view, "Werte neuladen").PerformClick();
+            Assert.Equal("Nicht ausgeführt: Der Kader des neuen Vereins ist voll.", transferStatus.Text);
+            Assert.Equal(0u, BitConverter.ToUInt32(memory.ReadBytesAtAddress(stub + 12, 4), 0));
         }
     }
 }

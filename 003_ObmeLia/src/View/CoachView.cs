@@ -130,7 +130,7 @@ namespace ObmeLia.View
             }
 
             var national = AddPage("Nationaltrainer");
-            var requestBox = new GroupBox { Text = "Posten anfragen", Location = new Point(6, 6), Size = new Size(270, 160) };
+            var requestBox = new GroupBox { Text = "Posten anfragen", Location = new Point(6, 6), Size = new Size(320, 160) };
             nationalCountryInput = AddChoice(requestBox, "Land", 20, Enum.GetValues(typeof(PlayerEnums.Country)).Cast<PlayerEnums.Country>()
                 .Where(c => c != PlayerEnums.Country.Sonstige && c != PlayerEnums.Country.Vacant)
                 .OrderBy(c => PlayerEnums.GetDescription(c)).Select(c => (object)new LeagueView.CountryItem(c)).ToArray());
@@ -138,17 +138,17 @@ namespace ObmeLia.View
             nationalCountryInput.SelectedIndexChanged += (s, e) => ShowNationalSquad();
             nationalSalaryInput = AddInput(requestBox, "Gehalt", 6, 47, IntMaxNumber_TextChanged);
             nationalBonusInput = AddInput(requestBox, "Prämie", 6, 71, IntMaxNumber_TextChanged);
-            var requestButton = new Button { Text = "Anfragen", Location = new Point(130, 96), Size = new Size(130, 23), UseVisualStyleBackColor = true };
+            var requestButton = new Button { Text = "Anfragen", Location = new Point(180, 96), Size = new Size(130, 23), UseVisualStyleBackColor = true };
             requestButton.Click += (s, e) => RequestNationalPost();
-            nationalStatus = new Label { Name = "NationalStatus", Location = new Point(6, 124), Size = new Size(258, 30) };
+            nationalStatus = new Label { Name = "NationalStatus", Location = new Point(6, 124), Size = new Size(308, 30) };
             requestBox.Controls.AddRange(new Control[] { requestButton, nationalStatus });
             nationalSquadList = new ListView
             {
                 View = System.Windows.Forms.View.Details,
                 FullRowSelect = true,
-                Location = new Point(282, 12), Size = new Size(298, 328),
+                Location = new Point(332, 12), Size = new Size(248, 328),
             };
-            nationalSquadList.Columns.Add("Nationalmannschaft", 270);
+            nationalSquadList.Columns.Add("Nationalmannschaft", 224);
             national.Controls.AddRange(new Control[] { requestBox, nationalSquadList });
 
             saveButton = new Button { Name = "SaveBtn", Text = "Speichern", Location = new Point(500, 391), Size = new Size(114, 23), UseVisualStyleBackColor = true };

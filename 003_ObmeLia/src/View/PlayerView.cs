@@ -54,6 +54,7 @@ namespace ObmeLia.View
         private readonly ComboBox transferClubInput, transferKindInput;
         private readonly TextBox transferFeeInput, transferBuyPriceInput;
         private readonly CheckBox transferImmediateInput;
+        private readonly TabPage transferPage;
 
         private AddressType type = AddressType.OWN;
         private ClubSquads.Entry club;
@@ -196,7 +197,7 @@ namespace ObmeLia.View
             Number(statistics, ref y, AddressKey.CAPS, "Länderspiele", Settings.PlayerRecordCapsOffset, 1);
 
             // Transfers
-            var transfer = AddPage("Wechsel");
+            TabPage transfer = transferPage = AddPage("Wechsel");
             var listBox = new GroupBox { Text = "Transferliste", Location = new Point(6, 6), Size = new Size(302, 52) };
             var listAddButton = new Button { Text = "Daraufsetzen", Location = new Point(10, 20), Size = new Size(136, 23), UseVisualStyleBackColor = true };
             var listRemoveButton = new Button { Text = "Herunternehmen", Location = new Point(156, 20), Size = new Size(136, 23), UseVisualStyleBackColor = true };
@@ -441,7 +442,8 @@ namespace ObmeLia.View
             tabControl.Enabled = saveButton.Enabled = record != null && yearBytes != null;
             if (!tabControl.Enabled)
             {
-                ClearAllFields(tabControl);
+                // The transfer inputs keep their choices from player to player.
+                ClearAllFields(tabControl, new Control[] { transferPage });
                 idValue.Text = "";
                 return;
             }
@@ -628,7 +630,7 @@ namespace ObmeLia.View
         /// <summary>The shown player as the transfer list and the transfer need him.</summary>
         private Player ShownPlayer()
         {
-            if (!shownId.HasValue || club == null || type == AddressType.TRAINEE)
+            if (!shownId.HasValue || club == null)
                 return null;
             Player player = playerController.GetEntity(shownId.Value.ToString("X"), type);
             player.ClubCountry = club.Country;
