@@ -17,13 +17,16 @@ public class CoachViewTests
     private const uint Achievements = 0x7DB180 + 2 * 1552;
     private const uint Competencies = 0x7ACAE2 + 2 * 352;
 
+    private const uint Bets = 0x7A2730 + 2 * 8448 + 6772;
+    private const uint Friendlies = 0x7D3AA8 + 2 * 520 + 54;
+
     private static CoachView Open(ProcessMemory memory) => Shown(new CoachView(memory, new ProcessController(null)));
 
     private static string Text(Control view, string label) =>
         All(view).OfType<Label>().Single(l => l.Left == 180 && l.Parent.Controls.OfType<Label>().Any(t => t.Text == label && t.Top == l.Top && t != l)).Text;
 
     [Fact]
-    public void TrainerPersonCareerCompetenciesAndStocksReadAndSave()
+    public void TrainerPersonCareerCompetenciesStocksBetsAndFriendliesReadAndSave()
     {
         using (var game = new GameStandIn("anstoss2", GameControllerTests.Sample))
         using (CoachView view = Open(GameControllerTests.Attach(game, out _, out _)))
@@ -32,6 +35,15 @@ public class CoachViewTests
             memory.WriteBytesAtAddress(Achievements, BitConverter.GetBytes((short)3));
             memory.WriteBytesAtAddress(Competencies + (2 * 6 + 1) * 2, BitConverter.GetBytes((ushort)7));
             memory.WriteBytesAtAddress(Slot + 0x1B, new byte[] { 2 });
+            // 50 shares of FC Musterstadt at 120 in the first stock slot.
+            memory.WriteBytesAtAddress(Slot + 0x100, new byte[] { 14, 1, 120, 0, 50, 0, 0, 0 });
+            // A bet on SV Beispielhausen in Germany: stake, odds, champion.
+            memory.WriteBytesAtAddress(Bets, BitConverter.GetBytes(1000));
+            memory.WriteBytesAtAddress(Bets + 4, BitConverter.GetBytes((short)35));
+            memory.WriteBytesAtAddress(Bets + 24, BitConverter.GetBytes((ushort)2));
+            // Friendlies against England at home and France; today is day 110, after the first.
+            memory.WriteBytesAtAddress(Friendlies, new byte[] { 16, 0, 1, 0, 0, 0, 20, 0 });
+            memory.WriteBytesAtAddress(0x86082C, new byte[] { 0xCE, 0x07, 110, 0 });
 
             view.RefreshValues(AddressType.OWN, 0);
             Assert.Equal("Max", Input<TextBox>(view, "Vorname").Text);
@@ -43,7 +55,25 @@ public class CoachViewTests
             Assert.Equal(2, Input<ComboBox>(view, "Trainerstufe").SelectedIndex);
             Assert.Equal("7", Input<TextBox>(view, "Motivation").Text);
 
+            Assert.Equal("SV Beispielhausen", Input<ComboBox>(view, "Deutschland").Text);
+            Assert.Equal(new[] { "1000", "35" }, Input<ComboBox>(view, "Deutschland").Parent.Controls.OfType<TextBox>().Where(t => t.Top == 30).Select(t => t.Text));
+            ComboBox first = Input<ComboBox>(view, "Freundschaftsspiel 1"), second = Input<ComboBox>(view, "Freundschaftsspiel 2");
+            Assert.Equal("England", first.Text);
+            Assert.False(first.Enabled);
+            Assert.Equal("Frankreich", second.Text);
+
+            Label stockClub = All(view).OfType<TabPage>().Single(p => p.Text == "Aktien").Controls.OfType<Label>().Single(l => l.Left == 6 && l.Top == 33);
+            Assert.Equal("FC Musterstadt", stockClub.Text);
+            TextBox shares = stockClub.Parent.Controls.OfType<TextBox>().Single(t => t.Left == 250 && t.Top == 30);
+            Assert.Equal("50", shares.Text);
+            shares.Text = "70";
+
             Input<TextBox>(view, "Vorname").Text = "Moritz";
+            ComboBox champion = Input<ComboBox>(view, "Deutschland");
+            champion.SelectedItem = champion.Items.Cast<object>().First(c => c.ToString() == "FC Musterstadt");
+            champion.Parent.Controls.OfType<TextBox>().First(t => t.Top == 30).Text = "2000";
+            second.SelectedItem = second.Items.Cast<object>().First(c => c.ToString() == "Italien");
+            All(view).OfType<CheckBox>().Where(c => c.Text == "Heimspiel").ElementAt(1).Checked = true;
             Input<TextBox>(view, "Alter").Text = "45";
             Input<TextBox>(view, "Gehalt").Text = "5000";
             Input<TextBox>(view, "Vertrauen des Vorstandes").Text = "80";
@@ -61,6 +91,11 @@ public class CoachViewTests
             Assert.Equal(0x81, memory.ReadBytesAtAddress(Slot + 0x21, 1)[0]);
             Assert.Equal(4, BitConverter.ToInt16(memory.ReadBytesAtAddress(Achievements, 2), 0));
             Assert.Equal(9, BitConverter.ToUInt16(memory.ReadBytesAtAddress(Competencies + (2 * 6 + 1) * 2, 2), 0));
+            Assert.Equal(new byte[] { 14, 1, 120, 0, 70, 0, 0, 0 }, memory.ReadBytesAtAddress(Slot + 0x100, 8));
+            Assert.Equal(2000, BitConverter.ToInt32(memory.ReadBytesAtAddress(Bets, 4), 0));
+            Assert.Equal(1, BitConverter.ToUInt16(memory.ReadBytesAtAddress(Bets + 24, 2), 0));
+            // The played friendly stays, the next one is against Italy at home.
+            Assert.Equal(new byte[] { 16, 0, 1, 0, 0, 0, 28, 0, 1, 0 }, memory.ReadBytesAtAddress(Friendlies, 10));
             // The next trainer's slot is untouched.
             Assert.Equal("Erika", memory.ReadStringAtAddress(0x857800, 10, System.Text.Encoding.ASCII));
             Assert.Equal("Moritz", Input<TextBox>(view, "Vorname").Text);

@@ -25,6 +25,23 @@ namespace ObmeLia.View
         private const int FirstnameSize = 10;
         private const int LastnameSize = 16;
 
+        /// <summary>
+        /// Not known from the code: where a champion bet keeps its stake (int) and odds (short) in
+        /// its 32-byte entry; only the champion at +24 is known. The five entries are taken to
+        /// follow LeagueSettings.LeagueCountries, as five of them fill the space up to the level
+        /// block. They must match the game's bet entries.
+        /// </summary>
+        internal const uint BetStakeOffset = 0;
+        internal const uint BetOddsOffset = 4;
+
+        /// <summary>
+        /// Not known from the code: how the chosen friendlies lie in the trainer's friendly block
+        /// (from +54, before the results at +72): taken as one 6-byte entry per friendly day, the
+        /// opponent's country at +0 and the home flag at +2. They must match the game's block.
+        /// </summary>
+        internal const uint FriendlyStride = 6;
+        internal const uint FriendlyHomeOffset = 2;
+
         private readonly TabControl tabControl;
         private readonly TextBox firstnameInput, lastnameInput;
         private readonly ComboBox levelInput, difficultyInput, vehicleInput, housingInput;
@@ -37,6 +54,11 @@ namespace ObmeLia.View
         private readonly TextBox[] stockSharesInputs = new TextBox[Coach.MaxStocks];
         private readonly TextBox[] stockPriceInputs = new TextBox[Coach.MaxStocks];
         private readonly Button saveButton;
+        private readonly ComboBox[] betChampionInputs = new ComboBox[LeagueSettings.LeagueCountries.Length];
+        private readonly TextBox[] betStakeInputs = new TextBox[LeagueSettings.LeagueCountries.Length];
+        private readonly TextBox[] betOddsInputs = new TextBox[LeagueSettings.LeagueCountries.Length];
+        private readonly ComboBox[] friendlyOpponentInputs = new ComboBox[NationalFriendly.Days.Length];
+        private readonly CheckBox[] friendlyHomeInputs = new CheckBox[NationalFriendly.Days.Length];
 
         // National coach
         private readonly ComboBox nationalCountryInput;
@@ -127,6 +149,30 @@ namespace ObmeLia.View
                 stockSharesInputs[slot] = NumberBox(new Point(250, 30 + slot * 24), IntMaxNumber_TextChanged);
                 stockPriceInputs[slot] = NumberBox(new Point(340, 30 + slot * 24), UshortMaxNumber_TextChanged);
                 stocks.Controls.AddRange(new Control[] { stockClubValues[slot], stockSharesInputs[slot], stockPriceInputs[slot] });
+            }
+
+            var bets = AddPage("Meisterwetten");
+            bets.Controls.Add(new Label { Text = "Meister", Location = new Point(180, 9), AutoSize = true });
+            bets.Controls.Add(new Label { Text = "Einsatz", Location = new Point(390, 9), AutoSize = true });
+            bets.Controls.Add(new Label { Text = "Quote", Location = new Point(480, 9), AutoSize = true });
+            for (int i = 0; i < betChampionInputs.Length; i++)
+            {
+                betChampionInputs[i] = AddChoice(bets, PlayerEnums.GetDescription(LeagueSettings.LeagueCountries[i]), 30 + i * 24, new object[0]);
+                betChampionInputs[i].Size = new Size(200, 21);
+                betStakeInputs[i] = NumberBox(new Point(390, 30 + i * 24), IntMaxNumber_TextChanged);
+                betOddsInputs[i] = NumberBox(new Point(480, 30 + i * 24), Int16Range_TextChanged);
+                bets.Controls.AddRange(new Control[] { betStakeInputs[i], betOddsInputs[i] });
+            }
+
+            var friendlies = AddPage("Länderspiele");
+            object[] opponents = Enum.GetValues(typeof(PlayerEnums.Country)).Cast<PlayerEnums.Country>()
+                .Where(c => c != PlayerEnums.Country.Vacant).Select(c => (object)new LeagueView.CountryItem(c)).ToArray();
+            for (int i = 0; i < friendlyOpponentInputs.Length; i++)
+            {
+                friendlyOpponentInputs[i] = AddChoice(friendlies, "Freundschaftsspiel " + (i + 1), 6 + i * 24, opponents);
+                friendlyOpponentInputs[i].Size = new Size(130, 21);
+                friendlyHomeInputs[i] = new CheckBox { Text = "Heimspiel", Location = new Point(320, 6 + i * 24), AutoSize = true };
+                friendlies.Controls.Add(friendlyHomeInputs[i]);
             }
 
             var national = AddPage("Nationaltrainer");
@@ -271,7 +317,69 @@ namespace ObmeLia.View
                 stockSharesInputs[slot].Text = stock.Shares.ToString();
                 stockPriceInputs[slot].Text = stock.Price.ToString();
             }
+            ReadBetsAndFriendlies(fixedAddresses);
+            for (int i = 0; i < betChampionInputs.Length; i++)
+            {
+                ChampionTip tip = coach.ChampionTips[LeagueSettings.LeagueCountries[i]];
+                betChampionInputs[i].Items.Clear();
+                betChampionInputs[i].Items.AddRange(clubs.Where(c => c.Country == tip.Country).OrderBy(c => c.Name).Cast<object>().ToArray());
+                betChampionInputs[i].SelectedItem = clubs.FirstOrDefault(c => c.Is(tip.Country, tip.ClubId));
+                betStakeInputs[i].Text = tip.Stake.ToString();
+                betOddsInputs[i].Text = tip.Odds.ToString();
+            }
+            foreach (NationalFriendly friendly in coach.Friendlies)
+            {
+                friendlyOpponentInputs[friendly.Index].SelectedItem = friendlyOpponentInputs[friendly.Index].Items.Cast<LeagueView.CountryItem>()
+                    .FirstOrDefault(c => c.Country == friendly.Opponent);
+                friendlyHomeInputs[friendly.Index].Checked = friendly.AtHome;
+                // A friendly whose day has passed is played and stays as it is.
+                friendlyOpponentInputs[friendly.Index].Enabled = friendlyHomeInputs[friendly.Index].Enabled = !friendly.IsLocked;
+            }
             ShowNationalSquad();
+        }
+
+        /// <summary>The trainer's champion bets, one per league country, and his three friendlies.</summary>
+        private void ReadBetsAndFriendlies(FixedAddresses fixedAddresses)
+        {
+            for (int i = 0; i < LeagueSettings.LeagueCountries.Length; i++)
+            {
+                byte[] entry = Memory.ReadBytesAtAddress(BetAddress(fixedAddresses, i), (int)Settings.CoachRecordBetStride) ?? new byte[Settings.CoachRecordBetStride];
+                coach.ChampionTips[LeagueSettings.LeagueCountries[i]] = new ChampionTip
+                {
+                    Country = LeagueSettings.LeagueCountries[i],
+                    Stake = BitConverter.ToInt32(entry, (int)BetStakeOffset),
+                    Odds = BitConverter.ToInt16(entry, (int)BetOddsOffset),
+                    ClubId = BitConverter.ToUInt16(entry, (int)Settings.CoachBetChampionOffset),
+                };
+            }
+            GameCalendar calendar = GameCalendar.Read(Memory);
+            DateTime? today = calendar == null ? null : calendar.Date(0);
+            coach.Friendlies.Clear();
+            for (int i = 0; i < NationalFriendly.Days.Length; i++)
+            {
+                byte[] entry = Memory.ReadBytesAtAddress(FriendlyAddress(fixedAddresses, i), (int)FriendlyStride) ?? new byte[FriendlyStride];
+                var friendly = new NationalFriendly
+                {
+                    Index = i,
+                    Opponent = (PlayerEnums.Country)BitConverter.ToUInt16(entry, 0),
+                    AtHome = BitConverter.ToUInt16(entry, (int)FriendlyHomeOffset) != 0,
+                };
+                // The days count from 0 like the calendar's day of the year.
+                friendly.IsLocked = today.HasValue && today.Value.DayOfYear - 1 > friendly.Day;
+                coach.Friendlies.Add(friendly);
+            }
+        }
+
+        private uint BetAddress(FixedAddresses fixedAddresses, int index)
+        {
+            return fixedAddresses.Runtime(Memory, Settings.CoachRecordTableOffset) + (uint)mitspielerId * Settings.CoachRecordStride
+                + Settings.CoachRecordBetOffset + (uint)index * Settings.CoachRecordBetStride;
+        }
+
+        private uint FriendlyAddress(FixedAddresses fixedAddresses, int index)
+        {
+            return fixedAddresses.Runtime(Memory, Settings.NationalFriendlyBlockOffset) + (uint)mitspielerId * Settings.NationalFriendlyBlockStride
+                + Settings.NationalFriendlyChosenOffset + (uint)index * FriendlyStride;
         }
 
         /// <summary>A club by country and id, with the country when the game lists no such club.</summary>
@@ -365,6 +473,29 @@ namespace ObmeLia.View
                         coach.CompetencyLevels[levelInput.SelectedIndex].Set(key, value);
                         Memory.WriteBytesAtAddress(CompetencyAddress(fixedAddresses, levelInput.SelectedIndex, key), BitConverter.GetBytes(value));
                     }
+            for (int i = 0; i < betChampionInputs.Length; i++)
+            {
+                ChampionTip tip = coach.ChampionTips[LeagueSettings.LeagueCountries[i]];
+                if (betChampionInputs[i].SelectedItem is ClubSquads.Entry champion)
+                    tip.ClubId = champion.Id;
+                if (int.TryParse(betStakeInputs[i].Text, out int stake))
+                    tip.Stake = stake;
+                if (short.TryParse(betOddsInputs[i].Text, out short odds))
+                    tip.Odds = odds;
+                uint bet = BetAddress(fixedAddresses, i);
+                Memory.WriteBytesAtAddress(bet + BetStakeOffset, BitConverter.GetBytes(tip.Stake));
+                Memory.WriteBytesAtAddress(bet + BetOddsOffset, BitConverter.GetBytes(tip.Odds));
+                Memory.WriteBytesAtAddress(bet + Settings.CoachBetChampionOffset, BitConverter.GetBytes(tip.ClubId));
+            }
+            foreach (NationalFriendly friendly in coach.Friendlies.Where(f => !f.IsLocked))
+            {
+                if (friendlyOpponentInputs[friendly.Index].SelectedItem is LeagueView.CountryItem opponent)
+                    friendly.Opponent = opponent.Country;
+                friendly.AtHome = friendlyHomeInputs[friendly.Index].Checked;
+                uint address = FriendlyAddress(fixedAddresses, friendly.Index);
+                Memory.WriteBytesAtAddress(address, BitConverter.GetBytes((ushort)friendly.Opponent));
+                Memory.WriteBytesAtAddress(address + FriendlyHomeOffset, BitConverter.GetBytes((ushort)(friendly.AtHome ? 1 : 0)));
+            }
             Logger.Info("Trainer " + coach.Firstname + " " + coach.Lastname + " gespeichert.");
             RefreshValues(PlayerEnums.AddressType.OWN, trainerIndex);
             status.Text = "Gespeichert.";
