@@ -84,7 +84,7 @@ public class PlayerViewTests
             view.RefreshPlayerListView(AddressType.OWN);
             Select(list, "Karl Beispiel");
             Assert.Equal("Karl", Input<TextBox>(view, "Vorname").Text);
-            Assert.Equal("11", All(view).OfType<Label>().First(l => l.Left == 110 && l.Top == 9).Text);
+            Assert.Equal("11", All(view).OfType<Label>().First(l => l.Left == 125 && l.Top == 9).Text);
             Assert.Equal("30", Input<TextBox>(view, "Gehalt").Text);
             Assert.Equal("1", Input<TextBox>(view, "Vertrag (Jahre)").Text);
             Input<TextBox>(view, "Stärke").Text = "9";
@@ -98,6 +98,8 @@ public class PlayerViewTests
             Assert.Equal(45, BitConverter.ToUInt16(memory.ReadBytesAtAddress(record + 132, 2), 0));
             Assert.Equal(2001, BitConverter.ToUInt16(memory.ReadBytesAtAddress(record + 144, 2), 0));
             Assert.Equal(47, memory.ReadBytesAtAddress(record + 37, 1)[0]);
+            // No joining year gives 1998 years in the club, shown capped at 255 but not written back.
+            Assert.Equal(new byte[2], memory.ReadBytesAtAddress(record + 146, 2));
             // Karl's cache copy (slot 1, copy at +4) gets the same fields, 4 bytes earlier.
             uint copy = 0x7AFD08 + 376 + 4;
             Assert.Equal(9, memory.ReadBytesAtAddress(copy + 10 - 4, 1)[0]);

@@ -63,6 +63,7 @@ namespace ObmeLia.View
         private string shownFirstname, shownLastname;
         private ushort shownInjuredDays;
         private int year;
+        private bool showing;
         private GameCalendar calendar;
 
         internal event Action<ClubSquads.Entry, AddressType> ClubChosen;
@@ -100,18 +101,18 @@ namespace ObmeLia.View
             tabControl = new TabControl { Name = "PlayerTabControl", Location = new Point(292, 13), Size = new Size(322, 372), Multiline = true };
 
             var general = AddPage("Allgemein");
-            idValue = new Label { Location = new Point(110, 9), AutoSize = true };
+            idValue = new Label { Location = new Point(125, 9), AutoSize = true };
             general.Controls.Add(new Label { Text = "Nummer", Location = new Point(6, 9), AutoSize = true });
             general.Controls.Add(idValue);
-            firstnameInput = new TextBox { Location = new Point(110, 30), Size = new Size(120, 20), MaxLength = FirstnameLength };
-            lastnameInput = new TextBox { Location = new Point(110, 54), Size = new Size(120, 20), MaxLength = LastnameLength };
+            firstnameInput = new TextBox { Location = new Point(125, 30), Size = new Size(120, 20), MaxLength = FirstnameLength };
+            lastnameInput = new TextBox { Location = new Point(125, 54), Size = new Size(120, 20), MaxLength = LastnameLength };
             general.Controls.Add(new Label { Text = "Vorname", Location = new Point(6, 33), AutoSize = true });
             general.Controls.Add(new Label { Text = "Nachname", Location = new Point(6, 57), AutoSize = true });
             general.Controls.AddRange(new Control[] { firstnameInput, lastnameInput });
             int y = 78;
             // The age is stored as the birth year, counted back from the game's current year.
             Number(general, ref y, AddressKey.AGE, "Alter", Settings.PlayerRecordAgeOffset, 2,
-                raw => year - raw, (shown, raw) => year - shown);
+                raw => year - raw, (shown, raw) => year - shown, ByteMax255_TextChanged);
             Number(general, ref y, AddressKey.LEVEL, "Stärke", Settings.PlayerRecordLevelOffset, 1);
             Choice(general, ref y, AddressKey.POSITION, "Position", Settings.PlayerRecordPositionOffset, typeof(PlayerEnums.Position));
             Choice(general, ref y, AddressKey.SECONDARY_1, "Nebenposition 1", Settings.PlayerRecordPositionOffset + 1, typeof(PlayerEnums.Position));
@@ -214,8 +215,8 @@ namespace ObmeLia.View
             transferKindInput.SelectedIndex = 0;
             transferFeeInput = AddNumber(moveBox, "Ablöse", 101, IntMaxNumber_TextChanged);
             transferBuyPriceInput = AddNumber(moveBox, "Kaufpreis", 125, IntMaxNumber_TextChanged);
-            transferImmediateInput = new CheckBox { Text = "sofort", Location = new Point(200, 126), AutoSize = true };
-            var transferButton = new Button { Text = "Wechsel anfordern", Location = new Point(110, 150), Size = new Size(182, 23), UseVisualStyleBackColor = true };
+            transferImmediateInput = new CheckBox { Text = "sofort", Location = new Point(215, 126), AutoSize = true };
+            var transferButton = new Button { Text = "Wechsel anfordern", Location = new Point(125, 150), Size = new Size(167, 23), UseVisualStyleBackColor = true };
             transferButton.Click += (s, e) => RequestTransfer();
             moveBox.Controls.AddRange(new Control[] { transferImmediateInput, transferButton });
             transferStatus = new Label { Name = "TransferStatus", Location = new Point(6, 270), Size = new Size(302, 70) };
@@ -244,6 +245,8 @@ namespace ObmeLia.View
             /// <summary>The raw value to store for a shown value, given the raw value as read.</summary>
             internal Func<long, long, long> Store = (shown, raw) => shown;
             internal long Raw;
+            /// <summary>The value the input showed after loading, which a cap may have changed.</summary>
+            internal long Loaded;
         }
 
         /// <summary>An enum value or flag bit as a list entry.</summary>
@@ -264,7 +267,7 @@ namespace ObmeLia.View
         private TextBox AddNumber(Control box, string label, int y, EventHandler limit)
         {
             box.Controls.Add(new Label { Text = label, Location = new Point(6, y + 3), AutoSize = true });
-            var input = new TextBox { Location = new Point(110, y), Size = new Size(80, 20), TextAlign = HorizontalAlignment.Right };
+            var input = new TextBox { Location = new Point(125, y), Size = new Size(80, 20), TextAlign = HorizontalAlignment.Right };
             input.KeyPress += NumericOnly_KeyPress;
             input.TextChanged += limit;
             box.Controls.Add(input);
@@ -274,7 +277,7 @@ namespace ObmeLia.View
         private static ComboBox AddCombo(Control box, string label, int y)
         {
             box.Controls.Add(new Label { Text = label, Location = new Point(6, y + 3), AutoSize = true });
-            var input = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(110, y), Size = new Size(182, 21) };
+            var input = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Location = new Point(125, y), Size = new Size(170, 21) };
             box.Controls.Add(input);
             return input;
         }
@@ -293,7 +296,7 @@ namespace ObmeLia.View
             Func<long, long> show = null, Func<long, long, long> store = null)
         {
             var input = AddCombo(page, label, y);
-            input.Size = new Size(190, 21);
+            input.Size = new Size(180, 21);
             foreach (object value in Enum.GetValues(enumType))
                 input.Items.Add(new Item { Value = Convert.ToInt64(value), Text = PlayerEnums.GetDescription((Enum)value) });
             fields.Add(new Field { Key = key, Offset = offset, Size = 1, Input = input, Show = show ?? (raw => raw), Store = store ?? ((shown, raw) => shown) });
@@ -378,6 +381,9 @@ namespace ObmeLia.View
 
         private void ClubPicked(ClubSquads.Entry entry)
         {
+            // ShowList fills the combos itself; only the user's pick counts.
+            if (showing)
+                return;
             ChosenClub = entry;
             // A pick in the youth list shows that club's youth; every other list shows its squad.
             AddressType pickedType = type == AddressType.TRAINEE ? AddressType.TRAINEE : AddressType.CLUB;
@@ -395,9 +401,17 @@ namespace ObmeLia.View
             status.Text = "";
             FixedAddresses fixedAddresses = IsGameRunning(true) ? Fixed : null;
             List<ClubSquads.Entry> clubs = ClubSquads.Clubs(Memory, fixedAddresses);
-            clubSelection.Clubs = clubs;
-            transferSelection.Clubs = clubs;
-            clubSelection.Show(club == null ? null : clubSelection.Find(club.Country, club.Id));
+            showing = true;
+            try
+            {
+                clubSelection.Clubs = clubs;
+                transferSelection.Clubs = clubs;
+                clubSelection.Show(club == null ? null : clubSelection.Find(club.Country, club.Id));
+            }
+            finally
+            {
+                showing = false;
+            }
 
             int squadCount = 0;
             squad = club == null || fixedAddresses == null ? new List<ushort>()
@@ -460,6 +474,7 @@ namespace ObmeLia.View
                 for (int i = field.Size - 1; i >= 0; i--)
                     field.Raw = (field.Raw << 8) | record[field.Offset + i];
                 SetShown(field, field.Show(field.Raw));
+                field.Loaded = Shown(field);
             }
             // The injury ends on a stored year and day of the year; without a calendar it can't
             // be shown or set.
@@ -540,8 +555,10 @@ namespace ObmeLia.View
 
             foreach (Field field in fields)
             {
-                long raw = field.Store(Shown(field), field.Raw);
-                if (raw == field.Raw)
+                // Only inputs the user changed are written, so a value shown capped stays as read.
+                long shown = Shown(field);
+                long raw = field.Store(shown, field.Raw);
+                if (shown == field.Loaded || raw == field.Raw)
                     continue;
                 byte[] bytes = BitConverter.GetBytes(raw).Take(field.Size).ToArray();
                 Write(records, id, copy, field.Offset, bytes);
