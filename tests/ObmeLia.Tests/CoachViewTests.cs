@@ -135,6 +135,13 @@ public class CoachViewTests
                 Enumerable.Range(0, 5).Select(i => BitConverter.ToUInt32(memory.ReadBytesAtAddress(stub + 0x10 + 24 + (uint)i * 4, 4), 0)));
             view.RefreshValues(AddressType.OWN, 0);
             Assert.StartsWith("Angefragt: Deutschland.", status.Text);
+
+            // A board trust base above 100 shows as 100; saving without touching it keeps it.
+            memory.WriteBytesAtAddress(Slot + 0x2C, BitConverter.GetBytes((short)120));
+            view.RefreshValues(AddressType.OWN, 0);
+            Assert.Equal("100", Input<TextBox>(view, "Vertrauen des Vorstandes").Text);
+            ButtonOf(view, "Speichern").PerformClick();
+            Assert.Equal(120, BitConverter.ToInt16(memory.ReadBytesAtAddress(Slot + 0x2C, 2), 0));
         }
     }
 }

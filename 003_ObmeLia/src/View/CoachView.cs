@@ -76,6 +76,8 @@ namespace ObmeLia.View
             internal TextBox Input;
             internal Func<Coach, long> Get;
             internal Action<Coach, long> Set;
+            /// <summary>The text shown after loading, which a cap may have changed.</summary>
+            internal string Loaded;
         }
 
         public CoachView(ProcessMemory memory, ProcessController controller) : base(memory, controller)
@@ -294,7 +296,10 @@ namespace ObmeLia.View
             firstnameInput.Text = coach.Firstname;
             lastnameInput.Text = coach.Lastname;
             foreach (Number number in numbers)
+            {
                 number.Input.Text = number.Get(coach).ToString();
+                number.Loaded = number.Input.Text;
+            }
             winsValue.Text = coach.WinPercentage.ToString("0.0") + " %";
             levelInput.SelectedIndex = Math.Min((int)coach.Level, Coach.MaxLevel);
             difficultyInput.SelectedIndex = (int)coach.Difficulty;
@@ -419,8 +424,9 @@ namespace ObmeLia.View
                 return;
             coach.Firstname = NamePoolResolver.NormalizeLikeGame(firstnameInput.Text);
             coach.Lastname = NamePoolResolver.NormalizeLikeGame(lastnameInput.Text);
+            // Only numbers the user changed go into the trainer, so a value shown capped stays as read.
             foreach (Number number in numbers)
-                if (long.TryParse(number.Input.Text, out long value))
+                if (number.Input.Text != number.Loaded && long.TryParse(number.Input.Text, out long value))
                     number.Set(coach, value);
             coach.Level = (byte)Math.Max(0, levelInput.SelectedIndex);
             coach.Difficulty = (CoachEnums.Difficulty)Math.Max(0, difficultyInput.SelectedIndex);
