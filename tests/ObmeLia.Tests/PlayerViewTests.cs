@@ -91,9 +91,14 @@ public class PlayerViewTests
             Input<TextBox>(view, "Gehalt").Text = "45";
             Input<TextBox>(view, "Vertrag (Jahre)").Text = "3";
             Input<ComboBox>(view, "Nationalität").SelectedItem = Input<ComboBox>(view, "Nationalität").Items.Cast<object>().First(i => i.ToString() == "Österreich");
+            // Bits two skills share show both names; bit 0x40 is Torinstinkt.
+            CheckedListBox skills = Input<CheckedListBox>(view, "Fähigkeiten");
+            Assert.Equal("Elfmetertoeter / Kopfball", skills.Items[0].ToString());
+            skills.SetItemChecked(6, true);
             ButtonOf(view, "Speichern").PerformClick();
 
             uint record = Records + 11 * 200;
+            Assert.Equal(0x40, BitConverter.ToUInt16(memory.ReadBytesAtAddress(record + 14, 2), 0));
             Assert.Equal(9, memory.ReadBytesAtAddress(record + 10, 1)[0]);
             Assert.Equal(45, BitConverter.ToUInt16(memory.ReadBytesAtAddress(record + 132, 2), 0));
             Assert.Equal(2001, BitConverter.ToUInt16(memory.ReadBytesAtAddress(record + 144, 2), 0));

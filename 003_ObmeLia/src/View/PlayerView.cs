@@ -314,7 +314,7 @@ namespace ObmeLia.View
             var input = new CheckedListBox { CheckOnClick = true, Location = new Point(6 + column * 154, y + 16), IntegralHeight = false };
             foreach (var bit in Enum.GetNames(enumType).GroupBy(name => Convert.ToInt64(Enum.Parse(enumType, name)))
                 .Where(g => g.Key != 0 && (g.Key & (g.Key - 1)) == 0).OrderBy(g => g.Key))
-                input.Items.Add(new Item { Value = bit.Key, Text = string.Join(" / ", bit.Select(n => PlayerEnums.GetDescription((Enum)Enum.Parse(enumType, n))).ToArray()) });
+                input.Items.Add(new Item { Value = bit.Key, Text = string.Join(" / ", bit.ToArray()) });
             input.Size = new Size(148, Math.Min(300 - y, input.Items.Count * 16 + 6));
             page.Controls.Add(input);
             fields.Add(new Field { Key = key, Offset = offset, Size = size, Input = input });
