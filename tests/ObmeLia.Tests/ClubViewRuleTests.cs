@@ -107,7 +107,7 @@ public class ClubViewRuleTests
     [Fact]
     public void PartsTheCacheLacksComeFromTheRecordAndFieldsOutsideTheSegmentsFromTheCopy()
     {
-        using (var game = new GameStandIn("anstoss2", GameControllerTests.Sample + "\n0x80070C u16 0x0200\n0x822DFC u8 4\n0x888D2C i32 777\n"))
+        using (var game = new GameStandIn("anstoss2", GameControllerTests.SampleWith("club") + "\n0x80070C u16 0x0200\n0x822DFC u8 4\n0x888D2C i32 777\n"))
         {
             ProcessMemory memory = GameControllerTests.Attach(game, out bool attached, out bool isGog);
             ClubView view = OwnClub(memory);
@@ -122,7 +122,7 @@ public class ClubViewRuleTests
     [Fact]
     public void ClubWithoutStaffOrGameShowsNothingToEditAndWritesNothing()
     {
-        using (var game = new GameStandIn("anstoss2", GameControllerTests.Sample + "\n0x8241B4 u16 0 0\n"))
+        using (var game = new GameStandIn("anstoss2", GameControllerTests.SampleWith("club") + "\n0x8241B4 u16 0 0\n"))
         {
             ProcessMemory memory = GameControllerTests.Attach(game, out bool attached, out bool isGog);
             ClubView view = OwnClub(memory);

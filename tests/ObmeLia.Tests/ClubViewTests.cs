@@ -73,7 +73,7 @@ public class ClubViewTests
     [Fact]
     public void OwnClubShowsEveryTabAndSaveWritesWorkingCopyAndRecord()
     {
-        using (var game = new GameStandIn("anstoss2", GameControllerTests.Sample))
+        using (var game = new GameStandIn("anstoss2", GameControllerTests.SampleWith("club")))
         using (Trainer trainer = Start(game, "Verein", "Eigener"))
         {
             ClubView view = trainer.ClubView;
@@ -128,7 +128,7 @@ public class ClubViewTests
     [Fact]
     public void OtherClubIsChosenInTheBoxesAndSavedToItsRecordOnly()
     {
-        using (var game = new GameStandIn("anstoss2", GameControllerTests.Sample))
+        using (var game = new GameStandIn("anstoss2", GameControllerTests.SampleWith("club")))
         using (Trainer trainer = Start(game, "Verein", "Anderer"))
         {
             ClubView view = trainer.ClubView;
@@ -155,7 +155,7 @@ public class ClubViewTests
     [Fact]
     public void BudgetBankAndAssociationAreReadAndSaved()
     {
-        using (var game = new GameStandIn("anstoss2", GameControllerTests.Sample))
+        using (var game = new GameStandIn("anstoss2", GameControllerTests.SampleWith("club")))
         using (Trainer trainer = Start(game, "Verein", "Eigener"))
         {
             ClubView view = trainer.ClubView;
@@ -204,7 +204,7 @@ public class ClubViewTests
     [Fact]
     public void PlannerAddsMovesAndCancelsAppointments()
     {
-        using (var game = new GameStandIn("anstoss2", GameControllerTests.Sample))
+        using (var game = new GameStandIn("anstoss2", GameControllerTests.SampleWith("club")))
         using (Trainer trainer = Start(game, "Verein", "Eigener"))
         {
             ClubView view = trainer.ClubView;
@@ -245,7 +245,7 @@ public class ClubViewTests
     [Fact]
     public void LiveMatchTacticsAndBenchAreAppliedOnSave()
     {
-        using (var game = new GameStandIn("anstoss2", GameControllerTests.Sample))
+        using (var game = new GameStandIn("anstoss2", GameControllerTests.SampleWith("club")))
         using (Trainer trainer = Start(game, "Verein", "Eigener"))
         {
             ClubView view = trainer.ClubView;

@@ -14,6 +14,12 @@ public class GameControllerTests
 {
     internal static readonly string Sample = File.ReadAllText(Path.Combine(GameStandIn.Root, "stubs", "a2-sample.txt"));
 
+    /// <summary>The sample with the additions of one screen (stubs/a2-PART.txt), whose lines win.</summary>
+    internal static string SampleWith(string part)
+    {
+        return Sample + File.ReadAllText(Path.Combine(GameStandIn.Root, "stubs", "a2-" + part + ".txt"));
+    }
+
     internal static ProcessMemory Attach(GameStandIn game, out bool attached, out bool isGog)
     {
         var memory = new ProcessMemory();

@@ -54,7 +54,7 @@ public class LeagueAndMechanicsTests
     [Fact]
     public void TablesShowAndASimulatedOrderAndALicenceAreWritten()
     {
-        using (var game = new GameStandIn("anstoss2", GameControllerTests.Sample))
+        using (var game = new GameStandIn("anstoss2", GameControllerTests.SampleWith("leagues")))
         using (Trainer trainer = Open(game, "ligenToolStripMenuItem"))
         {
             var view = trainer.LeagueView;
@@ -96,7 +96,7 @@ public class LeagueAndMechanicsTests
     [Fact]
     public void CupTitlesOfACountryWithoutLeagueMoveBeforeTheDrawOnly()
     {
-        using (var game = new GameStandIn("anstoss2", GameControllerTests.Sample))
+        using (var game = new GameStandIn("anstoss2", GameControllerTests.SampleWith("leagues")))
         using (Trainer trainer = Open(game, "ligenToolStripMenuItem"))
         {
             var view = trainer.LeagueView;
@@ -132,7 +132,7 @@ public class LeagueAndMechanicsTests
     [Fact]
     public void BonusCountriesAndDismissalsAreSavedOrRefusedWithTheReason()
     {
-        using (var game = new GameStandIn("anstoss2", GameControllerTests.Sample))
+        using (var game = new GameStandIn("anstoss2", GameControllerTests.SampleWith("leagues")))
         using (Trainer trainer = Open(game, "spielmechanikenToolStripMenuItem"))
         {
             var view = trainer.MechanicsView;
@@ -172,7 +172,7 @@ public class LeagueAndMechanicsTests
     [Fact]
     public void EachMechanicInstallsItsCodeAndClosingRevertsIt()
     {
-        using (var game = new GameStandIn("anstoss2", GameControllerTests.Sample))
+        using (var game = new GameStandIn("anstoss2", GameControllerTests.SampleWith("leagues")))
         {
             Trainer trainer = Open(game, "spielmechanikenToolStripMenuItem");
             var view = trainer.MechanicsView;
@@ -236,7 +236,7 @@ public class LeagueAndMechanicsTests
     [Fact]
     public void FailingSwitchesAreResetAndStubsAreFoundAgain()
     {
-        using (var game = new GameStandIn("anstoss2", GameControllerTests.Sample))
+        using (var game = new GameStandIn("anstoss2", GameControllerTests.SampleWith("leagues")))
         using (Trainer trainer = Open(game, "spielmechanikenToolStripMenuItem"))
         {
             var view = trainer.MechanicsView;
@@ -276,7 +276,7 @@ public class LeagueAndMechanicsTests
     [Fact]
     public void AJobOfferIsRequestedForATrainerACountryAndAClub()
     {
-        using (var game = new GameStandIn("anstoss2", GameControllerTests.Sample))
+        using (var game = new GameStandIn("anstoss2", GameControllerTests.SampleWith("leagues")))
         using (Trainer trainer = Open(game, "spielmechanikenToolStripMenuItem"))
         {
             var view = trainer.MechanicsView;
