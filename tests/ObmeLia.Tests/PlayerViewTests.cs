@@ -81,6 +81,28 @@ public class PlayerViewTests
             view.RefreshPlayerListView(AddressType.TRAINEE);
             Assert.Equal(new[] { "Tim Jung|MD|2|17", "Ole Klein|S|1|15" }, Rows(list));
 
+            // Anderer Verein: a pick in the club combos shows that club and tells the trainer; in the
+            // youth list it shows the club's youth.
+            var chosen = new List<string>();
+            view.ClubChosen += (club, type) => chosen.Add(club.Name + " " + type);
+            view.ShowClub(view.ChosenClub, AddressType.CLUB);
+            Assert.Empty(Rows(list));
+            ComboBox[] combos = view.Controls.OfType<ComboBox>().OrderBy(c => c.Left).ToArray();
+            combos[0].SelectedItem = combos[0].Items.Cast<object>().First(i => i.ToString() == "Deutschland");
+            combos[1].SelectedItem = combos[1].Items.Cast<ClubSquads.Entry>().Single(c => c.Name == "SV Beispielhausen");
+            Assert.Equal(new[] { "Jan Gegner|S|7|26" }, Rows(list));
+            view.RefreshPlayerListView(AddressType.TRAINEE);
+            combos[1].SelectedItem = combos[1].Items.Cast<ClubSquads.Entry>().Single(c => c.Name == "SV Beispielhausen");
+            Assert.Empty(Rows(list));
+            Assert.Equal(new[] { "SV Beispielhausen CLUB", "SV Beispielhausen TRAINEE" }, chosen);
+            Assert.Equal("SV Beispielhausen", view.ChosenClub.Name);
+
+            // Without a club in the cache that no human manages there is no next opponent.
+            memory.WriteBytesAtAddress(0x10008000 + 134, new byte[] { 1 });
+            view.RefreshPlayerListView(AddressType.OPPONENT);
+            Assert.Empty(Rows(list));
+            Assert.Equal("Kein nächster Gegner geladen.", status.Text);
+
             view.RefreshPlayerListView(AddressType.OWN);
             Select(list, "Karl Beispiel");
             Assert.Equal("Karl", Input<TextBox>(view, "Vorname").Text);

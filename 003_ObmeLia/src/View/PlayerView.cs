@@ -58,7 +58,6 @@ namespace ObmeLia.View
 
         private AddressType type = AddressType.OWN;
         private ClubSquads.Entry club;
-        private List<ushort> squad = new List<ushort>();
         private ushort? shownId;
         private string shownFirstname, shownLastname;
         private ushort shownInjuredDays;
@@ -414,7 +413,7 @@ namespace ObmeLia.View
             }
 
             int squadCount = 0;
-            squad = club == null || fixedAddresses == null ? new List<ushort>()
+            List<ushort> squad = club == null || fixedAddresses == null ? new List<ushort>()
                 : type == AddressType.TRAINEE ? ClubSquads.YouthIds(Memory, fixedAddresses, club)
                 : ClubSquads.SquadIds(Memory, fixedAddresses, club, out squadCount);
             if (type == AddressType.TRAINEE)
