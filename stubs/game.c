@@ -7,7 +7,7 @@
  * The main module (file-backed, so Mono's MainModule sees it) sits at 0x400000, up to 0x8BD000
  * bytes: the linker puts the ELF header at 0x400000 and the array `image` right after it; the header
  * page is cleared at start. An arena for the stand-in VirtualAllocEx (win32.c) is reserved at
- * 0x30000000 (1 MiB, RWX); its first 16 bytes are "W32ARENA", next-free offset (u32), size (u32).
+ * 0x70000000 (1 MiB, RWX); its first 16 bytes are "W32ARENA", next-free offset (u32), size (u32).
  *
  * Description format, one item per line; numbers and addresses in hex (0x..) or decimal;
  * "#" starts a comment (outside a string); all multi-byte values little-endian:
@@ -35,7 +35,7 @@
 #define IMAGE_BASE 0x400000UL
 #define IMAGE_MAX 0x8BD000UL
 #define LOW_LIMIT 0x20000000UL /* this program's own code starts here (-Ttext-segment) */
-#define ARENA_ADDR 0x30000000UL
+#define ARENA_ADDR 0x70000000UL /* past the 1 GiB the kernel may randomise the brk heap over */
 #define ARENA_SIZE 0x100000UL
 #define PAGE 0x1000UL
 

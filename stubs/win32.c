@@ -12,7 +12,7 @@
 #include <unistd.h>
 
 /* The arena the game stand-in (game.c) reserves; its first bytes hold this header. */
-#define ARENA_ADDR 0x30000000u
+#define ARENA_ADDR 0x70000000u
 struct arena { char magic[8]; uint32_t next, size; };
 
 /* A handle is (pid << 8) | 0x57: never NULL, fits 32 bits. */

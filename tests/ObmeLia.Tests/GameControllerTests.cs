@@ -9,6 +9,9 @@ using Xunit;
 using AddressType = ObmeLia::ObmeLia.Model.PlayerEnums.AddressType;
 using Country = ObmeLia::ObmeLia.Model.PlayerEnums.Country;
 
+// The trainer finds the game by its process name, so no two stand-ins may run at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>The controllers against the game stand-in holding stubs/a2-sample.txt.</summary>
 public class GameControllerTests
 {

@@ -81,8 +81,8 @@ public class PlayerViewTests
             view.RefreshPlayerListView(AddressType.TRAINEE);
             Assert.Equal(new[] { "Tim Jung|MD|2|17", "Ole Klein|S|1|15" }, Rows(list));
 
-            // Anderer Verein: a pick in the club combos shows that club and tells the trainer; in the
-            // youth list it shows the club's youth.
+            // Anderer Verein: a pick in the club combos (a country picks its first club) shows that
+            // club and tells the trainer; in the youth list it shows the club's youth.
             var chosen = new List<string>();
             view.ClubChosen += (club, type) => chosen.Add(club.Name + " " + type);
             view.ShowClub(view.ChosenClub, AddressType.CLUB);
@@ -94,7 +94,7 @@ public class PlayerViewTests
             view.RefreshPlayerListView(AddressType.TRAINEE);
             combos[1].SelectedItem = combos[1].Items.Cast<ClubSquads.Entry>().Single(c => c.Name == "SV Beispielhausen");
             Assert.Empty(Rows(list));
-            Assert.Equal(new[] { "SV Beispielhausen CLUB", "SV Beispielhausen TRAINEE" }, chosen);
+            Assert.Equal(new[] { "FC Musterstadt CLUB", "SV Beispielhausen CLUB", "SV Beispielhausen TRAINEE" }, chosen);
             Assert.Equal("SV Beispielhausen", view.ChosenClub.Name);
 
             // Without a club in the cache that no human manages there is no next opponent.
