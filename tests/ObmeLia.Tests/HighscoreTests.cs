@@ -1,5 +1,6 @@
 extern alias ObmeLia;
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -7,6 +8,7 @@ using System.Windows.Forms;
 using ObmeLia::ObmeLia.Model;
 using ObmeLia::ObmeLia.View;
 using Xunit;
+using Trainer = ObmeLia::ObmeLia.Trainer;
 
 public class HighscoreTests : IDisposable
 {
@@ -162,5 +164,31 @@ public class HighscoreTests : IDisposable
 
         File.AppendAllText(Path.Combine(folder, HighscoreFiles.SeasonRecordFile), "x");
         Assert.Throws<IOException>(() => HighscoreFiles.Load(folder));
+    }
+
+    [Fact]
+    public void TrainerShowsTheHighscoresOfAGameFolderAndRefusesAnyOther()
+    {
+        var asked = new List<string>();
+        using (var trainer = new Trainer())
+        {
+            trainer.ShowMessage = (text, caption, buttons, icon) => { asked.Add(caption); return DialogResult.OK; };
+            Assert.False(trainer.OpenHighscores(Path.Combine(folder, "leer")));
+            Assert.Null(trainer.HighscoreView.Parent);
+
+            Assert.True(trainer.OpenHighscores(folder));
+            Assert.EndsWith(" :: Highscores", trainer.Text);
+            Assert.Same(trainer.HighscoreView, trainer.HighscoreView.Parent.Controls.Cast<Control>().Single());
+            HighscoreFiles loaded = trainer.HighscoreView.Files;
+            Assert.Equal(1234567, loaded.Entries(1)[0].Points);
+
+            // A damaged file is refused and the loaded lists stay; a failed save is reported through the trainer.
+            File.AppendAllText(Path.Combine(folder, HighscoreFiles.SeasonRecordFile), "x");
+            Assert.False(trainer.OpenHighscores(folder));
+            Assert.Same(loaded, trainer.HighscoreView.Files);
+            Directory.Delete(folder, true);
+            Assert.False(trainer.HighscoreView.Save());
+            Assert.Equal(new[] { "Highscores", "Highscores", "Highscores speichern" }, asked);
+        }
     }
 }

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 using ObmeLia::ObmeLia.Controller;
@@ -12,6 +13,7 @@ using ObmeLia::ObmeLia.View;
 using Xunit;
 
 using Country = ObmeLia::ObmeLia.Model.PlayerEnums.Country;
+using Trainer = ObmeLia::ObmeLia.Trainer;
 
 public class SaveGameTests : IDisposable
 {
@@ -302,6 +304,129 @@ public class SaveGameTests : IDisposable
             Assert.Equal("Jürgen Schäfer", view.Editor.Player(1).ToString());
             Assert.Equal(1500, ((SaveGameClub)view.Tree.Nodes[3].Nodes[1].Tag).Capacity);
             Assert.Equal(0, SaveGameEditor.Open(path).Coaches[1].Age);
+        }
+    }
+
+    /// <summary>The trainer as Program starts it; its message box records the caption and gives the answer of the moment.</summary>
+    private static Trainer Start(List<string> asked, Func<DialogResult> answer)
+    {
+        var trainer = new Trainer();
+        trainer.ShowMessage = (text, caption, buttons, icon) => { asked.Add(caption); return answer(); };
+        // The save-game screen gets its window as on a shown trainer, where its tree selects into the grid.
+        IntPtr handle = trainer.SaveGameView.Handle;
+        return trainer;
+    }
+
+    private static string Title(Trainer trainer) => trainer.Text.Substring(trainer.Text.IndexOf(" :: ") + 4);
+
+    /// <summary>An edit of the first manager in the grid of the trainer's save-game screen, as a user makes it.</summary>
+    private static void Edit(Trainer trainer, string lastname)
+    {
+        TreeView tree = trainer.SaveGameView.Tree;
+        tree.SelectedNode = tree.Nodes[1].Nodes[0];
+        Assert.True(Enter(Grid(trainer.SaveGameView), "Nachname", lastname));
+    }
+
+    /// <summary>Schließen in the hidden Spielstand menu.</summary>
+    private static void CloseSaveGame(Trainer trainer) =>
+        ((ToolStripMenuItem)trainer.MainMenuStrip.Items["spielstandToolStripMenuItem"]).DropDownItems["spielstandSchliessenToolStripMenuItem"].PerformClick();
+
+    /// <summary>The window is asked to close, as Form.Close asks its FormClosing handlers; returns whether it stays open.</summary>
+    private static bool Closing(Trainer trainer, bool cancelled = false)
+    {
+        var e = new FormClosingEventArgs(CloseReason.UserClosing, cancelled);
+        typeof(Form).GetMethod("OnFormClosing", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(trainer, new object[] { e });
+        return e.Cancel;
+    }
+
+    [Fact]
+    public void TrainerOpensASaveGameKeepsItOverADamagedOneMarksAnEditAndSaves()
+    {
+        var asked = new List<string>();
+        using (Trainer trainer = Start(asked, () => DialogResult.OK))
+        {
+            Assert.True(trainer.OpenSaveGame(path));
+            Assert.Equal("Spielstand liga.gld", Title(trainer));
+            Assert.Equal(new Control[] { trainer.SaveGameView }, trainer.SaveGameView.Parent.Controls.Cast<Control>());
+
+            // A damaged or missing file is refused with a message; the loaded one stays.
+            byte[] original = File.ReadAllBytes(path);
+            string damaged = Path.Combine(folder, "kaputt.gld");
+            File.WriteAllBytes(damaged, original.Take(original.Length - 1).ToArray());
+            Assert.False(trainer.OpenSaveGame(damaged));
+            Assert.False(trainer.OpenSaveGame(Path.Combine(folder, "fehlt.gld")));
+            Assert.Equal(new[] { "Spielstand öffnen", "Spielstand öffnen" }, asked);
+            Assert.Equal(path, trainer.SaveGameView.Editor.File.Path);
+            Assert.Equal("Spielstand liga.gld", Title(trainer));
+
+            Edit(trainer, "Schäfer");
+            Assert.Equal("Spielstand liga.gld *", Title(trainer));
+
+            // Speichern keeps the old file as .bak and clears the mark.
+            Assert.True(trainer.SaveSaveGame(null));
+            Assert.Equal("Spielstand liga.gld", Title(trainer));
+            Assert.Equal(original, File.ReadAllBytes(path + ".bak"));
+            Assert.Equal("Schäfer", SaveGameEditor.Open(path).Coaches[0].Lastname);
+        }
+    }
+
+    [Fact]
+    public void TrainerSavesUnderAnotherNameAndAsksBeforeDroppingAnEdit()
+    {
+        var asked = new List<string>();
+        DialogResult answer = DialogResult.Cancel;
+        byte[] original = File.ReadAllBytes(path);
+        string other = Path.Combine(folder, "neu.gld");
+        using (Trainer trainer = Start(asked, () => answer))
+        {
+            // Unchanged, Schließen asks nothing.
+            trainer.OpenSaveGame(path);
+            CloseSaveGame(trainer);
+            Assert.Null(trainer.SaveGameView.Editor);
+            Assert.Equal("Eigene Mannschaft", Title(trainer));
+
+            // Speichern unter moves on to the new file and leaves the old one and its .bak alone.
+            trainer.OpenSaveGame(path);
+            Edit(trainer, "Schäfer");
+            Assert.True(trainer.SaveSaveGame(other));
+            Assert.Equal(other, trainer.SaveGameView.Editor.File.Path);
+            Assert.Equal("Spielstand neu.gld", Title(trainer));
+            Assert.Equal(original, File.ReadAllBytes(path));
+            Assert.False(File.Exists(path + ".bak") || File.Exists(other + ".bak"));
+            Assert.Empty(asked);
+
+            // Cancel keeps the edit, through Schließen and through closing the window, which
+            // stays and keeps watching for the game.
+            Edit(trainer, "Meier");
+            CloseSaveGame(trainer);
+            Assert.True(Closing(trainer));
+            Assert.False(trainer.ShutDown);
+            Assert.Equal("Spielstand neu.gld *", Title(trainer));
+            // A close another handler cancelled is not asked about.
+            Assert.True(Closing(trainer, true));
+            Assert.Equal(new[] { "Spielstand", "Spielstand" }, asked);
+
+            // Yes with a save that fails keeps it, too.
+            answer = DialogResult.Yes;
+            Directory.CreateDirectory(other + ".tmp");
+            Assert.True(Closing(trainer));
+            Assert.Equal(new[] { "Spielstand", "Spielstand speichern" }, asked.Skip(2));
+            Assert.Equal("Spielstand neu.gld *", Title(trainer));
+            Directory.Delete(other + ".tmp");
+
+            // No drops the edit.
+            answer = DialogResult.No;
+            CloseSaveGame(trainer);
+            Assert.Null(trainer.SaveGameView.Editor);
+            Assert.Equal("Schäfer", SaveGameEditor.Open(other).Coaches[0].Lastname);
+
+            // Yes saves, and the window may close.
+            answer = DialogResult.Yes;
+            trainer.OpenSaveGame(other);
+            Edit(trainer, "Meier");
+            Assert.False(Closing(trainer));
+            Assert.Equal("Meier", SaveGameEditor.Open(other).Coaches[0].Lastname);
+            Assert.Equal(6, asked.Count);
         }
     }
 }
