@@ -119,7 +119,7 @@ public class CoachViewTests
             Page(view, "Nationaltrainer");
             ComboBox country = Input<ComboBox>(view, "Land");
             country.SelectedItem = country.Items.Cast<object>().First(i => i.ToString() == "Deutschland");
-            Assert.Equal(new[] { "Hans Muster (TO, 8, 28 J.)", "Otto Probe (S, 5, 20 J.)" }, All(view).OfType<ListView>().Single().Items.Cast<ListViewItem>().Select(i => i.Text));
+            Assert.Equal(new[] { "Hans Muster (TO, 8, 28 J.)", "Otto Probe (S, 5, 20 J.)" }, All(view).OfType<ListView>().Single().CheckedItems.Cast<ListViewItem>().Select(i => i.Text));
             Assert.Equal("", status.Text);
 
             GroupBox request = All(view).OfType<GroupBox>().Single(b => b.Text == "Posten anfragen");
@@ -142,6 +142,59 @@ public class CoachViewTests
             Assert.Equal("100", Input<TextBox>(view, "Vertrauen des Vorstandes").Text);
             ButtonOf(view, "Speichern").PerformClick();
             Assert.Equal(120, BitConverter.ToInt16(memory.ReadBytesAtAddress(Slot + 0x2C, 2), 0));
+        }
+    }
+
+    [Fact]
+    public void NationalSquadIsSavedUnlessTooLargeOrFetched()
+    {
+        using (var game = new GameStandIn("anstoss2", GameControllerTests.SampleWith("players")))
+        using (CoachView view = Open(GameControllerTests.Attach(game, out _, out _)))
+        {
+            ProcessMemory memory = GameControllerTests.Attach(game, out _, out _);
+            uint record = 0x7DD1C0 + 14 * 1904;
+            memory.WriteBytesAtAddress(record + 222, BitConverter.GetBytes((short)2));
+            memory.WriteBytesAtAddress(record + 1392, new byte[] { 10, 0, 12, 0 });
+            // 16 more German players besides the sample's seven, so 23 can be ticked.
+            for (uint id = 100; id < 116; id++)
+            {
+                memory.WriteBytesAtAddress(Records + id * 200, new byte[] { 1, 0 });
+                memory.WriteBytesAtAddress(Records + id * 200 + 37, new byte[] { 14 });
+            }
+            view.RefreshValues(AddressType.OWN, 0);
+            Page(view, "Nationaltrainer");
+            ComboBox country = Input<ComboBox>(view, "Land");
+            country.SelectedItem = country.Items.Cast<object>().First(i => i.ToString() == "Deutschland");
+            ListView list = All(view).OfType<ListView>().Single();
+            Label status = All(view).OfType<Label>().Single(l => l.Name == "NationalStatus");
+            Func<string, ListViewItem> row = name => list.Items.Cast<ListViewItem>().Single(i => i.Text.StartsWith(name + " ("));
+            Assert.Equal(23, list.Items.Count);
+
+            // Saved in position order: goalkeeper, then Tim Jung (2), then Karl Beispiel (4).
+            row("Otto Probe").Checked = false;
+            row("Karl Beispiel").Checked = row("Tim Jung").Checked = true;
+            ButtonOf(view, "Kader speichern").PerformClick();
+            Assert.Equal("Kader gespeichert.", status.Text);
+            Assert.Equal(3, BitConverter.ToInt16(memory.ReadBytesAtAddress(record + 222, 2), 0));
+            Assert.Equal(new byte[] { 10, 0, 15, 0, 11, 0, 0, 0 }, memory.ReadBytesAtAddress(record + 1392, 8));
+            Assert.Equal(new[] { "Hans Muster", "Tim Jung", "Karl Beispiel" },
+                list.CheckedItems.Cast<ListViewItem>().Select(i => i.Text.Substring(0, i.Text.IndexOf(" ("))));
+
+            // 23 ticked are refused, and the list shows the squad as it is.
+            foreach (ListViewItem item in list.Items)
+                item.Checked = true;
+            ButtonOf(view, "Kader speichern").PerformClick();
+            Assert.Equal("Höchstens 22 Spieler im Kader.", status.Text);
+            Assert.Equal(3, list.CheckedItems.Count);
+
+            // A working copy of Germany's national team (club id 200) in cache slot 2.
+            memory.WriteBytesAtAddress(0x800720, new byte[] { 1, 14, 200 });
+            memory.WriteBytesAtAddress(0x800728, BitConverter.GetBytes(0x10008000));
+            row("Tim Jung").Checked = false;
+            ButtonOf(view, "Kader speichern").PerformClick();
+            Assert.StartsWith("Das Spiel hat die Nationalmannschaft gerade geladen", status.Text);
+            Assert.Equal(new byte[] { 3, 0, 10, 0, 15, 0, 11, 0 },
+                memory.ReadBytesAtAddress(record + 222, 2).Concat(memory.ReadBytesAtAddress(record + 1392, 6)));
         }
     }
 }

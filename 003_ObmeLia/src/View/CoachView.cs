@@ -194,10 +194,13 @@ namespace ObmeLia.View
             {
                 View = System.Windows.Forms.View.Details,
                 FullRowSelect = true,
-                Location = new Point(332, 12), Size = new Size(248, 328),
+                CheckBoxes = true,
+                Location = new Point(332, 12), Size = new Size(248, 296),
             };
             nationalSquadList.Columns.Add("Nationalmannschaft", 224);
-            national.Controls.AddRange(new Control[] { requestBox, nationalSquadList });
+            var squadButton = new Button { Text = "Kader speichern", Location = new Point(450, 314), Size = new Size(130, 23), UseVisualStyleBackColor = true };
+            squadButton.Click += (s, e) => SaveNationalSquad();
+            national.Controls.AddRange(new Control[] { requestBox, nationalSquadList, squadButton });
 
             saveButton = new Button { Name = "SaveBtn", Text = "Speichern", Location = new Point(500, 391), Size = new Size(114, 23), UseVisualStyleBackColor = true };
             saveButton.Click += (s, e) => Save();
@@ -542,16 +545,22 @@ namespace ObmeLia.View
         private PlayerEnums.Country? NationalCountry =>
             nationalCountryInput.SelectedItem is LeagueView.CountryItem item ? item.Country : (PlayerEnums.Country?)null;
 
-        /// <summary>The chosen country's squad and whether a request for this trainer still waits.</summary>
+        /// <summary>
+        /// The chosen country's squad, ticked, then the other players of that nationality, and
+        /// whether a request for this trainer still waits.
+        /// </summary>
         private void ShowNationalSquad()
         {
             FixedAddresses fixedAddresses = coach != null && IsGameRunning(true) ? Fixed : null;
             nationalSquadList.Items.Clear();
             PlayerEnums.Country? country = NationalCountry;
             if (country.HasValue)
-                foreach (NationalSquads.Member member in NationalSquads.Members(Memory, fixedAddresses,
-                    NationalSquads.SquadIds(Memory, fixedAddresses, country.Value)))
-                    nationalSquadList.Items.Add(member.Text);
+            {
+                List<ushort> ids = NationalSquads.SquadIds(Memory, fixedAddresses, country.Value);
+                foreach (NationalSquads.Member member in NationalSquads.Members(Memory, fixedAddresses, ids)
+                    .Concat(NationalSquads.PlayersOfNationality(Memory, fixedAddresses, country.Value).Where(p => !ids.Contains(p.Id))))
+                    nationalSquadList.Items.Add(new ListViewItem(member.Text) { Tag = member, Checked = ids.Contains(member.Id) });
+            }
             PlayerEnums.Country? pending = fixedAddresses == null ? null : new NationalCoachInjector(Memory).PendingCountry(mitspielerId);
             nationalStatus.Text = pending.HasValue ? "Angefragt: " + PlayerEnums.GetDescription(pending.Value) + ". Das Spiel vergibt den Posten bei seinen nächsten Angeboten." : "";
         }
@@ -569,6 +578,32 @@ namespace ObmeLia.View
                 return;
             }
             ShowNationalSquad();
+        }
+
+        /// <summary>Writes the ticked players as the chosen country's squad and shows it again.</summary>
+        private void SaveNationalSquad()
+        {
+            PlayerEnums.Country? country = NationalCountry;
+            if (coach == null || !country.HasValue || !IsGameRunning(false))
+                return;
+            NationalSquads.WriteResult result = NationalSquads.Write(Memory, Fixed, country.Value,
+                nationalSquadList.CheckedItems.Cast<ListViewItem>().Select(i => (NationalSquads.Member)i.Tag).ToList());
+            ShowNationalSquad();
+            switch (result)
+            {
+                case NationalSquads.WriteResult.Written:
+                    nationalStatus.Text = "Kader gespeichert.";
+                    break;
+                case NationalSquads.WriteResult.Fetched:
+                    nationalStatus.Text = "Das Spiel hat die Nationalmannschaft gerade geladen, der Kader lässt sich jetzt nicht ändern.";
+                    break;
+                case NationalSquads.WriteResult.TooMany:
+                    nationalStatus.Text = "Höchstens " + Settings.NationalTeamSquadCapacity + " Spieler im Kader.";
+                    break;
+                default:
+                    nationalStatus.Text = "Nationalkader lassen sich in dieser Spielversion nicht ändern.";
+                    break;
+            }
         }
 
         #endregion
