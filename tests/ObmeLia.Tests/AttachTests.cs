@@ -7,7 +7,7 @@ using Xunit;
 /// <summary>Attaching tells the supported builds from an unsupported one and from other programs.</summary>
 public class AttachTests
 {
-    private static string Header(uint stamp, uint size, string extra = "")
+    internal static string Header(uint stamp, uint size, string extra = "")
     {
         return "image 0x8B2000\n0x400000 bytes 4D 5A\n0x40003C u32 0x80\n0x400080 bytes 50 45 00 00\n"
             + "0x400088 u32 " + stamp + "\n0x400098 u16 0x10B\n0x4000D0 u32 " + size + "\n" + extra;

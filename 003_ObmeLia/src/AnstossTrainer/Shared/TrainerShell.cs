@@ -33,8 +33,8 @@ namespace AnstossTrainer.Shared
         {
             this.contentHost = contentHost;
             this.windowTitle = Text;
-            // ShutDown turns true as soon as closing starts.
-            FormClosing += (s, e) => shutDown = true;
+            // ShutDown turns true once the window has closed; a cancelled closing keeps observing.
+            FormClosed += (s, e) => shutDown = true;
             // A new Thread is a foreground thread by default, so the process stays alive until
             // observe returns.
             Load += (s, e) => new Thread(observe).Start();
