@@ -47,17 +47,15 @@ sealed class A3Observer : GameObserver {
         return false;
     }
 
-    protected override void UpdateGameProcess() {
-        // FindGame keeps an exited process when no other one is found, so the loss is noticed
-        // here.
-        if (!this.gameProcess.HasExited) return;
+    protected override void UpdateGameProcess() { }
+
+    /// <summary>Runs every pass without a game; only the first after a loss tells the window.</summary>
+    protected override void ClearGameProcess() {
+        if (this.memory.mProc.Process == null) return;
         Logger.Info("Anstoss 3 wurde beendet");
-        this.gameProcess = null;
         this.memory.Detach();
         this.OnUiThread(this.window.OnGameLost);
     }
-
-    protected override void ClearGameProcess() { }
 
     private void OnUiThread(Action action) {
         if (this.window.ShutDown) return;

@@ -55,17 +55,10 @@ namespace ObmeLia.Controller
 
         /// <summary>
         /// Sets the game state on the UI thread when the process is new, and the trainer menu
-        /// whenever the active trainers differ from those shown. A game that has ended is
-        /// cleared.
+        /// whenever the active trainers differ from those shown.
         /// </summary>
         protected override void UpdateGameProcess()
         {
-            if (gameProcess.HasExited)
-            {
-                gameProcess = null;
-                ClearGameProcess();
-                return;
-            }
             List<KeyValuePair<int, Coach>> trainers = CoachController.GetActiveTrainers(trainer.Memory, IsGog, PlayerEnums.AddressType.OWN);
             List<string> names = trainers.Select(t => Trainer.TrainerName(t)).ToList();
             Process process = gameProcess;

@@ -47,9 +47,11 @@ namespace AnstossTrainer.Shared
         protected void FindGame()
         {
             // A running attached process is kept. Candidates are only tried when none is attached
-            // or it has exited.
+            // or it has exited; an exited one is dropped, so Observe clears it when no other is
+            // found.
             if (gameProcess != null && !gameProcess.HasExited)
                 return;
+            gameProcess = null;
             foreach (var candidate in GetGameCandidates())
             {
                 if (TryAttach(candidate))
