@@ -12,15 +12,8 @@ namespace AnstossTrainer.Shared
     {
         private static readonly object writeLock = new object();
 
-        internal static string LogFolder
-        {
-            get
-            {
-                var product = (AssemblyProductAttribute)Attribute.GetCustomAttribute(typeof(Logger).Assembly, typeof(AssemblyProductAttribute));
-                return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
-                    product != null ? product.Product : typeof(Logger).Assembly.GetName().Name);
-            }
-        }
+        internal static readonly string LogFolder = Path.Combine(
+            Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), Product());
 
         internal static void Debug(string message) { Write(LogLevel.Debug, message, null); }
 
@@ -31,6 +24,12 @@ namespace AnstossTrainer.Shared
         internal static void Warn(string message, Exception e) { Write(LogLevel.Warn, message, e); }
 
         internal static void Error(string message, Exception e) { Write(LogLevel.Error, message, e); }
+
+        private static string Product()
+        {
+            var product = (AssemblyProductAttribute)Attribute.GetCustomAttribute(typeof(Logger).Assembly, typeof(AssemblyProductAttribute));
+            return product != null ? product.Product : typeof(Logger).Assembly.GetName().Name;
+        }
 
         private static void Write(LogLevel level, string message, Exception e)
         {

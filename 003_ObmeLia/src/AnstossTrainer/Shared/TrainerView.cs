@@ -96,9 +96,10 @@ namespace AnstossTrainer.Shared
             if (string.IsNullOrEmpty(box.Text) || box.Text == "-")
                 return;
             long value;
-            if (long.TryParse(box.Text, out value) && value >= min && value <= max)
+            bool number = long.TryParse(box.Text, out value);
+            if (number && value >= min && value <= max)
                 return;
-            box.Text = (long.TryParse(box.Text, out value) && value < min ? min : max).ToString();
+            box.Text = (number && value < min ? min : max).ToString();
             // Assigning Text puts the caret at the start, so it is moved to the end.
             box.SelectionStart = box.Text.Length;
         }
