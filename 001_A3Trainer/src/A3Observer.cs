@@ -20,6 +20,11 @@ sealed class A3Observer : GameObserver {
     private readonly MainWindow window;
     private readonly ProcessMemory memory;
     private readonly A3Game game;
+    /// <summary>
+    /// Whether a game is attached; trying another candidate detaches the memory, so this, not
+    /// the memory, tells ClearGameProcess that the game was lost.
+    /// </summary>
+    private bool attached;
 
     internal A3Observer(MainWindow window, ProcessMemory memory, A3Game game) {
         this.window = window;
@@ -35,6 +40,7 @@ sealed class A3Observer : GameObserver {
         if (!this.memory.Attach(candidate)) return false;
         if (this.game.IsSupportedBuild()) {
             Logger.Info("Anstoss 3 gefunden (Prozess " + candidate.Id + ")");
+            this.attached = true;
             this.OnUiThread(this.window.OnGameAttached);
             return true;
         }
@@ -51,7 +57,8 @@ sealed class A3Observer : GameObserver {
 
     /// <summary>Runs every pass without a game; only the first after a loss tells the window.</summary>
     protected override void ClearGameProcess() {
-        if (this.memory.mProc.Process == null) return;
+        if (!this.attached) return;
+        this.attached = false;
         Logger.Info("Anstoss 3 wurde beendet");
         this.memory.Detach();
         this.OnUiThread(this.window.OnGameLost);

@@ -34,4 +34,15 @@ public class AttachTests
             Assert.NotNull(trainer.Waiting.Parent);
         }
     }
+
+    [Fact]
+    public void WaitsAgainWhenTheGameEndsWhileAnotherBuildRuns()
+    {
+        using (var trainer = new Trainer())
+        using (new GameStandIn(A3Trainer::A3_Trainer.A3Observer.ProcessName, Trainer.Sample + "0xC02550 u32 0\n"))
+        {
+            trainer.Game.Stop();
+            Assert.True(trainer.WaitFor(() => trainer.Waiting.Parent != null), "kein Warten");
+        }
+    }
 }

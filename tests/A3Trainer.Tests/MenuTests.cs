@@ -86,6 +86,10 @@ public class MenuTests
             t.Write(stub + 16, new[] { 2, -1, 0, 3 }.SelectMany(BitConverter.GetBytes).ToArray());
             t.Write(stub + 8, 1, 0, 0, 0);
             Assert.True(t.WaitFor(() => t.Text(A3Addresses.InterviewText, 64) == "Wirkung: Mannschaft +2, Fans -1, Vorstand 0, Presse +3"));
+            // The same answer is not written again, so the game may use the text meanwhile.
+            t.Write(A3Addresses.InterviewText, 0);
+            t.WaitFor(() => false, 600);
+            Assert.Equal("", t.Text(A3Addresses.InterviewText, 64));
             t.Menu("Spielmechaniken", "Interviews");
             Assert.Equal(original, t.Read(A3Addresses.InterviewCallSite, 5));
 

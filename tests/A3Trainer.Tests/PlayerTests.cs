@@ -126,6 +126,13 @@ public class PlayerTests
             Assert.Equal("Der Spieler spielt schon bei diesem Verein.", Get<Label>(view, "transferStatus").Text);
             Get<ComboBox>(view, "transferClub").SelectedIndex = 1;
             Get<NumericUpDown>(view, "transferFee").Value = 500;
+            // Foreign code at the call site: nothing is installed.
+            byte[] original = t.Read(A3Addresses.DayEndCallSite, 5);
+            t.Write(A3Addresses.DayEndCallSite, 0x90, 0x90, 0x90, 0x90, 0x90);
+            Click(view, "Wechsel anfordern");
+            Assert.StartsWith("Wechsel nicht möglich", Get<Label>(view, "transferStatus").Text);
+            Assert.Equal(new byte[] { 0x90, 0x90, 0x90, 0x90, 0x90 }, t.Read(A3Addresses.DayEndCallSite, 5));
+            t.Write(A3Addresses.DayEndCallSite, original);
             Click(view, "Wechsel anfordern");
             Assert.StartsWith("Wechsel zu TuS Suedstadt angefordert", Get<Label>(view, "transferStatus").Text);
 
@@ -139,6 +146,11 @@ public class PlayerTests
             Assert.Equal(new[] { 1, 0, 0, 1, 0, 1, 1, 500000, 1 }, Enumerable.Range(0, 9).Select(i => t.Dword(stub + 8 + (uint)i * 4)));
             Click(view, "Neu laden");
             Assert.Equal("Wechsel angefordert, er geschieht beim nächsten Tagesabschluss.", Get<Label>(view, "transferStatus").Text);
+            // A second request goes to the same stub.
+            Get<NumericUpDown>(view, "transferFee").Value = 600;
+            Click(view, "Wechsel anfordern");
+            Assert.Equal(call, t.Read(A3Addresses.DayEndCallSite, 5));
+            Assert.Equal(600000, t.Dword(stub + 36));
 
             // The day end as the game would run it: the outcome is stored and the flag cleared.
             t.Write(stub + 12, 1, 0, 0, 0);

@@ -39,9 +39,9 @@ namespace A3_Trainer.Controller {
 
         internal bool SetEnabled(bool on) {
             if (!on) return Restore();
-            uint? target = CallTarget();
+            uint? target = TransferInjector.CallTarget(memory, A3Addresses.InterviewCallSite);
             if (target == null) return false;
-            if (target.Value != A3Addresses.InterviewFunction) return StubAt(target.Value - CodeOffset) != null;
+            if (target.Value != A3Addresses.InterviewFunction) return TransferInjector.StubAt(memory, target.Value - CodeOffset, Signature) != null;
             uint? stub = code.AllocateExecutable(StubSize);
             // The stub is complete before the call site points at it.
             if (stub == null || !code.WriteCode(stub.Value, BuildStub(stub.Value))) return false;
@@ -80,26 +80,10 @@ namespace A3_Trainer.Controller {
             return Redirect(A3Addresses.InterviewFunction);
         }
 
-        bool Redirect(uint target) {
-            int displacement = (int)target - (int)(A3Addresses.InterviewCallSite + 5);
-            return code.WriteCode(A3Addresses.InterviewCallSite + 1, BitConverter.GetBytes(displacement));
-        }
+        bool Redirect(uint target) { return TransferInjector.Redirect(code, A3Addresses.InterviewCallSite, target); }
 
         uint? FindInstalledStub() {
-            uint? target = CallTarget();
-            return target == null || target.Value == A3Addresses.InterviewFunction ? null : StubAt(target.Value - CodeOffset);
-        }
-
-        /// <summary>Target of the E8 call at the call site; null for anything else.</summary>
-        uint? CallTarget() {
-            byte[] call = memory.Read(A3Addresses.InterviewCallSite, 5);
-            if (call == null || call[0] != 0xE8) return null;
-            return (uint)(A3Addresses.InterviewCallSite + 5 + BitConverter.ToInt32(call, 1));
-        }
-
-        uint? StubAt(uint stub) {
-            byte[] signature = memory.Read(stub, Signature.Length);
-            return signature != null && signature.SequenceEqual(Signature) ? stub : (uint?)null;
+            return TransferInjector.InstalledStub(memory, A3Addresses.InterviewCallSite, A3Addresses.InterviewFunction, Signature, CodeOffset);
         }
 
         /// <summary>

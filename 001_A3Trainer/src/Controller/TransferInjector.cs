@@ -22,6 +22,10 @@ namespace A3_Trainer.Controller {
         internal const int StubSize = 160;
         const int ArgumentCount = 7;
 
+        /// <summary>
+        /// What the game's transfer routine returned. Not known from the code: the numbers 1-3
+        /// must match what the routine returns.
+        /// </summary>
         internal enum Outcome { None = 0, Done = 1, NotInClub = 2, SquadFull = 3 }
 
         internal enum RequestResult { Requested, NoClub, SameClub, HookFailed }
@@ -75,34 +79,45 @@ namespace A3_Trainer.Controller {
 
         /// <summary>The installed stub, or a new one with the call site redirected to it.</summary>
         uint? EnsureInstalled() {
-            uint? target = CallTarget();
+            uint? target = CallTarget(memory, callSite);
             if (target == null) return null;
-            if (target.Value != A3Addresses.DayEndFunction) return StubAt(target.Value - CodeOffset);
+            if (target.Value != A3Addresses.DayEndFunction) return StubAt(memory, target.Value - CodeOffset, Signature);
             uint? stub = code.AllocateExecutable(StubSize);
             if (stub == null) return null;
             // The stub is complete before the call site points at it.
             if (!code.WriteCode(stub.Value, BuildStub(stub.Value))) return null;
-            int displacement = (int)(stub.Value + CodeOffset) - (int)(callSite + 5);
-            if (!code.WriteCode(callSite + 1, BitConverter.GetBytes(displacement))) return null;
+            if (!Redirect(code, callSite, stub.Value + CodeOffset)) return null;
             Logger.Debug(string.Format("Tagesabschluss 0x{0:X} auf Stub 0x{1:X} umgeleitet", callSite, stub.Value));
             return stub;
         }
 
-        uint? FindInstalledStub() {
-            uint? target = CallTarget();
-            return target == null || target.Value == A3Addresses.DayEndFunction ? null : StubAt(target.Value - CodeOffset);
+        uint? FindInstalledStub() { return InstalledStub(memory, callSite, A3Addresses.DayEndFunction, Signature, CodeOffset); }
+
+        /// <summary>
+        /// The signed stub whose code the call site leads into; null while it calls the game's
+        /// function or holds no call. InterviewEffects uses these helpers too.
+        /// </summary>
+        internal static uint? InstalledStub(IGameMemory memory, uint callSite, uint function, byte[] signature, int codeOffset) {
+            uint? target = CallTarget(memory, callSite);
+            return target == null || target.Value == function ? null : StubAt(memory, target.Value - (uint)codeOffset, signature);
         }
 
         /// <summary>Target of the E8 call at the call site; null for anything else.</summary>
-        uint? CallTarget() {
+        internal static uint? CallTarget(IGameMemory memory, uint callSite) {
             byte[] call = memory.Read(callSite, 5);
             if (call == null || call[0] != 0xE8) return null;
             return (uint)(callSite + 5 + BitConverter.ToInt32(call, 1));
         }
 
-        uint? StubAt(uint stub) {
-            byte[] signature = memory.Read(stub, Signature.Length);
-            return signature != null && signature.SequenceEqual(Signature) ? stub : (uint?)null;
+        internal static uint? StubAt(IGameMemory memory, uint stub, byte[] signature) {
+            byte[] read = memory.Read(stub, signature.Length);
+            return read != null && read.SequenceEqual(signature) ? stub : (uint?)null;
+        }
+
+        /// <summary>Points the E8 call at the call site to the target.</summary>
+        internal static bool Redirect(IGameCode code, uint callSite, uint target) {
+            int displacement = (int)target - (int)(callSite + 5);
+            return code.WriteCode(callSite + 1, BitConverter.GetBytes(displacement));
         }
 
         /// <summary>

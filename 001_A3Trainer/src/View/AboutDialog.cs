@@ -18,7 +18,7 @@ namespace A3_Trainer.View
             {
                 AssemblyInformationalVersionAttribute attr = (AssemblyInformationalVersionAttribute)
                     Attribute.GetCustomAttribute(typeof(AboutDialog).Assembly, typeof(AssemblyInformationalVersionAttribute));
-                return attr == null ? typeof(AboutDialog).Assembly.GetName().Version.ToString() : attr.InformationalVersion;
+                return attr.InformationalVersion;
             }
         }
 

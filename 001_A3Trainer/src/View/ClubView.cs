@@ -141,12 +141,12 @@ namespace A3_Trainer.View
             }
         }
 
-        private static NumericUpDown Money(int minimum)
+        internal static NumericUpDown Money(int minimum)
         {
             return new NumericUpDown { Minimum = minimum, Maximum = int.MaxValue, ThousandsSeparator = true };
         }
 
-        private static void SetNumber(NumericUpDown number, int value)
+        internal static void SetNumber(NumericUpDown number, int value)
         {
             number.Value = Math.Min(Math.Max(value, number.Minimum), number.Maximum);
         }

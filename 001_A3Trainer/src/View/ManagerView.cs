@@ -17,15 +17,15 @@ namespace A3_Trainer.View
 
         private readonly TextBox firstName = new TextBox { MaxLength = 9 };
         private readonly TextBox lastName = new TextBox { MaxLength = 15 };
-        private readonly NumericUpDown salary = Money();
-        private readonly NumericUpDown pointBonus = Money();
-        private readonly NumericUpDown cupBonus = Money();
-        private readonly NumericUpDown titleBonus = Money();
-        private readonly NumericUpDown goalBonus = Money();
+        private readonly NumericUpDown salary = ClubView.Money(int.MinValue);
+        private readonly NumericUpDown pointBonus = ClubView.Money(int.MinValue);
+        private readonly NumericUpDown cupBonus = ClubView.Money(int.MinValue);
+        private readonly NumericUpDown titleBonus = ClubView.Money(int.MinValue);
+        private readonly NumericUpDown goalBonus = ClubView.Money(int.MinValue);
         private readonly NumericUpDown years = new NumericUpDown { Maximum = ushort.MaxValue };
         private readonly CheckBox clubOption = new CheckBox { Text = "Option Verein auf Verlängerung" };
         private readonly CheckBox exitClause = new CheckBox { Text = "Ausstiegsklausel" };
-        private readonly NumericUpDown privateMoney = Money();
+        private readonly NumericUpDown privateMoney = ClubView.Money(int.MinValue);
         private readonly NumericUpDown[] popularity = { Percent(), Percent(), Percent() };
         private readonly Label[] popularityText = { new Label(), new Label(), new Label() };
         private readonly NumericUpDown trust = new NumericUpDown { Minimum = short.MinValue, Maximum = short.MaxValue };
@@ -108,22 +108,22 @@ namespace A3_Trainer.View
             }
             firstName.Text = shown.ManagerFirstName;
             lastName.Text = shown.ManagerLastName;
-            SetNumber(salary, shown.ManagerSalary);
-            SetNumber(pointBonus, shown.PointBonus);
-            SetNumber(cupBonus, shown.CupBonus);
-            SetNumber(titleBonus, shown.TitleBonus);
-            SetNumber(goalBonus, shown.GoalBonus);
-            SetNumber(years, shown.ContractYears);
+            ClubView.SetNumber(salary, shown.ManagerSalary);
+            ClubView.SetNumber(pointBonus, shown.PointBonus);
+            ClubView.SetNumber(cupBonus, shown.CupBonus);
+            ClubView.SetNumber(titleBonus, shown.TitleBonus);
+            ClubView.SetNumber(goalBonus, shown.GoalBonus);
+            ClubView.SetNumber(years, shown.ContractYears);
             clubOption.Checked = shown.ClubOption;
             exitClause.Checked = shown.ExitClause;
-            SetNumber(privateMoney, shown.ManagerPrivateMoney);
+            ClubView.SetNumber(privateMoney, shown.ManagerPrivateMoney);
             int[] values = { shown.MediaPopularity, shown.PublicPopularity, shown.FanPopularity };
-            for (int i = 0; i < 3; i++) SetNumber(popularity[i], values[i]);
+            for (int i = 0; i < 3; i++) ClubView.SetNumber(popularity[i], values[i]);
             // The fans' popularity is shown as the game weighs it.
             popularityText[0].Text = Tables.Popularity(shown.MediaPopularity);
             popularityText[1].Text = Tables.Popularity(shown.PublicPopularity);
             popularityText[2].Text = Tables.Popularity(shown.ShownFanPopularity) + " (" + shown.ShownFanPopularity + ")";
-            SetNumber(trust, shown.BoardTrustBase);
+            ClubView.SetNumber(trust, shown.BoardTrustBase);
             trustText.Text = shown.BoardTrust + " %: " + Tables.BoardTrust(shown.BoardTrust, shown.Name);
             status.Text = "";
         }
@@ -163,19 +163,9 @@ namespace A3_Trainer.View
             }
         }
 
-        private static NumericUpDown Money()
-        {
-            return new NumericUpDown { Minimum = int.MinValue, Maximum = int.MaxValue, ThousandsSeparator = true };
-        }
-
         private static NumericUpDown Percent()
         {
             return new NumericUpDown { Maximum = 255 };
-        }
-
-        private static void SetNumber(NumericUpDown number, int value)
-        {
-            number.Value = Math.Min(Math.Max(value, number.Minimum), number.Maximum);
         }
     }
 }
