@@ -92,14 +92,29 @@ void *VirtualAllocEx(void *h, void *addr, size_t size, uint32_t type, uint32_t p
 	return (void *)(uintptr_t)(ARENA_ADDR + off);
 }
 
-/* Writes go through /proc/PID/mem whatever the protection, so this only reports
- * PAGE_EXECUTE_READ as the old protection. */
+/* Writes go through /proc/PID/mem whatever the protection, so nothing is changed; the old
+ * protection reported is what /proc/PID/maps says of the region holding addr, and an address
+ * outside every region fails, as on Windows. */
 int VirtualProtectEx(void *h, void *addr, size_t size, uint32_t protect, uint32_t *old)
 {
-	(void)addr; (void)size; (void)protect;
-	if (old)
-		*old = 0x20;
-	return pid_of(h) != 0;
+	char path[32], line[512], perms[5];
+	unsigned long start, end;
+	int found = 0;
+	(void)size; (void)protect;
+	if (!pid_of(h))
+		return 0;
+	snprintf(path, sizeof path, "/proc/%d/maps", (int)pid_of(h));
+	FILE *maps = fopen(path, "r");
+	if (!maps)
+		return 0;
+	while (!found && fgets(line, sizeof line, maps))
+		found = sscanf(line, "%lx-%lx %4s", &start, &end, perms) == 3 &&
+			(uintptr_t)addr >= start && (uintptr_t)addr < end;
+	fclose(maps);
+	if (found && old)
+		/* PAGE_EXECUTE_READWRITE, PAGE_EXECUTE_READ, PAGE_READWRITE, PAGE_READONLY */
+		*old = perms[2] == 'x' ? (perms[1] == 'w' ? 0x40 : 0x20) : (perms[1] == 'w' ? 0x04 : 0x02);
+	return found;
 }
 
 int FlushInstructionCache(void *h, const void *addr, size_t size)

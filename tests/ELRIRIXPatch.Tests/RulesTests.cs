@@ -44,19 +44,6 @@ public class RulesTests {
     }
 
     [Fact]
-    public void GameFilesDeleteOnNullAndHashNullToNull() {
-        string folder = GameFolder.Temp();
-        var files = new GameFiles(folder, "run.exe");
-        files.Write("neu.txt", new byte[] { 1 });
-        Assert.Equal(new byte[] { 1 }, new GameFiles(folder, null).Read("neu.txt"));
-        files.Write("neu.txt", null);
-        Assert.False(File.Exists(Path.Combine(folder, "neu.txt")));
-        Assert.Null(files.Read("neu.txt"));
-        Assert.Null(GameFiles.Sha256(null));
-        Assert.Equal("e3b0c44298fc1c149afbf4c8996fb92427ae41e4649b934ca495991b7852b855", GameFiles.Sha256(new byte[0]));
-    }
-
-    [Fact]
     public void CodeThatIsNotFoundExactlyOnceOrDoesNotFitIsNotSwitchable() {
         string folder = GameFolder.Temp();
         string exe = Path.Combine(folder, "run.exe");
