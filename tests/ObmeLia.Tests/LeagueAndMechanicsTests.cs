@@ -241,16 +241,10 @@ public class LeagueAndMechanicsTests
         {
             var view = trainer.MechanicsView;
             ProcessMemory memory = trainer.Memory;
-            // Code that is not as expected: a foreign call at the speech list, other entry bytes
-            // at the weekly check, a club limit byte of neither value.
-            memory.WriteBytesAtAddress(0x4C36EB, new byte[] { 0xE8, 0, 0, 0, 0 });
+            // Code that is not as expected: other entry bytes at the weekly check, a club limit
+            // byte of neither value.
             memory.WriteBytesAtAddress(0x634720, new byte[] { 0x55 });
             memory.WriteBytesAtAddress(0x4CF0EA, new byte[] { 5 });
-            CheckBox speech = Find<CheckBox>(view, "Wirkung der Ansprachen anzeigen");
-            speech.Checked = true;
-            Assert.False(speech.Checked);
-            // Its release hook, placed first, is switched off again.
-            Assert.Equal(0, memory.ReadBytesAtAddress(CallTarget(memory, 0x4C497B) - 32 + 8, 1)[0]);
             ComboBox weekly = All(view).OfType<ComboBox>().Single(c => c.Items.Contains("Für alle Vereine aufheben"));
             weekly.SelectedIndex = 1;
             Assert.Equal(0, weekly.SelectedIndex);
@@ -261,15 +255,32 @@ public class LeagueAndMechanicsTests
             // A second display, like the one of a trainer started again, finds the stubs already
             // in place and allocates nothing more.
             var quiz = new QuizHelper(memory) { Enabled = true };
-            byte[] arena = memory.ReadBytesAtAddress(0x30000008, 4);
+            byte[] arena = memory.ReadBytesAtAddress(0x70000008, 4);
             var again = new QuizHelper(memory) { Enabled = true };
-            Assert.Equal(arena, memory.ReadBytesAtAddress(0x30000008, 4));
+            Assert.Equal(arena, memory.ReadBytesAtAddress(0x70000008, 4));
             again.Dispose();
             Assert.Equal(0, memory.ReadBytesAtAddress(CallTarget(memory, 0x550000) - 32 + 8, 1)[0]);
             // Without a game nothing is switched on, and nothing is left to revert.
             memory.Detach();
             Assert.False(new SpeechEffectsDisplay(memory, () => null).SetEnabled(true));
             quiz.Dispose();
+        }
+    }
+
+    [Fact]
+    public void TheSpeechDisplayWithoutItsListCallChangesNoByte()
+    {
+        using (var game = new GameStandIn("anstoss2", GameControllerTests.SampleWith("leagues").Replace("0x4C36EB bytes E8 A0 ED 0F 00", "")))
+        using (Trainer trainer = Open(game, "spielmechanikenToolStripMenuItem"))
+        {
+            ProcessMemory memory = trainer.Memory;
+            byte[] arena = memory.ReadBytesAtAddress(0x70000000, 16);
+            CheckBox speech = Find<CheckBox>(trainer.MechanicsView, "Wirkung der Ansprachen anzeigen");
+            speech.Checked = true;
+            Assert.False(speech.Checked);
+            Assert.Equal(arena, memory.ReadBytesAtAddress(0x70000000, 16));
+            Assert.Equal(new byte[5], memory.ReadBytesAtAddress(0x4C36EB, 5));
+            Assert.Equal(0x5BA7A0u, CallTarget(memory, 0x4C497B));
         }
     }
 

@@ -12,7 +12,7 @@ namespace ObmeLia.Controller
     /// switching off clears the flag.
     /// Layout: signature 0-7, flag at 8, the game's function at 12, data from 16, code at 32.
     /// </summary>
-    internal sealed class CallHook
+    internal class CallHook : IDisposable
     {
         internal const int FlagOffset = 8;
         internal const int FunctionOffset = 12;
@@ -23,6 +23,10 @@ namespace ObmeLia.Controller
         private readonly ProcessMemory memory;
         private readonly byte[] signature;
         private readonly Action<X86Assembler, uint> part;
+        private readonly uint siteOffset, functionOffset;
+        private readonly string code;
+        private readonly Action off;
+        private bool switchedOn;
 
         /// <summary>
         /// part emits the code that runs while the flag is set, given the stub's address; it may
@@ -35,11 +39,52 @@ namespace ObmeLia.Controller
             this.part = part;
         }
 
+        /// <summary>
+        /// A hook on a call site known in the original build only (module offsets of the call and
+        /// the game's function), switched through Enabled; code names the game's code in the
+        /// warning, off runs after a switch-off.
+        /// </summary>
+        protected CallHook(ProcessMemory memory, byte[] signature, uint siteOffset, uint functionOffset, string code,
+            Action<X86Assembler, uint> part, Action off = null) : this(memory, signature, part)
+        {
+            this.siteOffset = siteOffset;
+            this.functionOffset = functionOffset;
+            this.code = code;
+            this.off = off;
+        }
+
+        internal bool Enabled
+        {
+            set
+            {
+                bool done = memory.Layout.HasOriginalBuildAnchors && Switch(
+                    memory.ModuleBase + siteOffset, memory.ModuleBase + functionOffset, value);
+                if (!done && value)
+                    Logger.Warn($"{GetType().Name}: {code}-Code nicht gefunden - nichts geändert.");
+                if (done && !value)
+                    off?.Invoke();
+                switchedOn = value && done;
+            }
+        }
+
+        /// <summary>Switches the hook off again if this hook switched it on.</summary>
+        public void Dispose()
+        {
+            if (switchedOn)
+                Enabled = false;
+        }
+
         /// <summary>The stub behind the call site, or null when the site calls something else.</summary>
         internal uint? Find(uint callSite)
         {
             uint? target = CallTarget(callSite);
-            return target == null ? null : StubAt(target.Value);
+            return target == null ? null : StubAt(memory, signature, target.Value);
+        }
+
+        /// <summary>Whether the site calls the game's function or this hook's stub, so switching on can take it.</summary>
+        internal bool Fits(uint callSite, uint function)
+        {
+            return CallTarget(callSite) == function || Find(callSite) != null;
         }
 
         /// <summary>
@@ -52,7 +97,7 @@ namespace ObmeLia.Controller
             if (target == null)
                 return null;
             if (target.Value != function)
-                return StubAt(target.Value);
+                return StubAt(memory, signature, target.Value);
             uint? stub = memory.AllocateExecutable(StubSize);
             if (stub == null)
                 return null;
@@ -100,7 +145,8 @@ namespace ObmeLia.Controller
             return (uint)((long)(site + 5) + BitConverter.ToInt32(call, 1));
         }
 
-        private uint? StubAt(uint target)
+        /// <summary>The stub with the signature whose code the call target is, else null.</summary>
+        internal static uint? StubAt(ProcessMemory memory, byte[] signature, uint target)
         {
             byte[] marker = memory.ReadBytesAtAddress(target - CodeOffset, signature.Length);
             return marker != null && marker.SequenceEqual(signature) ? target - CodeOffset : (uint?)null;

@@ -1,4 +1,3 @@
-using System;
 using System.Text;
 using AnstossTrainer.Shared;
 
@@ -9,7 +8,7 @@ namespace ObmeLia.Controller
     /// front of that call sets the interview context's byte that makes the list show each answer's
     /// effects. Switching off clears the byte as well.
     /// </summary>
-    internal sealed class InterviewEffectsDisplay : IDisposable
+    internal sealed class InterviewEffectsDisplay : CallHook
     {
         internal static readonly byte[] Signature = Encoding.ASCII.GetBytes("A2GIVD01");
 
@@ -24,41 +23,15 @@ namespace ObmeLia.Controller
         internal const uint AnswersFunctionOffset = 1377024u;
         internal const uint ShowEffectsOffset = 36u;
 
-        private readonly ProcessMemory memory;
-        private readonly CallHook hook;
-        private bool switchedOn;
-
         internal InterviewEffectsDisplay(ProcessMemory memory)
-        {
-            this.memory = memory;
-            hook = new CallHook(memory, Signature, (a, stub) =>
+            : base(memory, Signature, AnswersCallSiteOffset, AnswersFunctionOffset, "Interview", (a, stub) =>
             {
-                a.Emit(0xC6, 0x05); a.Dword(ShowEffectsAddress); a.Emit(0x01);  // mov byte [show effects], 1
-            });
+                a.Emit(0xC6, 0x05); a.Dword(ShowEffectsAddress(memory)); a.Emit(0x01);  // mov byte [show effects], 1
+            }, () => memory.WriteBytesAtAddress(ShowEffectsAddress(memory), new byte[] { 0 }))
+        {
         }
 
-        private uint ShowEffectsAddress =>
+        private static uint ShowEffectsAddress(ProcessMemory memory) =>
             FixedAddresses.Original.Runtime(memory, Settings.InterviewContextOffset + ShowEffectsOffset);
-
-        internal bool Enabled
-        {
-            set
-            {
-                bool done = memory.Layout.HasOriginalBuildAnchors && hook.Switch(
-                    memory.ModuleBase + AnswersCallSiteOffset, memory.ModuleBase + AnswersFunctionOffset, value);
-                if (!done && value)
-                    Logger.Warn("InterviewEffectsDisplay: Interview-Code nicht gefunden - nichts geändert.");
-                if (done && !value)
-                    memory.WriteBytesAtAddress(ShowEffectsAddress, new byte[] { 0 });
-                switchedOn = value && done;
-            }
-        }
-
-        /// <summary>Switches the display off again if this display switched it on.</summary>
-        public void Dispose()
-        {
-            if (switchedOn)
-                Enabled = false;
-        }
     }
 }

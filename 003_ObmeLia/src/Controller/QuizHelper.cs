@@ -1,4 +1,3 @@
-using System;
 using System.Text;
 using AnstossTrainer.Shared;
 
@@ -8,7 +7,7 @@ namespace ObmeLia.Controller
     /// Marks the right answer of a course quiz: before the game shows a question, a stub in front
     /// of that call copies the index of the right answer into the answer the dialog marks.
     /// </summary>
-    internal sealed class QuizHelper : IDisposable
+    internal sealed class QuizHelper : CallHook
     {
         internal static readonly byte[] Signature = Encoding.ASCII.GetBytes("A2GQUZ01");
 
@@ -24,38 +23,14 @@ namespace ObmeLia.Controller
         internal const uint RightAnswerOffset = 0u;
         internal const uint MarkedAnswerOffset = 1u;
 
-        private readonly ProcessMemory memory;
-        private readonly CallHook hook;
-        private bool switchedOn;
-
         internal QuizHelper(ProcessMemory memory)
-        {
-            this.memory = memory;
-            hook = new CallHook(memory, Signature, (a, stub) =>
+            : base(memory, Signature, QuestionCallSiteOffset, QuestionFunctionOffset, "Quiz", (a, stub) =>
             {
                 uint state = FixedAddresses.Original.Runtime(memory, QuizStateOffset);
                 a.Emit(0xA0); a.Dword(state + RightAnswerOffset);   // mov al, [right answer]
                 a.Emit(0xA2); a.Dword(state + MarkedAnswerOffset);  // mov [marked answer], al
-            });
-        }
-
-        internal bool Enabled
+            })
         {
-            set
-            {
-                bool done = memory.Layout.HasOriginalBuildAnchors && hook.Switch(
-                    memory.ModuleBase + QuestionCallSiteOffset, memory.ModuleBase + QuestionFunctionOffset, value);
-                if (!done && value)
-                    Logger.Warn("QuizHelper: Quiz-Code nicht gefunden - nichts geändert.");
-                switchedOn = value && done;
-            }
-        }
-
-        /// <summary>Switches the marking off again if this helper switched it on.</summary>
-        public void Dispose()
-        {
-            if (switchedOn)
-                Enabled = false;
         }
     }
 }

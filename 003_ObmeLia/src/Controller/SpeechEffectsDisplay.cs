@@ -16,13 +16,12 @@ namespace ObmeLia.Controller
     internal sealed class SpeechEffectsDisplay : IDisposable
     {
         /// <summary>
-        /// Not known from the code: the signatures of the two hook stubs, their slot for the
-        /// game's function and where their code starts. The hooks must be built with them.
+        /// Not known from the code: the signatures of the two hook stubs and their slot for the
+        /// game's function. The hooks must be built with them.
         /// </summary>
         internal static readonly byte[] ListSignature = Encoding.ASCII.GetBytes("A2GSPL01");
         internal static readonly byte[] ReleaseSignature = Encoding.ASCII.GetBytes("A2GSPR01");
         internal const int FunctionOffset = CallHook.FunctionOffset;
-        internal const int CodeOffset = CallHook.CodeOffset;
 
         /// <summary>
         /// Not known from the code: the byte in the runtime data that has the speech list show
@@ -80,25 +79,27 @@ namespace ObmeLia.Controller
                 return !enabled;
             uint listSite = memory.ModuleBase + code.CallSite;
             uint listFunction = memory.ModuleBase + code.Function;
+            uint releaseSite = memory.ModuleBase + code.ReleaseSite;
+            uint releaseFunction = memory.ModuleBase + code.ReleaseFunction;
             if (enabled)
             {
-                // The release hook comes first, so a shown list is always cleared again; the clubs
-                // are in place before the list stub's flag is set.
-                uint? listStub = release.Switch(memory.ModuleBase + code.ReleaseSite, memory.ModuleBase + code.ReleaseFunction, true)
-                    ? list.EnsureInstalled(listSite, listFunction) : null;
+                // Both sites are checked before either is changed. The release hook comes first, so
+                // a shown list is always cleared again; the clubs are in place before the list
+                // stub's flag is set.
+                uint? listStub = list.Fits(listSite, listFunction) && release.Fits(releaseSite, releaseFunction)
+                    && release.Switch(releaseSite, releaseFunction, true) ? list.EnsureInstalled(listSite, listFunction) : null;
                 bool done = listStub != null
                     && memory.WriteBytesAtAddress(listStub.Value + CallHook.DataOffset, ClubWords())
                     && list.Switch(listSite, listFunction, true);
                 if (!done)
                 {
                     Logger.Warn("SpeechEffectsDisplay: Ansprachen-Code nicht änderbar - nicht eingeschaltet.");
-                    release.Switch(memory.ModuleBase + code.ReleaseSite, memory.ModuleBase + code.ReleaseFunction, false);
+                    release.Switch(releaseSite, releaseFunction, false);
                 }
                 switchedOn = done;
                 return done;
             }
-            bool off = list.Switch(listSite, listFunction, false)
-                && release.Switch(memory.ModuleBase + code.ReleaseSite, memory.ModuleBase + code.ReleaseFunction, false);
+            bool off = list.Switch(listSite, listFunction, false) && release.Switch(releaseSite, releaseFunction, false);
             memory.WriteBytesAtAddress(ShowEffectsAddress, new byte[] { 0 });
             switchedOn = false;
             return off;
@@ -138,9 +139,9 @@ namespace ObmeLia.Controller
 
         private static uint? FunctionOf(ProcessMemory memory, uint target, byte[] signature)
         {
-            byte[] stub = memory.ReadBytesAtAddress(target - CodeOffset, CodeOffset);
-            return stub != null && stub.Take(signature.Length).SequenceEqual(signature)
-                ? BitConverter.ToUInt32(stub, FunctionOffset) : (uint?)null;
+            uint? stub = CallHook.StubAt(memory, signature, target);
+            byte[] function = stub == null ? null : memory.ReadBytesAtAddress(stub.Value + FunctionOffset, 4);
+            return function != null ? BitConverter.ToUInt32(function, 0) : (uint?)null;
         }
     }
 }
