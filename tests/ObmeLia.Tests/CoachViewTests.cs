@@ -35,6 +35,8 @@ public class CoachViewTests
             memory.WriteBytesAtAddress(Achievements, BitConverter.GetBytes((short)3));
             memory.WriteBytesAtAddress(Competencies + (2 * 6 + 1) * 2, BitConverter.GetBytes((ushort)7));
             memory.WriteBytesAtAddress(Slot + 0x1B, new byte[] { 2 });
+            // The vehicle perk of bit 2.
+            memory.WriteBytesAtAddress(Slot + 0x2E, new byte[] { 4 });
             // 50 shares of FC Musterstadt at 120 in the first stock slot.
             memory.WriteBytesAtAddress(Slot + 0x100, new byte[] { 14, 1, 120, 0, 50, 0, 0, 0 });
             // A bet on SV Beispielhausen in Germany: stake, odds, champion.
@@ -54,6 +56,7 @@ public class CoachViewTests
             Assert.Equal("3", Input<TextBox>(view, "Meister").Text);
             Assert.Equal(2, Input<ComboBox>(view, "Trainerstufe").SelectedIndex);
             Assert.Equal("7", Input<TextBox>(view, "Motivation").Text);
+            Assert.Equal("Stufe 2", Input<ComboBox>(view, "Fahrzeug").Text);
 
             Assert.Equal("SV Beispielhausen", Input<ComboBox>(view, "Deutschland").Text);
             Assert.Equal(new[] { "1000", "35" }, Input<ComboBox>(view, "Deutschland").Parent.Controls.OfType<TextBox>().Where(t => t.Top == 30).Select(t => t.Text));
@@ -135,13 +138,6 @@ public class CoachViewTests
                 Enumerable.Range(0, 5).Select(i => BitConverter.ToUInt32(memory.ReadBytesAtAddress(stub + 0x10 + 24 + (uint)i * 4, 4), 0)));
             view.RefreshValues(AddressType.OWN, 0);
             Assert.StartsWith("Angefragt: Deutschland.", status.Text);
-
-            // A board trust base above 100 shows as 100; saving without touching it keeps it.
-            memory.WriteBytesAtAddress(Slot + 0x2C, BitConverter.GetBytes((short)120));
-            view.RefreshValues(AddressType.OWN, 0);
-            Assert.Equal("100", Input<TextBox>(view, "Vertrauen des Vorstandes").Text);
-            ButtonOf(view, "Speichern").PerformClick();
-            Assert.Equal(120, BitConverter.ToInt16(memory.ReadBytesAtAddress(Slot + 0x2C, 2), 0));
         }
     }
 

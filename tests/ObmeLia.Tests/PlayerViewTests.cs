@@ -112,6 +112,7 @@ public class PlayerViewTests
             Input<TextBox>(view, "Stärke").Text = "9";
             Input<TextBox>(view, "Gehalt").Text = "45";
             Input<TextBox>(view, "Vertrag (Jahre)").Text = "3";
+            Assert.DoesNotContain("Vacant", Input<ComboBox>(view, "Nationalität").Items.Cast<object>().Select(i => i.ToString()));
             Input<ComboBox>(view, "Nationalität").SelectedItem = Input<ComboBox>(view, "Nationalität").Items.Cast<object>().First(i => i.ToString() == "Österreich");
             // Bits two skills share show both names; bit 0x40 is Torinstinkt.
             CheckedListBox skills = Input<CheckedListBox>(view, "Fähigkeiten");

@@ -125,6 +125,7 @@ namespace ObmeLia.View
             y += 24;
             housingInput = AddChoice(contract, "Wohnung", y, Enum.GetValues(typeof(CoachEnums.HousingPerk)).Cast<object>().ToArray());
             // The perks show their descriptions, e.g. "Stufe 1".
+            vehicleInput.FormattingEnabled = housingInput.FormattingEnabled = true;
             vehicleInput.Format += (s, e) => e.Value = PlayerEnums.GetDescription((Enum)e.ListItem);
             housingInput.Format += (s, e) => e.Value = PlayerEnums.GetDescription((Enum)e.ListItem);
             extensionInput = new CheckBox { Text = "Verlängerungsoption", Location = new Point(330, 54), AutoSize = true };

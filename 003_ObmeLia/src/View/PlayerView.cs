@@ -296,8 +296,10 @@ namespace ObmeLia.View
         {
             var input = AddCombo(page, label, y);
             input.Size = new Size(180, 21);
+            // Vacant, the 0xFF of a club record without a country, is no country to choose.
             foreach (object value in Enum.GetValues(enumType))
-                input.Items.Add(new Item { Value = Convert.ToInt64(value), Text = PlayerEnums.GetDescription((Enum)value) });
+                if (!PlayerEnums.Country.Vacant.Equals(value))
+                    input.Items.Add(new Item { Value = Convert.ToInt64(value), Text = PlayerEnums.GetDescription((Enum)value) });
             fields.Add(new Field { Key = key, Offset = offset, Size = 1, Input = input, Show = show ?? (raw => raw), Store = store ?? ((shown, raw) => shown) });
             y += 24;
         }
