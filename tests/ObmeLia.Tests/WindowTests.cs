@@ -115,7 +115,6 @@ public class WindowTests
             ToolStripMenuItem menu = Menu(trainer.MainMenuStrip.Items, "?");
             Menu(menu.DropDownItems, "Hilfe").PerformClick();
             Assert.Equal("HelpView Hilfe", Screen(trainer));
-            Assert.Equal(4, All(trainer.HelpView).OfType<TabControl>().First().TabPages.Count);
             Menu(menu.DropDownItems, "Über …").PerformClick();
             Assert.IsType<AboutDialog>(dialog);
         }

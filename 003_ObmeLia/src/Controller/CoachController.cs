@@ -13,7 +13,6 @@ namespace ObmeLia.Controller
     /// </summary>
     public class CoachController : EntityController<Coach>
     {
-        private const int MaxTrainers = 4;
         private const int StockStride = 16;
 
         private static readonly Encoding Latin1 = Encoding.GetEncoding("iso-8859-1");
@@ -37,8 +36,8 @@ namespace ObmeLia.Controller
             // Without a main module the coach stays empty.
             if (memory.mProc.MainModule == null)
                 return coach;
-            coach.Firstname = Text(coach, CoachEnums.AddressKey.FIRSTNAME, 10);
-            coach.Lastname = Text(coach, CoachEnums.AddressKey.LAST_NAME, 16);
+            coach.Firstname = Text(coach, CoachEnums.AddressKey.FIRSTNAME, Coach.FirstnameSize);
+            coach.Lastname = Text(coach, CoachEnums.AddressKey.LAST_NAME, Coach.LastnameSize);
             coach.Age = Byte(coach, CoachEnums.AddressKey.AGE);
             coach.Level = Byte(coach, CoachEnums.AddressKey.LEVEL);
             // Low 3 bits the difficulty, bit 7 the lock (Coach.DifficultyByte).
@@ -106,7 +105,7 @@ namespace ObmeLia.Controller
             if (count == null)
                 return trainers;
             // Clamped to 0-4, as the save game does.
-            int active = Math.Max(0, Math.Min(MaxTrainers, (int)BitConverter.ToInt16(count, 0)));
+            int active = Math.Max(0, Math.Min(Coach.MaxTrainers, (int)BitConverter.ToInt16(count, 0)));
             for (int index = 0; index < active; index++)
                 trainers.Add(new KeyValuePair<int, Coach>(index, new CoachController(memory, isGog, type, index).Coach));
             return trainers;
@@ -137,7 +136,7 @@ namespace ObmeLia.Controller
             byte[] entry = fixedAddresses == null ? null
                 : memory.ReadBytesAtAddress(fixedAddresses.Runtime(memory, Settings.MitspielerOrderTableOffset) + (uint)place * 2, 2);
             int id = entry == null ? 0 : BitConverter.ToInt16(entry, 0);
-            return id >= 1 && id <= MaxTrainers ? id : place;
+            return id >= 1 && id <= Coach.MaxTrainers ? id : place;
         }
 
         /// <summary>16 levels × one ushort per CompetencyKey in the trainer's competency record.</summary>

@@ -39,8 +39,8 @@ namespace ObmeLia.Controller
             Dictionary<Model.PlayerEnums.Country, List<Team>> entries = new Dictionary<Model.PlayerEnums.Country, List<Team>>();
             if (fixedAddresses == null)
                 return entries;
-            // One byte per country value, for every value of the Country enum.
-            int count = Enum.GetValues(typeof(Model.PlayerEnums.Country)).Length - 1; // without Vacant
+            // One byte per country value, for every value of the Country enum but Vacant.
+            int count = Enum.GetValues(typeof(Model.PlayerEnums.Country)).Length - 1;
             byte[] counts = memory.ReadBytesAtAddress(fixedAddresses.Static(memory, Settings.EuropeanClubCountOffset), count);
             byte[] first = memory.ReadBytesAtAddress(fixedAddresses.Runtime(memory, Settings.EuropeanFirstClubOffset), count);
             if (counts == null || first == null)

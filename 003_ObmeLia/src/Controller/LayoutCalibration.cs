@@ -9,8 +9,6 @@ namespace ObmeLia.Controller
     /// </summary>
     internal static class LayoutCalibration
     {
-        private const int MaxTrainers = 4;
-
         /// <summary>
         /// The known original build keeps its fixed layout. Otherwise the build's addressings are
         /// tried in order and the first whose anchors hold is taken; when none holds, the first
@@ -65,7 +63,7 @@ namespace ObmeLia.Controller
             short trainerCount = BitConverter.ToInt16(count, 0), referenceYear = BitConverter.ToInt16(reference, 0);
             uint start = BitConverter.ToUInt32(pool, 0), end = BitConverter.ToUInt32(pool, 4);
             int nameCount = BitConverter.ToInt32(pool, 8);
-            bool holds = trainerCount >= 1 && trainerCount <= MaxTrainers && referenceYear > 0
+            bool holds = trainerCount >= 1 && trainerCount <= Model.Coach.MaxTrainers && referenceYear > 0
                 && end >= start && end - start <= Settings.NamePoolCapacity
                 && nameCount >= 1 && nameCount <= Settings.NamePoolTableCapacity
                 && memory.ReadBytesAtAddress(start, 1) != null;

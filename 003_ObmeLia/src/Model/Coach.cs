@@ -280,6 +280,9 @@ namespace ObmeLia.Model
         /// </summary>
         public const int LevelCount = MaxLevel + 1;
         public const int MaxTrainers = 4;
+        /// <summary>Stored name lengths: the 9 and 15 characters plus the closing NUL.</summary>
+        public const int FirstnameSize = 10;
+        public const int LastnameSize = 16;
         /// <summary>
         /// Stocks is created with exactly this many entries, listed one by one, so this number and
         /// that initializer must change together.

@@ -21,10 +21,6 @@ namespace ObmeLia.View
     {
         private static readonly Encoding Latin1 = Encoding.GetEncoding("iso-8859-1");
 
-        /// <summary>Stored name lengths: the model's 9 and 15 characters plus the closing NUL.</summary>
-        private const int FirstnameSize = 10;
-        private const int LastnameSize = 16;
-
         /// <summary>
         /// Not known from the code: where a champion bet keeps its stake (int) and odds (short) in
         /// its 32-byte entry; only the champion at +24 is known. The five entries are taken to
@@ -441,8 +437,8 @@ namespace ObmeLia.View
             coach.HasReleaseClause = releaseClauseInput.Checked;
             coach.IsReleaseClausePublished = publishedInput.Checked && releaseClauseInput.Checked;
 
-            WriteText(AddressKey.FIRSTNAME, coach.Firstname, FirstnameSize);
-            WriteText(AddressKey.LAST_NAME, coach.Lastname, LastnameSize);
+            WriteText(AddressKey.FIRSTNAME, coach.Firstname, Coach.FirstnameSize);
+            WriteText(AddressKey.LAST_NAME, coach.Lastname, Coach.LastnameSize);
             Write(AddressKey.AGE, 0, new[] { coach.Age });
             Write(AddressKey.LEVEL, 0, new[] { coach.Level });
             Write(AddressKey.DIFFICULTY, 0, new[] { coach.DifficultyByte });

@@ -38,6 +38,8 @@ namespace ObmeLia.View
         private const int FirstnameLength = 9;
         private const int LastnameLength = 15;
 
+        private const string TransferRequested = "Angefordert: Das Spiel führt den Wechsel bei seinem nächsten Transfertermin aus.";
+
         private static readonly Encoding Latin1 = Encoding.GetEncoding("iso-8859-1");
 
         private readonly ComboBox countryInput, clubInput;
@@ -684,7 +686,7 @@ namespace ObmeLia.View
             switch (result)
             {
                 case TransferInjector.RequestResult.Requested:
-                    transferStatus.Text = "Angefordert: Das Spiel führt den Wechsel bei seinem nächsten Transfertermin aus.";
+                    transferStatus.Text = TransferRequested;
                     break;
                 case TransferInjector.RequestResult.NoClub:
                     transferStatus.Text = "Der Spieler hat keinen Verein.";
@@ -709,7 +711,7 @@ namespace ObmeLia.View
             var injector = new TransferInjector(Memory);
             if (injector.IsRequestPending())
             {
-                transferStatus.Text = "Angefordert: Das Spiel führt den Wechsel bei seinem nächsten Transfertermin aus.";
+                transferStatus.Text = TransferRequested;
                 return;
             }
             switch (injector.TakeOutcome())
