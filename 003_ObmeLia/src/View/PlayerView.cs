@@ -38,6 +38,8 @@ namespace ObmeLia.View
         private const int FirstnameLength = 9;
         private const int LastnameLength = 15;
 
+        private const string TransferRequested = "Angefordert: Das Spiel führt den Wechsel bei seinem nächsten Transfertermin aus.";
+
         private static readonly Encoding Latin1 = Encoding.GetEncoding("iso-8859-1");
 
         private readonly ComboBox countryInput, clubInput;
@@ -296,8 +298,10 @@ namespace ObmeLia.View
         {
             var input = AddCombo(page, label, y);
             input.Size = new Size(180, 21);
+            // Vacant, the 0xFF of a club record without a country, is no country to choose.
             foreach (object value in Enum.GetValues(enumType))
-                input.Items.Add(new Item { Value = Convert.ToInt64(value), Text = PlayerEnums.GetDescription((Enum)value) });
+                if (!PlayerEnums.Country.Vacant.Equals(value))
+                    input.Items.Add(new Item { Value = Convert.ToInt64(value), Text = PlayerEnums.GetDescription((Enum)value) });
             fields.Add(new Field { Key = key, Offset = offset, Size = 1, Input = input, Show = show ?? (raw => raw), Store = store ?? ((shown, raw) => shown) });
             y += 24;
         }
@@ -682,7 +686,7 @@ namespace ObmeLia.View
             switch (result)
             {
                 case TransferInjector.RequestResult.Requested:
-                    transferStatus.Text = "Angefordert: Das Spiel führt den Wechsel bei seinem nächsten Transfertermin aus.";
+                    transferStatus.Text = TransferRequested;
                     break;
                 case TransferInjector.RequestResult.NoClub:
                     transferStatus.Text = "Der Spieler hat keinen Verein.";
@@ -707,7 +711,7 @@ namespace ObmeLia.View
             var injector = new TransferInjector(Memory);
             if (injector.IsRequestPending())
             {
-                transferStatus.Text = "Angefordert: Das Spiel führt den Wechsel bei seinem nächsten Transfertermin aus.";
+                transferStatus.Text = TransferRequested;
                 return;
             }
             switch (injector.TakeOutcome())
