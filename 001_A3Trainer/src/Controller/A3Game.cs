@@ -190,7 +190,7 @@ namespace A3_Trainer.Controller {
             byte[] indices = memory.Read((uint)(0xB9F048 + nameCountry * 100 * 2), 100 * 2);
             // An unreadable block yields 100 empty strings, not null.
             return Enumerable.Range(0, 100)
-                .Select(i => indices == null ? "" : ReadName(BitConverter.ToInt16(indices, i * 2)))
+                .Select(i => indices == null ? "" : ReadName(BitConverter.ToUInt16(indices, i * 2)))
                 .ToArray();
         }
 
@@ -462,8 +462,8 @@ namespace A3_Trainer.Controller {
             // Entry 0 is skipped, and entries 1–1499 are compared by first and last name index.
             int[] matches = trainers == null || oldFirst <= 0 || oldLast <= 0 ? new int[0]
                 : Enumerable.Range(1, 1499)
-                    .Where(t => BitConverter.ToInt16(trainers, t * 84) == oldFirst
-                        && BitConverter.ToInt16(trainers, t * 84 + 2) == oldLast).ToArray();
+                    .Where(t => BitConverter.ToUInt16(trainers, t * 84) == oldFirst
+                        && BitConverter.ToUInt16(trainers, t * 84 + 2) == oldLast).ToArray();
             WriteManagerField(edited.Manager, 0x1B995E8, Field(edited.ManagerFirstName, 10));
             WriteManagerField(edited.Manager, 0x1B995F2, Field(edited.ManagerLastName, 16));
             // Only a single match is renamed, so an ambiguous name never changes another trainer's

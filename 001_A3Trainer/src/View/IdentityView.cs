@@ -163,6 +163,8 @@ namespace A3_Trainer.View
             data.FanName = fanName.Text.Trim().Length > 0 ? fanName.Text.Trim() : shown.FanName;
             data.FanCrowd = Picked(fanCrowd, shown.FanCrowd);
             data.MaxFanCrowd = Picked(maxFanCrowd, shown.MaxFanCrowd);
+            // Tables.FanCrowds runs from the largest crowd down, so the larger index keeps the
+            // crowd at or below the maximum.
             data.FanCrowd = Math.Max(data.FanCrowd, data.MaxFanCrowd);
             data.FanType = Picked(fanType, shown.FanType);
             data.Hooligans = Picked(hooligans, shown.Hooligans);

@@ -49,6 +49,10 @@ namespace AnstossTrainer.Shared {
             // The root font is always recorded. Children only record fonts that differ from their
             // parent's, and inherit the rest.
             this.baseFonts[root] = root.Font;
+            // A scrolled root is reset like any other scrollable, so its children are not placed
+            // in unscrolled coordinates while it stays scrolled.
+            if (root is ScrollableControl scrollable && scrollable.AutoScroll)
+                this.scrollables.Add(scrollable);
             this.root.ControlAdded += this.OnControlAdded;
             this.root.ControlRemoved += this.OnControlRemoved;
             foreach (Control child in root.Controls)
@@ -182,8 +186,10 @@ namespace AnstossTrainer.Shared {
         }
 
         private void ApplyZoom(RichTextBox richTextBox) {
-            float zoom = Math.Max(1 / 64f,
-                Math.Min(64f, this.FontScale));
+            // RichTextBox accepts only values strictly between 1/64 and 64, so the clamp stays
+            // just inside them.
+            float zoom = Math.Max(0.016f,
+                Math.Min(63.9f, this.FontScale));
             // Resetting to 1 first makes the final value apply even when it equals the one already
             // set.
             richTextBox.ZoomFactor = 1;
@@ -192,9 +198,12 @@ namespace AnstossTrainer.Shared {
         public void Dispose() {
             this.root.ControlAdded -= this.OnControlAdded;
             this.root.ControlRemoved -= this.OnControlRemoved;
-            // Iterates over a copy because Untrack removes entries from tracked.
+            // Iterates over a copy because Untrack removes entries from tracked. Untrack gives each
+            // control its design font back, and the root gets its own here, so no control keeps a
+            // scaled font that is disposed below.
             foreach (Control control in new List<Control>(this.tracked))
                 this.Untrack(control);
+            this.root.Font = this.baseFonts[this.root];
             this.DisposeScaledFonts(this.scaledFonts, null);
             this.scaledFonts.Clear();
         }
@@ -227,6 +236,10 @@ namespace AnstossTrainer.Shared {
             control.ControlAdded -= this.OnControlAdded;
             control.ControlRemoved -= this.OnControlRemoved;
             foreach (Control child in control.Controls) this.Untrack(child);
+            // The design bounds and font go back on the control, so a control that is added again
+            // is tracked from them and not scaled a second time.
+            if (this.baseBounds.TryGetValue(control, out Rectangle bounds)) control.Bounds = bounds;
+            if (this.baseFonts.TryGetValue(control, out Font font)) control.Font = font;
             this.tracked.Remove(control);
             this.baseBounds.Remove(control);
             this.baseFonts.Remove(control);
@@ -235,8 +248,10 @@ namespace AnstossTrainer.Shared {
             this.richTextBoxes.Remove(control as RichTextBox);
             this.scrollables.Remove(control as ScrollableControl);
             if (control is ListView listView)
-                foreach (ColumnHeader column in listView.Columns)
+                foreach (ColumnHeader column in listView.Columns) {
+                    if (this.baseColumnWidths.TryGetValue(column, out int width)) column.Width = width;
                     this.baseColumnWidths.Remove(column);
+                }
         }
         private void OnControlAdded(object sender, ControlEventArgs e) {
             this.Track(e.Control);
