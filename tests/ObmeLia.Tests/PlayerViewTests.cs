@@ -247,6 +247,16 @@ public class PlayerViewTests
             Assert.Equal(new uint[] { 1, 0, 11, 14, 1, 16, 1, 1, 25000, 0, 0 },
                 Enumerable.Range(0, 11).Select(i => BitConverter.ToUInt32(memory.ReadBytesAtAddress(stub + 8 + (uint)i * 4, 4), 0)));
 
+            // The market hook clears the flag only after it writes Done, its last outcome, so the
+            // view never takes an interim outcome as the result.
+            byte[] code = memory.ReadBytesAtAddress(stub + 112, 400);
+            int At(byte op, uint address, params byte[] value)
+            {
+                byte[] pattern = new byte[] { op, 0x05 }.Concat(BitConverter.GetBytes(address)).Concat(value).ToArray();
+                return Enumerable.Range(0, code.Length - pattern.Length).First(i => code.Skip(i).Take(pattern.Length).SequenceEqual(pattern));
+            }
+            Assert.True(At(0xC6, stub + 8, 0) > At(0xC7, stub + 12, 1, 0, 0, 0));
+
             // The game's market processing takes the request and writes its outcome.
             memory.WriteBytesAtAddress(stub + 8, BitConverter.GetBytes(0u));
             memory.WriteBytesAtAddress(stub + 12, BitConverter.GetBytes(3u));

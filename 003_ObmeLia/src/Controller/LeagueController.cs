@@ -94,11 +94,10 @@ namespace ObmeLia.Controller
             foreach (var country in League.BonusCountries)
             {
                 // A switch-off is checked again against freshly read coaches, since they may have
-                // moved since loading, and falls back to the stored reason. A switch-on uses the
-                // reason found at load time.
+                // moved since loading. A switch-on uses the reason found at load time.
                 string reason = country.IsActive == country.WasActive ? null
                     : (country.WasActive
-                        ? DeactivationBlockedReason(country.Country, trainers) ?? country.ToggleBlockedReason
+                        ? DeactivationBlockedReason(country.Country, trainers)
                         : country.ToggleBlockedReason);
                 if (reason != null)
                 {

@@ -365,12 +365,12 @@ namespace ObmeLia.Controller
 
             // Market hook: it does nothing unless the request flag is set, and it always ends by
             // jumping into the game's own market routine. All registers are saved around the
-            // request so that routine sees them unchanged.
+            // request so that routine sees them unchanged. The flag is cleared only after the last
+            // outcome is written, so a poll never takes an interim outcome as the final one.
             X86 market = new X86();
             market.Op(0x80, 0x3D).U32(flag).Op(0);
             market.Jcc(0x84, "done");
             market.Op(0x60);
-            market.Op(0xC6, 0x05).U32(flag).Op(0);
             // The outcome is set to NotInClub before the search, so every early exit leaves a
             // meaningful outcome. It becomes SquadFull after the player is found, and Done only
             // after the move.
@@ -433,6 +433,7 @@ namespace ObmeLia.Controller
             market.Label("releaseClubs");
             market.Op(0x57).Call(t.ReleaseClub, 1);
             market.Op(0x56).Call(t.ReleaseClub, 1);
+            market.Op(0xC6, 0x05).U32(flag).Op(0);
             market.Op(0x61);
             market.Label("done");
             market.Op(0xB8).U32(t.Market).Op(0xFF, 0xE0);

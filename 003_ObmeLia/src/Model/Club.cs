@@ -979,6 +979,11 @@ namespace ObmeLia.Model
 			{
 				teamSkills = value;
 				OnPropertyChanged("TeamSkills");
+				// derived
+				OnPropertyChanged("FreeKicks");
+				OnPropertyChanged("Corners");
+				OnPropertyChanged("ThrowIns");
+				OnPropertyChanged("DirtyTricks");
 			}
 		}
 		/// <summary>

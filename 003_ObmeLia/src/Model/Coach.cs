@@ -615,6 +615,7 @@ namespace ObmeLia.Model
                 OnPropertyChanged("ReleaseClause");
                 OnPropertyChanged("HasReleaseClause");
                 OnPropertyChanged("IsReleaseClausePublished");
+                OnPropertyChanged("CanNegotiateOffers");
             }
         }
 

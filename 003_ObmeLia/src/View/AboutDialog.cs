@@ -87,6 +87,9 @@ namespace ObmeLia.View
             PictureBox logo = new PictureBox { Name = "Logo", Image = LoadLogo(), SizeMode = PictureBoxSizeMode.Normal };
             logo.SetBounds(12, 12, 64, 64);
             Controls.Add(logo);
+            // The dialog owns the bitmap LoadLogo returns; the picture box does not dispose it.
+            Image logoImage = logo.Image;
+            Disposed += (s, e) => logoImage.Dispose();
 
             // The text column starts after the logo: 12 + 64 + 12 = 88. Its width is 480 - 88 - 12
             // = 380.

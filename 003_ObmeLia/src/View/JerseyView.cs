@@ -225,9 +225,14 @@ namespace ObmeLia.View
             // Winding fill keeps overlaps between torso and sleeves filled and hit-testable;
             // alternate fill would cut them out.
             var path = new GraphicsPath(FillMode.Winding);
-            path.AddPath(Torso(), false);
-            path.AddPath(LeftSleeve(), false);
-            path.AddPath(RightSleeve(), false);
+            using (var torso = Torso())
+            using (var left = LeftSleeve())
+            using (var right = RightSleeve())
+            {
+                path.AddPath(torso, false);
+                path.AddPath(left, false);
+                path.AddPath(right, false);
+            }
             return path;
         }
 
@@ -239,8 +244,12 @@ namespace ObmeLia.View
         private static GraphicsPath Socks()
         {
             var path = new GraphicsPath(FillMode.Winding);
-            path.AddPath(Polygon(38, 238, 60, 238, 59, 280, 39, 280), false);
-            path.AddPath(Polygon(80, 238, 102, 238, 101, 280, 81, 280), false);
+            using (var left = Polygon(38, 238, 60, 238, 59, 280, 39, 280))
+            using (var right = Polygon(80, 238, 102, 238, 101, 280, 81, 280))
+            {
+                path.AddPath(left, false);
+                path.AddPath(right, false);
+            }
             return path;
         }
 
@@ -421,6 +430,7 @@ namespace ObmeLia.View
                                 }
                             }
                             g.Clip = previous;
+                            previous.Dispose();
                         }
                         // The outline is drawn after the pattern so the bands don't cover it.
                         g.DrawPath(outline, path);

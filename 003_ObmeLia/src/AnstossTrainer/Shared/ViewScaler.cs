@@ -46,6 +46,10 @@ namespace AnstossTrainer.Shared
 
             // The root font is always recorded so children that inherit it scale with it.
             baseFonts[root] = root.Font;
+            // A scrolled root is reset like any other scrollable, so its children are not placed
+            // in unscrolled coordinates while it stays scrolled.
+            var scrollableRoot = root as ScrollableControl;
+            if (scrollableRoot != null && scrollableRoot.AutoScroll) scrollables.Add(scrollableRoot);
             this.root.ControlAdded += OnControlAdded;
             this.root.ControlRemoved += OnControlRemoved;
             foreach (Control child in root.Controls) Track(child);
@@ -127,8 +131,11 @@ namespace AnstossTrainer.Shared
         {
             root.ControlAdded -= OnControlAdded;
             root.ControlRemoved -= OnControlRemoved;
-            // Copied because Untrack removes entries from tracked.
+            // Copied because Untrack removes entries from tracked. Untrack gives each control its
+            // design font back, and the root gets its own here, so no control keeps a scaled font
+            // that is disposed below.
             foreach (Control control in new List<Control>(tracked)) Untrack(control);
+            root.Font = baseFonts[root];
             DisposeScaledFonts(scaledFonts, null);
             scaledFonts.Clear();
         }
@@ -176,8 +183,9 @@ namespace AnstossTrainer.Shared
 
         private void ApplyZoom(RichTextBox richTextBox)
         {
-            // Clamped to the 1/64 to 64 range RichTextBox accepts.
-            float zoom = Math.Max(0.015625f, Math.Min(64f, FontScale));
+            // Clamped to just inside 1/64 and 64, since RichTextBox accepts only values strictly
+            // between them.
+            float zoom = Math.Max(0.016f, Math.Min(63.9f, FontScale));
             // Passing through 1 makes the next assignment take effect even when the zoom is
             // unchanged after the RTF reload.
             richTextBox.ZoomFactor = 1f;
@@ -209,6 +217,12 @@ namespace AnstossTrainer.Shared
             control.ControlAdded -= OnControlAdded;
             control.ControlRemoved -= OnControlRemoved;
             foreach (Control child in control.Controls) Untrack(child);
+            // The design bounds and font go back on the control, so a control that is added again
+            // is tracked from them and not scaled a second time.
+            Rectangle bounds;
+            if (baseBounds.TryGetValue(control, out bounds)) control.Bounds = bounds;
+            Font font;
+            if (baseFonts.TryGetValue(control, out font)) control.Font = font;
             tracked.Remove(control);
             baseBounds.Remove(control);
             baseFonts.Remove(control);
@@ -216,7 +230,12 @@ namespace AnstossTrainer.Shared
             scrollables.Remove(control as ScrollableControl);
             var list = control as ListView;
             if (list != null)
-                foreach (ColumnHeader column in list.Columns) baseColumnWidths.Remove(column);
+                foreach (ColumnHeader column in list.Columns)
+                {
+                    int width;
+                    if (baseColumnWidths.TryGetValue(column, out width)) column.Width = width;
+                    baseColumnWidths.Remove(column);
+                }
         }
 
         private void OnControlAdded(object sender, ControlEventArgs e)
