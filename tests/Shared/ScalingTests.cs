@@ -1,10 +1,13 @@
-extern alias A3Trainer;
+extern alias TrainerUnderTest;
 using System.Drawing;
 using System.Windows.Forms;
-using A3Trainer::AnstossTrainer.Shared;
+using TrainerUnderTest::AnstossTrainer.Shared;
 using Xunit;
 
-/// <summary>A screen follows the window's size through ViewScaler.</summary>
+/// <summary>
+/// A screen follows the window's size through ViewScaler. Both test projects compile this file;
+/// the alias TrainerUnderTest names the trainer each one references, so it tests that trainer's scaler.
+/// </summary>
 public class ScalingTests
 {
     [Fact]
