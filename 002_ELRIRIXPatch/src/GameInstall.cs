@@ -101,7 +101,8 @@ namespace ELRIRIXPatch {
             var folders = new List<string>();
             foreach (string folder in new[] { arg, exeFolder, readRegistry() }) {
                 if (string.IsNullOrEmpty(folder)) continue;
-                string full = Path.GetFullPath(folder).TrimEnd('\\', Path.DirectorySeparatorChar);
+                string full = Path.GetFullPath(folder);
+                if (full != Path.GetPathRoot(full)) full = full.TrimEnd('\\', Path.DirectorySeparatorChar);
                 if ((folder == arg || ExeNames.Any(name => File.Exists(Path.Combine(full, name)))) && !folders.Contains(full))
                     folders.Add(full);
             }

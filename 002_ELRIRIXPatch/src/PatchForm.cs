@@ -485,8 +485,10 @@ namespace ELRIRIXPatch
             string folder = BrowseFolder(folderInput.SelectedItem as string);
             if (folder == null) return;
             // Normalised so that choosing a folder already in the list selects that entry instead
-            // of adding a duplicate.
-            folder = Path.GetFullPath(folder).TrimEnd('\\');
+            // of adding a duplicate. A drive's root keeps its backslash: "C:" alone is the current
+            // folder on that drive.
+            folder = Path.GetFullPath(folder);
+            if (folder != Path.GetPathRoot(folder)) folder = folder.TrimEnd('\\');
             int index = folderInput.FindStringExact(folder);
             if (index < 0) index = folderInput.Items.Add(folder);
             // Setting the same index raises no event, so the folder is reloaded explicitly as
