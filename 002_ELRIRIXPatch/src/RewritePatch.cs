@@ -5,7 +5,7 @@ using System.Linq;
 namespace ELRIRIXPatch
 {
     /// <summary>
-    /// Both patterns need the same number of holes in the same order. Ajust fills them by index
+    /// Both patterns need the same number of holes in the same order. Adjust fills them by index
     /// from the matched bytes and throws if the target has more.
     /// </summary>
     internal abstract class RewritePatch : Patch
@@ -44,28 +44,28 @@ namespace ELRIRIXPatch
             int[] foundHoles = Holes(found);
             byte[] kept = foundHoles.Select(i => image[at + i]).ToArray();
 
-            byte[] Ajust(byte?[] code) {
+            byte[] Adjust(byte?[] code) {
                 int[] holes = Holes(code);
-                byte[] five = code.Select(b => b.GetValueOrDefault()).ToArray();
+                byte[] filled = code.Select(b => b.GetValueOrDefault()).ToArray();
 
                 for (int x = 0; x < holes.Length; ++x)
-                    five[holes[x]] = kept[x];
+                    filled[holes[x]] = kept[x];
 
                 // Call and jump displacements are relative.
                 for (int x = 0; x < holes.Length; ++x) {
                     // A rel32 after E8/E9 counts from the instruction's end. If the hole is at 12
                     // in the match and at 8 in the target, adding 4 keeps the same target.
                     if (IsDisplacement(code, holes, x) && IsDisplacement(found, foundHoles, x))
-                        BitConverter.GetBytes(BitConverter.ToInt32(kept, x) + foundHoles[x] - holes[x]).CopyTo(five, holes[x]);
+                        BitConverter.GetBytes(BitConverter.ToInt32(kept, x) + foundHoles[x] - holes[x]).CopyTo(filled, holes[x]);
                 }
 
-                return five;
+                return filled;
             }
 
             return new Site {
                 Offset = at,
-                Original = Ajust(originalCode),
-                Patched = Ajust(patchedCode),
+                Original = Adjust(originalCode),
+                Patched = Adjust(patchedCode),
                 IsPatched = isPatched
             };
         }
