@@ -117,29 +117,29 @@ namespace ELRIRIXPatch
                 return null;
 
             PeFile pe = PeFile.Read(image);
-            // fn[0] is the replaced import and fn[1..3] fill Helper, in that order. A zero means
-            // the PE was unreadable or lacks the import.
-            uint[] fn = new[] { "GetBitmapBits", "GetDC", "GetDIBits", "ReleaseDC" }
+            // imports[0] is the replaced import and imports[1..3] fill Helper, in that order. A zero
+            // means the PE was unreadable or lacks the import.
+            uint[] imports = new[] { "GetBitmapBits", "GetDC", "GetDIBits", "ReleaseDC" }
                 .Select(name => (uint) (pe != null && pe.Imports.TryGetValue(name, out var address) ? address : 0)).ToArray();
             PeFile.Section lastSection = pe == null ? null : LastSection(pe);
-            if (fn.Contains(0u) || lastSection == null)
+            if (imports.Contains(0u) || lastSection == null)
                 return null;
 
             bool isPatched = patches.Count == 1;
             long call = (isPatched ? patches[0] : originals[0]) + Head.Length;
             long helper = HelperAt(lastSection);
-            long va = pe.VaAt(call), vh = pe.VaAt(helper);
-            if (va < 0 || vh < 0)
+            long callVa = pe.VaAt(call), helperVa = pe.VaAt(helper);
+            if (callVa < 0 || helperVa < 0)
                 return null;
 
-            var helperBytes = HelperBytes(fn[1], fn[2], fn[3]);
-            var pushGDIProc = new byte[] { 0xFF, 0x15 }.Concat(BitConverter.GetBytes((int) fn[0])).ToArray();
+            var helperBytes = HelperBytes(imports[1], imports[2], imports[3]);
+            var callGetBitmapBits = new byte[] { 0xFF, 0x15 }.Concat(BitConverter.GetBytes((int) imports[0])).ToArray();
             // E8 counts from the end of its five bytes, and 0x90 fills the sixth. For example, a
             // call at VA 0x401000 and Helper at 0x405F40 give 0x4F3B.
-            var callHelper = new byte[] { 0xE8 }.Concat(BitConverter.GetBytes((int) (vh - (va + 5)))).Concat(new byte[] { 0x90 }).ToArray();
+            var callHelper = new byte[] { 0xE8 }.Concat(BitConverter.GetBytes((int) (helperVa - (callVa + 5)))).Concat(new byte[] { 0x90 }).ToArray();
             // Unpatched, the slot must call through GetBitmapBits and Helper's space must be all
             // zero. Patched, both must equal what this method would write.
-            if (!image.Skip((int) call).Take(6).SequenceEqual(isPatched ? callHelper : pushGDIProc) ||
+            if (!image.Skip((int) call).Take(6).SequenceEqual(isPatched ? callHelper : callGetBitmapBits) ||
                 !image.Skip((int) helper).Take(helperBytes.Length).SequenceEqual(isPatched ? helperBytes : new byte[helperBytes.Length])
             )
                 return null;
@@ -153,7 +153,7 @@ namespace ELRIRIXPatch
                 },
                 new Site {
                     Offset = call,
-                    Original = pushGDIProc,
+                    Original = callGetBitmapBits,
                     Patched = callHelper,
                     IsPatched = isPatched
                 }
