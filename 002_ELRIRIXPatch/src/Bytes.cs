@@ -11,7 +11,7 @@ namespace ELRIRIXPatch
         /// </summary>
         internal static byte[] Slice(this byte[] bytes, long at, int length)
         {
-            var slice = new byte[Math.Max(0, Math.Min((long) length, bytes.Length - at))];
+            var slice = new byte[Math.Max(0, Math.Min(length, bytes.Length - at))];
             Array.Copy(bytes, Math.Min(at, bytes.Length), slice, 0, slice.Length);
             return slice;
         }

@@ -120,7 +120,7 @@ namespace ELRIRIXPatch
             // imports[0] is the replaced import and imports[1..3] fill Helper, in that order. A zero
             // means the PE was unreadable or lacks the import.
             uint[] imports = new[] { "GetBitmapBits", "GetDC", "GetDIBits", "ReleaseDC" }
-                .Select(name => (uint) (pe != null && pe.Imports.TryGetValue(name, out var address) ? address : 0)).ToArray();
+                .Select(name => pe != null && pe.Imports.TryGetValue(name, out var address) ? address : 0).ToArray();
             PeFile.Section lastSection = pe == null ? null : LastSection(pe);
             if (imports.Contains(0u) || lastSection == null)
                 return null;

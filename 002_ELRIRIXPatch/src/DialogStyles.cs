@@ -233,7 +233,7 @@ namespace ELRIRIXPatch
             return entries(0)
                 .Where(t => t[0] == 5).SelectMany(type => entries(type[1]), (type, dialog) => new {type, dialog})
                 .SelectMany(a => entries(a.dialog[1]), (a, language) =>
-                    new[] {language[0], a.dialog[0], (int) file((int) U32(dll, root + language[1]))});
+                    new[] {language[0], a.dialog[0], file((int) U32(dll, root + language[1]))});
         }
 
         // Das Ende der Zeichenfolge bei b, mit 0000 abgeschlossen; FFFF davor leitet eine Nummer ein
