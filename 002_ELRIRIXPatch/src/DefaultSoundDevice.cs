@@ -13,14 +13,14 @@ namespace ELRIRIXPatch
         private static readonly byte?[] OriginalPattern = Pattern(new byte?[] { 0x68, null, null, null, null });
         private static readonly byte?[] PatchedPattern = Pattern(Exact(Patched));
         /// <summary>
-        /// Guid is the index of the replaced push. Its operand lies 24 bytes below the address at
-        /// index 2, which also reappears at index Guid + 21 as the mov's store target.
+        /// PushAt is the index of the replaced push. Its operand lies 24 bytes below the address at
+        /// index 2, which also reappears at index PushAt + 21 as the mov's store target.
         /// </summary>
-        private const int Guid = 6, GuidBeforePointer = Guid + 18;
+        private const int PushAt = 6, GuidBeforePointer = PushAt + 18;
 
-        private static byte?[] Pattern(byte?[] guid) {
+        private static byte?[] Pattern(byte?[] push) {
             return new byte?[] { 0x56, 0x68, null, null, null, null }
-                .Concat(guid)
+                .Concat(push)
                 .Concat(new byte?[] { 0xE8, null, null, null, null, 0x85, 0xC0, 0x74, 0x15, 0xE8, null, null, null, null, 0x89, 0x35, null, null, null, null })
                 .ToArray();
         }
@@ -68,21 +68,21 @@ namespace ELRIRIXPatch
 
             bool isPatched = patches.Count == 1;
             int at = (int) (isPatched ? patches[0] : originals[0]);
-            int guid = BitConverter.ToInt32(image, at + 2);
+            int pointer = BitConverter.ToInt32(image, at + 2);
             // A match whose two addresses differ is rejected.
-            if (BitConverter.ToInt32(image, at + Guid + 21) != guid)
+            if (BitConverter.ToInt32(image, at + PushAt + 21) != pointer)
                 return null;
 
-            byte[] push = PushGuid(guid);
+            byte[] push = PushGuid(pointer);
             // The original push is rebuilt from the address, so an unpatched image must hold
             // exactly it; once patched, the push is gone and cannot be checked. For example,
             // 0x00501018 gives push 0x00501000.
-            if (!isPatched && !image.Skip(at + Guid).Take(push.Length).SequenceEqual(push))
+            if (!isPatched && !image.Skip(at + PushAt).Take(push.Length).SequenceEqual(push))
                 return null;
 
             return new Site[] {
                 new Site {
-                    Offset = at + Guid,
+                    Offset = at + PushAt,
                     Original = push,
                     Patched = (byte[]) Patched.Clone(),
                     IsPatched = isPatched
