@@ -298,8 +298,8 @@ namespace ELRIRIXPatch {
             DialogTexts dialog = new DialogTexts();
 
             bool extended = U16(data, 0) == 1 && U16(data, 2) == 0xffff;
-            uint unknown = BitConverter.ToUInt32(data, extended ? 12 : 0);
-            int links = U16(data, extended ? 16 : 8);
+            uint style = BitConverter.ToUInt32(data, extended ? 12 : 0);
+            int items = U16(data, extended ? 16 : 8);
 
             int done = 0;
             int at = extended ? 26 : 18;
@@ -307,11 +307,11 @@ namespace ELRIRIXPatch {
             dialog.Raw(data, ref done, at);
             dialog.Text(data, ref done, ref at);
 
-            if ((unknown & 64) != 0) {
+            if ((style & 64) != 0) {
                 at = SkipText(data, at + (extended ? 6 : 2));
             }
 
-            for (int i = 0; i < links; i++) {
+            for (int i = 0; i < items; i++) {
                 dialog.Raw(data, ref done, at);
                 // Padding bytes are not kept as raw data, because Write makes them again for the
                 // Item marker.
