@@ -89,7 +89,7 @@ namespace ELRIRIXPatch {
 
         private static byte[] Build(ResourceTexts texts, HashSet<string> keys) {
             TextPatch[] patches = InOrder.Where(p => keys.Contains(p.Key)).ToArray();
-            Dictionary<long, byte[]> stream = new Dictionary<long, byte[]>();
+            Dictionary<long, byte[]> replaced = new Dictionary<long, byte[]>();
 
             IEnumerable<TextChange> strings = patches.SelectMany(p => p.In(TextSource.String));
             // Sixteen strings share a block. For example, id 35 is in block 3, slot 3.
@@ -105,9 +105,9 @@ namespace ELRIRIXPatch {
                     }
                 }
 
-                // The rebuilt block replaces the stream with the same type and block as the one
+                // The rebuilt block replaces the resource with the same type and block as the one
                 // read above.
-                stream[ResourceTexts.Key(6, block)] = StringTable.Write(all, bytes);
+                replaced[ResourceTexts.Key(6, block)] = StringTable.Write(all, bytes);
             }
 
             IEnumerable<TextChange> dialogs = patches.SelectMany(p => p.In(TextSource.Dialog));
@@ -116,12 +116,12 @@ namespace ELRIRIXPatch {
                 foreach (TextChange change in dialogs.Where(c => c.Ids.Contains(id))) {
                     text.Change(t => change.Apply(t, true));
                 }
-                stream[ResourceTexts.Key(5, id)] = text.Write();
+                replaced[ResourceTexts.Key(5, id)] = text.Write();
             }
 
             // Only the selected keys are recorded, so Switch and State can tell later which
             // patches are in.
-            return texts.Write(patches.Select(p => p.Key), stream);
+            return texts.Write(patches.Select(p => p.Key), replaced);
         }
 
         private static byte[] ChangeEvents(byte[] bytes, IEnumerable<TextChange> changes, bool on) {
@@ -173,7 +173,7 @@ namespace ELRIRIXPatch {
 
         internal static byte[] PlainResources(byte[] dll) {
             ResourceTexts texts = ResourceTexts.Read(dll);
-            // Writing with no keys and no replaced streams gives the original texts. An unreadable
+            // Writing with no keys and no replaced resources gives the original texts. An unreadable
             // library is returned unchanged.
             return texts == null ? dll : texts.Write(new string[0], new Dictionary<long, byte[]>());
         }
