@@ -137,8 +137,8 @@ namespace ELRIRIXPatch {
             TextChange[] changes = In(TextSource.Event).ToArray();
 
             // Event files are not read at all when this patch has no event changes.
-            string[] strings = changes.Length == 0 ? new string[0] : EventFiles;
-            foreach (string file in strings) {
+            string[] eventFiles = changes.Length == 0 ? new string[0] : EventFiles;
+            foreach (string file in eventFiles) {
                 byte[] bytes = files.Read(file);
                 string[] texts = EventFile.Read(bytes);
                 // A file whose texts match both states is yielded twice.
@@ -241,7 +241,7 @@ namespace ELRIRIXPatch {
 
     internal static class StringTable {
         public static string[] Read(byte[] data) {
-            string[] array = new string[16];
+            string[] strings = new string[16];
             int at = 0;
             for (int i = 0; i < 16; i++) {
                 // Each of the 16 entries is a char count followed by that many UTF-16 chars.
@@ -255,10 +255,10 @@ namespace ELRIRIXPatch {
                     return null;
                 }
 
-                array[i] = Encoding.Unicode.GetString(data, at + 2, 2 * chars);
+                strings[i] = Encoding.Unicode.GetString(data, at + 2, 2 * chars);
                 at += 2 + 2 * chars;
             }
-            return array;
+            return strings;
         }
 
         public static byte[] Write(string[] strings, byte[] original) {
