@@ -250,64 +250,64 @@ namespace ELRIRIXPatch
             // +12, the extended style at +8 and the item count at +16; in a plain DLGTEMPLATE they
             // sit at +0, +4 and +8.
             var ex = U16(b, at) == 1 && U16(b, at + 2) == 0xFFFF;
-            var s = ex ? at + 12 : at;
-            var e = ex ? at + 8 : at + 4;
-            var controls = ex ? at + 16 : at + 8;
+            var styleAt = ex ? at + 12 : at;
+            var exStyleAt = ex ? at + 8 : at + 4;
+            var countAt = ex ? at + 16 : at + 8;
 
             uint style;
             // A listed style replaces the whole word. It must be set before the DS_SETFONT test
             // below, because that bit decides whether a font block is parsed.
-            if (Styles.TryGetValue(key, out style)) Put(b, s, style);
-            else if (!Captionless.Contains(key)) Put(b, s, U32(b, s) | WsCaption);
+            if (Styles.TryGetValue(key, out style)) Put(b, styleAt, style);
+            else if (!Captionless.Contains(key)) Put(b, styleAt, U32(b, styleAt) | WsCaption);
 
             uint exStyle;
-            if (ExStyles.TryGetValue(key, out exStyle)) Put(b, e, exStyle);
+            if (ExStyles.TryGetValue(key, out exStyle)) Put(b, exStyleAt, exStyle);
 
-            var count = U16(b, controls);
+            var count = U16(b, countAt);
             // The count is followed by four 16-bit coordinates, so the menu starts 10 bytes later.
             // The menu and the window class are skipped to reach the title.
-            var title = StringEnd(b, StringEnd(b, controls + 10));
-            var font = StringEnd(b, title);
+            var title = StringEnd(b, StringEnd(b, countAt + 10));
+            var next = StringEnd(b, title);
 
-            // Apostrophes become double quotes in the title only; font - 2 stops before the
+            // Apostrophes become double quotes in the title only; next - 2 stops before the
             // terminator.
             if (Quotes.Contains(key))
-                for (var c = title; c < font - 2; c += 2)
+                for (var c = title; c < next - 2; c += 2)
                     b[c] = b[c] == 39 && b[c + 1] == 0 ? (byte) 34 : b[c];
 
-            if ((U32(b, s) & DsSetFont) != 0)
+            if ((U32(b, styleAt) & DsSetFont) != 0)
             {
                 // The extended font block holds point size, weight, an italic byte and a charset
                 // byte before the face, and the charset is set to 1. The plain block holds only
                 // the point size.
-                if (ex) b[font + 5] = 1;
-                font += ex ? 6 : 2;
-                var end = StringEnd(b, font);
+                if (ex) b[next + 5] = 1;
+                next += ex ? 6 : 2;
+                var end = StringEnd(b, next);
                 // The name is replaced in place. This only works because both face names have the
                 // same length, so the terminator stays where it is.
-                if (Encoding.Unicode.GetString(b, font, end - 2 - font) == FaceGog) Encoding.Unicode.GetBytes(Face).CopyTo(b, font);
-                font = end;
+                if (Encoding.Unicode.GetString(b, next, end - 2 - next) == FaceGog) Encoding.Unicode.GetBytes(Face).CopyTo(b, next);
+                next = end;
             }
 
             for (var i = 0; i < count; i++)
             {
                 // Every item template starts on a 4-byte boundary, e.g. 0x1E rounds up to 0x20.
-                font = (font + 3) & ~3;
+                next = (next + 3) & ~3;
                 // An extended item has help ID, exStyle and style before the coordinates and a
                 // 32-bit ID at +20, so its class starts at +24. A plain item has style, exStyle,
                 // coordinates and a 16-bit ID, so its class starts at +18.
-                var itemStyle = ex ? font + 8 : font;
-                var itemExStyle = font + 4;
+                var itemStyle = ex ? next + 8 : next;
+                var itemExStyle = next + 4;
                 // The control indexes in the tables count from 0 in template order. An ID of FFFF
                 // is widened to FFFFFFFF unless KeepId lists the control.
-                if (ex && U32(b, font + 20) == 0xFFFF && !In(KeepId, key, i)) Put(b, font + 20, 0xFFFFFFFF);
+                if (ex && U32(b, next + 20) == 0xFFFF && !In(KeepId, key, i)) Put(b, next + 20, 0xFFFFFFFF);
                 if (In(ClientEdge, key, i)) Put(b, itemExStyle, U32(b, itemExStyle) | WsExClientEdge);
                 if (In(Transparent, key, i)) Put(b, itemExStyle, U32(b, itemExStyle) | WsExTransparent);
                 // These controls are also in ClientEdge, so the edge replaces the plain border.
                 if (In(BorderInstead, key, i)) Put(b, itemStyle, U32(b, itemStyle) & ~WsBorder);
-                font = StringEnd(b, StringEnd(b, font + (ex ? 24 : 18)));
+                next = StringEnd(b, StringEnd(b, next + (ex ? 24 : 18)));
                 // Skips the creation data, which is a 16-bit size followed by that many bytes.
-                font += 2 + U16(b, font);
+                next += 2 + U16(b, next);
             }
         }
 
