@@ -37,12 +37,12 @@ namespace ELRIRIXPatch
         internal static Site[] Sites(byte[] image)
         {
             var pe = PeFile.Read(image);
-            uint rect, copy;
-            if (pe == null || !pe.Imports.TryGetValue("GetClientRect", out rect) || !pe.Imports.TryGetValue("CopyRect", out copy)) return null;
+            uint getClientRect, copyRect;
+            if (pe == null || !pe.Imports.TryGetValue("GetClientRect", out getClientRect) || !pe.Imports.TryGetValue("CopyRect", out copyRect)) return null;
             var window = Place(image, WindowOriginal, WindowPatched);
             // The four zero bytes at GetClientRectAt and CopyRectAt take this image's import
             // entries, so the patterns only match with them filled in.
-            var blit = Place(image, WithEntry(BlitOriginal, GetClientRectAt, rect), WithEntry(BlitPatched, CopyRectAt, copy));
+            var blit = Place(image, WithEntry(BlitOriginal, GetClientRectAt, getClientRect), WithEntry(BlitPatched, CopyRectAt, copyRect));
             return window != null && blit != null && window.IsPatched == blit.IsPatched ? new[] {window, blit} : null;
         }
 
@@ -55,12 +55,12 @@ namespace ELRIRIXPatch
 
         private static Site Place(byte[] image, byte[] original, byte[] patched)
         {
-            var o = Patch.FindAll(image, Patch.Exact(original));
-            var p = Patch.FindAll(image, Patch.Exact(patched));
+            var originals = Patch.FindAll(image, Patch.Exact(original));
+            var patches = Patch.FindAll(image, Patch.Exact(patched));
             // No match or several matches means the code is not the expected one.
-            if (o.Count + p.Count != 1) return null;
-            var isPatched = p.Count == 1;
-            return new Site {Offset = isPatched ? p[0] : o[0], Original = original, Patched = patched, IsPatched = isPatched};
+            if (originals.Count + patches.Count != 1) return null;
+            var isPatched = patches.Count == 1;
+            return new Site {Offset = isPatched ? patches[0] : originals[0], Original = original, Patched = patched, IsPatched = isPatched};
         }
 
         public override FileState State(GameFiles files)
