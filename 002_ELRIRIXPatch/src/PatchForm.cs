@@ -290,7 +290,7 @@ namespace ELRIRIXPatch
 
         private void StyleFolderInput()
         {
-            Theme.StyleNative(folderInput.Handle, theme.IsDark, "DarkMode_CFD");
+            Theme.StyleNative(folderInput.Handle, theme.IsDark, Theme.DarkComboBox);
         }
 
         protected override void OnHandleCreated(EventArgs e)
@@ -606,14 +606,14 @@ namespace ELRIRIXPatch
                 {
                     dark = value;
                     // Before the handle exists, only the flag is kept; OnHandleCreated applies it.
-                    if (IsHandleCreated) ELRIRIXPatch.Theme.StyleNative(Handle, value, "DarkMode_Explorer");
+                    if (IsHandleCreated) ELRIRIXPatch.Theme.StyleNative(Handle, value, ELRIRIXPatch.Theme.DarkScrollBars);
                 }
             }
 
             protected override void OnHandleCreated(EventArgs e)
             {
                 base.OnHandleCreated(e);
-                if (dark) ELRIRIXPatch.Theme.StyleNative(Handle, true, "DarkMode_Explorer");
+                if (dark) ELRIRIXPatch.Theme.StyleNative(Handle, true, ELRIRIXPatch.Theme.DarkScrollBars);
             }
 
             protected override void OnLayout(LayoutEventArgs levent)
