@@ -249,7 +249,7 @@ namespace ELRIRIXPatch
         internal GameInstall Install { get { return install; } }
         internal bool Busy { get { return busy; } }
         internal Theme Theme { get { return theme; } }
-        internal System.Windows.Forms.ContextMenuStrip ThemeMenu { get { return themeMenu; } }
+        internal ContextMenuStrip ThemeMenu { get { return themeMenu; } }
 
         internal void ChooseTheme(ThemeChoice choice)
         {
