@@ -9,7 +9,7 @@ namespace ELRIRIXPatch
     {
         // Original
         // 66 C7 86 48 0D 01 00 00 00 8B C6
-        // Patzt
+        // Patched
         // 8B C6 83 A6 46 0D 01 00 00 90 90
 
         internal override byte?[] OriginalCode
