@@ -35,7 +35,7 @@ namespace ELRIRIXPatch
 
         private const uint WsBorder = 0x0080_0000;
 
-        private const uint DsSetFont = 0x0000_0040;
+        internal const uint DsSetFont = 0x0000_0040;
 
         private const uint WsExTransparent = 0x0000_0020;
 

@@ -307,7 +307,7 @@ namespace ELRIRIXPatch {
             dialog.Raw(data, ref done, at);
             dialog.Text(data, ref done, ref at);
 
-            if ((style & 64) != 0) {
+            if ((style & DialogStyles.DsSetFont) != 0) {
                 at = SkipText(data, at + (extended ? 6 : 2));
             }
 
