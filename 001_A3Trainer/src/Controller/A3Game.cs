@@ -25,10 +25,10 @@ namespace A3_Trainer.Controller {
             int day = ReadUInt16(0xB5CBE0) + (short)ReadUInt16(0xB5CBD4);
             byte[] calendar = memory.Read((uint)(0xB1F874 + day * 4), 4);
             if (calendar == null) return null;
-            int year2 = BitConverter.ToInt16(calendar, 0), month = BitConverter.ToInt16(calendar, 2);
+            int year = BitConverter.ToInt16(calendar, 0), dayOfYear = BitConverter.ToInt16(calendar, 2);
             // Year first, then a day of the year in 0–365. Anything else, or an unreadable entry,
             // gives null rather than a wrong date.
-            return year2 >= 1900 && month >= 0 && month <= 365 ? GameDate.FromDayOfYear(year2, month) : (GameDate?)null;
+            return year >= 1900 && dayOfYear >= 0 && dayOfYear <= 365 ? GameDate.FromDayOfYear(year, dayOfYear) : (GameDate?)null;
         }
 
         /// <summary>Der Klub des aktiven Managers.</summary>
@@ -105,10 +105,10 @@ namespace A3_Trainer.Controller {
             while (nodes.Count > 0 && visited.Count < MaxCacheNodes) {
                 uint node = nodes.Pop();
                 if (!visited.Add(node)) continue;
-                byte[] n = memory.Read(node, 16);
-                if (n == null) continue;
+                byte[] data = memory.Read(node, 16);
+                if (data == null) continue;
                 // Node layout: left child at +0, right child at +4, entry pointer at +12.
-                uint left = BitConverter.ToUInt32(n, 0), right = BitConverter.ToUInt32(n, 4), copy = BitConverter.ToUInt32(n, 12);
+                uint left = BitConverter.ToUInt32(data, 0), right = BitConverter.ToUInt32(data, 4), copy = BitConverter.ToUInt32(data, 12);
                 if (left != 0) nodes.Push(left);
                 if (right != 0) nodes.Push(right);
                 // An entry begins with a 16-bit player index.
@@ -138,9 +138,9 @@ namespace A3_Trainer.Controller {
                 // A cached player gets the 208 bytes starting 8 past its entry applied over the
                 // table values. CacheEntry remembers where that entry was.
                 if (cache.TryGetValue(slot, out copy)) {
-                    byte[] ability = memory.Read(copy + 8, 208);
-                    if (ability != null) {
-                        PlayerCodec.ApplyCompact(player, ability, year);
+                    byte[] compact = memory.Read(copy + 8, 208);
+                    if (compact != null) {
+                        PlayerCodec.ApplyCompact(player, compact, year);
                         player.CacheEntry = copy;
                     }
                 }
@@ -217,9 +217,9 @@ namespace A3_Trainer.Controller {
             uint record = 0xC02550 + (uint)(edited.Index * 852);
             // The bytes at 0x282 and 0x21A are passed to Changes. An unreadable byte is passed as
             // 0.
-            byte[] sold = memory.Read(record + 0x282, 1);
-            byte[] transfer = memory.Read(record + 0x21A, 1);
-            foreach (MemoryWrite write in PlayerCodec.Changes(original, edited, BaseYear(), sold == null ? 0 : sold[0], transfer == null ? 0 : transfer[0]))
+            byte[] footAndReputation = memory.Read(record + 0x282, 1);
+            byte[] appearance = memory.Read(record + 0x21A, 1);
+            foreach (MemoryWrite write in PlayerCodec.Changes(original, edited, BaseYear(), footAndReputation == null ? 0 : footAndReputation[0], appearance == null ? 0 : appearance[0]))
                 memory.Write(write.Address, write.Data);
             // The transfer list is its own table, so it is updated separately from the player
             // record.
@@ -624,10 +624,10 @@ namespace A3_Trainer.Controller {
             // lower ones use 656-byte blocks from 0x1A48138, the rest 240-byte blocks from
             // 0x1A3AF38. With a split at 300, serial 310 lies at 0x1A3AF38 + 2,400.
             int serial = ReadUInt16((uint)(0xAE5EF0 + key.Country * 2)) + key.Number;
-            int aligned = ReadUInt16(0xAE6304);
-            uint address = (uint)(serial < aligned
+            int split = ReadUInt16(0xAE6304);
+            uint address = (uint)(serial < split
                 ? 0x1A48138 + serial * 656
-                : 0x1A3AF38 + (serial - aligned) * 240);
+                : 0x1A3AF38 + (serial - split) * 240);
             // The stadium data starts 32 bytes into the block. An empty stadium name means there
             // is no stadium.
             if (ReadString(address + 32 + 2, 30).Length <= 0) return null;
@@ -867,12 +867,12 @@ namespace A3_Trainer.Controller {
         };
 
         internal void SaveRates(InterestRates original, InterestRates edited) {
-            void W(uint address, int was, int now) { if (now != was) memory.Write(address, BitConverter.GetBytes((short)now)); }
-            W(0xB5CC80, original.Interest, edited.Interest);
-            W(0xB5CC84, original.Overdraft, edited.Overdraft);
-            W(0xB5CC82, original.Savings, edited.Savings);
-            W(0xB5CC86, original.Loan, edited.Loan);
-            W(0xB5CC8A, original.Deposit, edited.Deposit);
+            void WriteWord(uint address, int was, int now) { if (now != was) memory.Write(address, BitConverter.GetBytes((short)now)); }
+            WriteWord(0xB5CC80, original.Interest, edited.Interest);
+            WriteWord(0xB5CC84, original.Overdraft, edited.Overdraft);
+            WriteWord(0xB5CC82, original.Savings, edited.Savings);
+            WriteWord(0xB5CC86, original.Loan, edited.Loan);
+            WriteWord(0xB5CC8A, original.Deposit, edited.Deposit);
         }
 
         /// <summary>Spielerindizes der Transferliste.</summary>
@@ -1088,7 +1088,7 @@ namespace A3_Trainer.Controller {
         internal bool ReadDismissals() { return ReadByte(0xB5D158) != 0; }
         internal void SaveDismissals(bool on) { memory.Write(0xB5D158, new[] { (byte)(on ? 1 : 0) }); }
 
-        int ReadInt16(uint address) { byte[] d = memory.Read(address, 2); return d == null ? 0 : BitConverter.ToInt16(d, 0); }
+        int ReadInt16(uint address) { byte[] data = memory.Read(address, 2); return data == null ? 0 : BitConverter.ToInt16(data, 0); }
 
         internal ClubBoard ReadBoard(ClubKey key) {
             uint? address = ClubAddress(key);
