@@ -40,7 +40,7 @@ sealed class MainWindow : TrainerShell {
     private readonly HelpView helpView = new HelpView();
     private readonly ToolStripMenuItem interviewItem = new ToolStripMenuItem(
         "Interviews: Wirkung der Antworten zeigen") { CheckOnClick = true };
-    private readonly A3_Trainer.Controller.InterviewEffects interviewEffects;
+    private readonly InterviewEffects interviewEffects;
     /// <summary>
     /// Drives the interview effects while the menu item is checked.
     /// </summary>

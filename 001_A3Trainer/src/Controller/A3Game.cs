@@ -598,7 +598,7 @@ namespace A3_Trainer.Controller {
         /// Der Stadionblock selbst und, wenn das laufende Spiel dieses Stadion nutzt,
         /// dessen Kopien im Spielblock.
         /// </summary>
-        System.Collections.Generic.IEnumerable<uint> StadiumCopies(uint stadium) {
+        IEnumerable<uint> StadiumCopies(uint stadium) {
             yield return stadium;
             // The dword at 0x1C6BF4C points to a block whose +17144 holds the game-block pointer.
             uint copy = ReadUInt32(ReadUInt32(0x1C6BF4C) + 17144);
@@ -707,7 +707,7 @@ namespace A3_Trainer.Controller {
         }
 
         /// <summary>Finanzblöcke: die Spielkopie zuerst, dann der Vereinssatz.</summary>
-        System.Collections.Generic.List<uint> FinanceBlocks(ClubKey key) {
+        List<uint> FinanceBlocks(ClubKey key) {
             // The order of blocks matters. Readers take blocks[0] as the current values, so the
             // game copy wins over the club record whenever a copy exists.
             List<uint> blocks = new List<uint>();

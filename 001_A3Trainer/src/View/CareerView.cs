@@ -12,7 +12,7 @@ namespace A3_Trainer.View {
 /// writes an edited copy of it back.
 /// </summary>
 sealed class CareerView : TrainerView {
-private readonly global::A3_Trainer.Controller.A3Game game;
+private readonly A3Game game;
 ManagerCareer shown;
 static readonly string[] Competitions = new string[] { "Liga", "Pokal", "Europapokal", "Länderspiele" };
 /// <summary>
@@ -34,7 +34,7 @@ readonly Label status = new Label();
 internal int Manager { get; set; } = 1;
 
 internal
-CareerView(ProcessMemory memory, global::A3_Trainer.Controller.A3Game game) : base(memory) {
+CareerView(ProcessMemory memory, A3Game game) : base(memory) {
     this.game = game;
     Size = new Drawing::Size(614, 389);
     Font = new Drawing::Font("Microsoft Sans Serif", 8.25f);

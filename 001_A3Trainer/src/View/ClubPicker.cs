@@ -36,7 +36,7 @@ internal void PlaceIn(Control page) {
 internal IEnumerable<ClubChoice> Countries => countryBox.Items.Cast<ClubChoice>();
 
 internal
-void Fill(global::A3_Trainer.Controller.A3Game game, IList<string> countryNames, ClubKey? shown) {
+void Fill(A3Game game, IList<string> countryNames, ClubKey? shown) {
     this.shown = shown; filling = true;
     try {
         countryBox.Items.Clear(); clubBox.Items.Clear();

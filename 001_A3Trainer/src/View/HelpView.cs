@@ -27,14 +27,14 @@ internal void EnsureHelpLoaded() {
     // Set before building, so the tabs are never added twice.
     loaded = true;
     foreach (HelpDocument.Page page in HelpDocument.FromResource().Pages) {
-        TabPage tab = new TabPage(page.Title) { Padding = new System.Windows.Forms.Padding(4) };
+        TabPage tab = new TabPage(page.Title) { Padding = new Padding(4) };
         // A single section goes straight into the tab. Several sections get inner tabs, titled by
         // the page when a section has no title.
         if (page.Sections.Count == 1) tab.Controls.Add(NewHelpBox(page.Sections[0].Value));
         else {
             TabControl inner = new TabControl { Dock = DockStyle.Fill };
             foreach (System.Collections.Generic.KeyValuePair<string, string> section in page.Sections) {
-                TabPage innerTab = new TabPage(section.Key ?? page.Title) { Padding = new System.Windows.Forms.Padding(4) };
+                TabPage innerTab = new TabPage(section.Key ?? page.Title) { Padding = new Padding(4) };
                 innerTab.Controls.Add(NewHelpBox(section.Value));
                 inner.TabPages.Add(innerTab);
             }

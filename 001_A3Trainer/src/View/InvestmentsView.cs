@@ -30,7 +30,7 @@ namespace A3_Trainer.View
         private bool found;
         private List<Investment> investments = new List<Investment>();
         private int[] shownIndices = new int[Tables.InvestmentPartners.Length];
-        private static readonly System.Globalization.CultureInfo German = System.Globalization.CultureInfo.GetCultureInfo("de-DE");
+        private static readonly CultureInfo German = CultureInfo.GetCultureInfo("de-DE");
 
         internal InvestmentsView(ProcessMemory memory, A3Game game) : base(memory)
         {

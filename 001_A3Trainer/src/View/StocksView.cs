@@ -36,7 +36,7 @@ namespace A3_Trainer.View
         /// The manager whose depot is read; it starts at 1.
         /// </summary>
         internal int Manager { get; set; } = 1;
-        private static readonly System.Globalization.CultureInfo German = System.Globalization.CultureInfo.GetCultureInfo("de-DE");
+        private static readonly CultureInfo German = CultureInfo.GetCultureInfo("de-DE");
 
         internal StocksView(ProcessMemory memory, A3Game game) : base(memory)
         {
