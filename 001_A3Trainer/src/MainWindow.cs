@@ -211,7 +211,7 @@ sealed class MainWindow : TrainerShell {
 
     private void Show(Page target) {
         this.page = target;
-        ClubKey? club = this.memory.mProc.Process == null ? (ClubKey?)null :
+        ClubKey? club = this.memory.mProc.Process == null ? null :
             this.game.OwnClub(this.manager);
         // Without an attached process or an own club for this manager, only the placeholder is
         // shown.

@@ -28,7 +28,7 @@ namespace A3_Trainer.Controller {
             int year = BitConverter.ToInt16(calendar, 0), dayOfYear = BitConverter.ToInt16(calendar, 2);
             // Year first, then a day of the year in 0–365. Anything else, or an unreadable entry,
             // gives null rather than a wrong date.
-            return year >= 1900 && dayOfYear >= 0 && dayOfYear <= 365 ? GameDate.FromDayOfYear(year, dayOfYear) : (GameDate?)null;
+            return year >= 1900 && dayOfYear >= 0 && dayOfYear <= 365 ? GameDate.FromDayOfYear(year, dayOfYear) : null;
         }
 
         /// <summary>Der Klub des aktiven Managers.</summary>
@@ -36,7 +36,7 @@ namespace A3_Trainer.Controller {
         internal ClubKey? OwnClub(int manager) {
             ClubKey key = ManagerClub(manager);
             // Country 0 means no club.
-            return key.Country > 0 && ClubAddress(key).HasValue ? key : (ClubKey?)null;
+            return key.Country > 0 && ClubAddress(key).HasValue ? key : null;
         }
 
         /// <summary>Der Länderbeginn ab 0xAE5EF0 plus Nummer ergibt die laufende Satznummer. Null, wenn der Satz nicht aktiv ist.</summary>
@@ -50,7 +50,7 @@ namespace A3_Trainer.Controller {
             uint address = (uint)(0x1A72FF8 + serial * 2448);
             // A slot counts as active only if it carries the same marker as IsSupportedBuild
             // checks and has a non-empty name.
-            return ReadUInt32(address) == 0x8317AC && ReadString(address + 0x20, 20).Length > 0 ? address : (uint?)null;
+            return ReadUInt32(address) == 0x8317AC && ReadString(address + 0x20, 20).Length > 0 ? address : null;
         }
         internal string ClubName(ClubKey key) { uint? address = ClubAddress(key); return address == null ? "" : ReadString(address.Value + 0x20, 20); }
 
@@ -173,7 +173,7 @@ namespace A3_Trainer.Controller {
                 int count;
                 counts[club] = counts.TryGetValue(club, out count) ? count + 1 : 1;
             }
-            return counts.Count == 0 ? (ClubKey?)null : counts.OrderByDescending(c => c.Value).First().Key;
+            return counts.Count == 0 ? null : counts.OrderByDescending(c => c.Value).First().Key;
         }
 
         internal string ReadName(int nameIndex) {
@@ -263,7 +263,7 @@ namespace A3_Trainer.Controller {
             byte[] bytes = Text.GetBytes(name + "\0");
             // The sum is computed in long so it cannot wrap around in uint. Appending stops at the
             // end of the block or at 34,000 names, the same limit that ReadName accepts.
-            if ((long)used + bytes.Length > end || count >= 34000) throw new InvalidOperationException("Namenstabelle voll");
+            if (used + bytes.Length > end || count >= 34000) throw new InvalidOperationException("Namenstabelle voll");
             // The order is: write the string, then its pointer, then advance the free pointer. The
             // new name gets index count, so a table with 20,000 names gives the new one index
             // 20000 and the count becomes 20001.
@@ -941,7 +941,7 @@ namespace A3_Trainer.Controller {
                 stocks.Add(new StockQuote {
                     Index = stock,
                     Name = Text.GetString(data, record, 28).Split('\0')[0],
-                    Club = country >= 0 ? new ClubKey(country, BitConverter.ToInt16(data, record + 30)) : (ClubKey?)null,
+                    Club = country >= 0 ? new ClubKey(country, BitConverter.ToInt16(data, record + 30)) : null,
                     Shares = BitConverter.ToInt32(data, record + 32),
                     Price = today >= 0 && today < 52 ? BitConverter.ToSingle(data, record + 56 + today * 4) : 0
                 });
@@ -1147,7 +1147,7 @@ namespace A3_Trainer.Controller {
             int number = ReadByte(address.Value + 0x873);
             if (number == 255) return null;
             ClubKey amateur = new ClubKey(club.Country, number);
-            return ClubAddress(amateur) == null ? (ClubKey?)null : amateur;
+            return ClubAddress(amateur) == null ? null : amateur;
         }
 
         /// <summary>Alle besetzten Plätze eines Landes: Nummer und Name.</summary>

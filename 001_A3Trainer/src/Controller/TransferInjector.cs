@@ -111,7 +111,7 @@ namespace A3_Trainer.Controller {
 
         internal static uint? StubAt(IGameMemory memory, uint stub, byte[] signature) {
             byte[] read = memory.Read(stub, signature.Length);
-            return read != null && read.SequenceEqual(signature) ? stub : (uint?)null;
+            return read != null && read.SequenceEqual(signature) ? stub : null;
         }
 
         /// <summary>Points the E8 call at the call site to the target.</summary>

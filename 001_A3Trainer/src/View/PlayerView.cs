@@ -339,7 +339,7 @@ namespace A3_Trainer.View
             {
                 Rectangle place = new Rectangle(8 + (i / rows) * width,
                                                 14 + (i % rows) * 18, width, 18);
-                box.Controls.Add(checks ? (Control)new CheckBox { Text = names[i], Bounds = place }
+                box.Controls.Add(checks ? new CheckBox { Text = names[i], Bounds = place }
                                         : new RadioButton { Text = names[i], Bounds = place });
             }
             parent.Controls.Add(box);
@@ -667,7 +667,7 @@ namespace A3_Trainer.View
             if (running) FillCountries();
             // Without a running game, no club is preselected in the picker.
             picker.Fill(game, nationality.Items.Cast<string>().ToList(),
-                        running ? club : (ClubKey?)null);
+                        running ? club : null);
             transferCountry.Items.Clear();
             // The transfer country list is a copy of the picker's countries, refilled on every
             // call.

@@ -187,7 +187,7 @@ namespace A3_Trainer.View
         {
             StockQuote quote = stock.SelectedItem as StockQuote;
             stake.Text = quote != null && quote.Shares > 0
-                ? ((decimal)shares.Value * 100 / quote.Shares).ToString("N2", German) + " % der Aktien"
+                ? (shares.Value * 100 / quote.Shares).ToString("N2", German) + " % der Aktien"
                 : "";
         }
 
