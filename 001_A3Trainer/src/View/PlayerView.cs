@@ -354,13 +354,13 @@ namespace A3_Trainer.View
 
             for (int i = 0; i < Tables.EditorPositions.Length; i++)
             {
-                RadioButton main_position = new RadioButton
+                RadioButton mainPosition = new RadioButton
                 {
                     Text = Tables.EditorPositionNames[i],
                     Bounds = new Rectangle(10, 20 + i * 22, 168, 18),
                     Tag = Tables.EditorPositions[i],
                 };
-                main_position.CheckedChanged += (sender, arguments) =>
+                mainPosition.CheckedChanged += (sender, arguments) =>
                 {
                     // Only the radio that becomes checked redraws the skills. It uses the stored
                     // bits of the shown player, so unsaved skill ticks are lost when the main
@@ -368,27 +368,27 @@ namespace A3_Trainer.View
                     if (((RadioButton)sender).Checked)
                         ShowSkills(SelectedPosition(), shown?.Skills ?? 0, shown?.Skills2 ?? 0);
                 };
-                positionRadios[i] = main_position;
-                main.Controls.Add(main_position);
+                positionRadios[i] = mainPosition;
+                main.Controls.Add(mainPosition);
 
                 // The first editor position has no side checkbox, so sideChecks[i - 1] belongs to
                 // position i.
                 if (i == 0) continue;
-                CheckBox side_position = new CheckBox
+                CheckBox sidePosition = new CheckBox
                 {
                     Text = Tables.EditorPositionNames[i],
                     Bounds = new Rectangle(10, 20 + (i - 1) * 22, 162, 18),
                     Tag = Tables.EditorPositions[i],
                 };
-                side_position.CheckedChanged += (sender, arguments) =>
+                sidePosition.CheckedChanged += (sender, arguments) =>
                 {
                     // A third tick is undone at once, because Save stores at most two side
                     // positions.
                     if (((CheckBox)sender).Checked &&
                         sideChecks.Count(c => c.Checked) > 2) ((CheckBox)sender).Checked = false;
                 };
-                sideChecks[i - 1] = side_position;
-                side.Controls.Add(side_position);
+                sideChecks[i - 1] = sidePosition;
+                side.Controls.Add(sidePosition);
             }
             page.Controls.AddRange(new Control[] { main, side });
             return page;
@@ -425,15 +425,15 @@ namespace A3_Trainer.View
         private TabPage TraitsPage()
         {
             TabPage page = new TabPage("Eig. 1");
-            GroupBox trait_box = new GroupBox { Text = "Eigenschaften", Bounds = new Rectangle(6, 6, 177, 344) };
-            GroupBox character_box = new GroupBox { Text = "Charakter", Bounds = new Rectangle(187, 6, 177, 344) };
+            GroupBox traitBox = new GroupBox { Text = "Eigenschaften", Bounds = new Rectangle(6, 6, 177, 344) };
+            GroupBox characterBox = new GroupBox { Text = "Charakter", Bounds = new Rectangle(187, 6, 177, 344) };
             traits.SetBounds(8, 18, 161, 318);
             character.SetBounds(8, 18, 161, 318);
             traits.Items.AddRange(Tables.Traits);
             character.Items.AddRange(Tables.Character);
-            trait_box.Controls.Add(traits);
-            character_box.Controls.Add(character);
-            page.Controls.AddRange(new Control[] { trait_box, character_box });
+            traitBox.Controls.Add(traits);
+            characterBox.Controls.Add(character);
+            page.Controls.AddRange(new Control[] { traitBox, characterBox });
             return page;
         }
 
@@ -466,14 +466,14 @@ namespace A3_Trainer.View
             heal.SetBounds(270, y, 75, 23);
             box.Controls.Add(heal);
 
-            GroupBox all_players = teamGroup = Group(page, "Ganze Mannschaft", 188, 104);
+            GroupBox allPlayers = teamGroup = Group(page, "Ganze Mannschaft", 188, 104);
             y = 20;
             freezeCondition.SetBounds(200, y + 1, 100, 20);
-            y = Row(all_players, y, "Kondition", teamCondition, 70);
+            y = Row(allPlayers, y, "Kondition", teamCondition, 70);
             freezeFreshness.SetBounds(200, y + 1, 100, 20);
-            y = Row(all_players, y, "Frische", teamFreshness, 70);
+            y = Row(allPlayers, y, "Frische", teamFreshness, 70);
             teamApply.SetBounds(115, y, 110, 23);
-            all_players.Controls.AddRange(new Control[]
+            allPlayers.Controls.AddRange(new Control[]
             {
                 freezeCondition, freezeFreshness, teamApply,
             });
@@ -496,14 +496,14 @@ namespace A3_Trainer.View
             int rows = (SeasonStat.All.Length + 1) / 2;
             for (int i = 0; i < SeasonStat.All.Length; i++)
             {
-                int column_x = i < rows ? 10 : 184;
+                int columnX = i < rows ? 10 : 184;
                 int y = 16 + (i % rows) * 24;
                 box.Controls.Add(new Label { Text = SeasonStat.All[i].Caption,
-                    Bounds = new Rectangle(column_x, y + 3, 118, 18) });
+                    Bounds = new Rectangle(columnX, y + 3, 118, 18) });
                 // The upper limit is the field's mask, so the edited value never leaves the bits
                 // that Save replaces.
                 seasonStats[i] = Number(0, SeasonStat.All[i].Mask);
-                seasonStats[i].SetBounds(column_x + 120, y, 48, 21);
+                seasonStats[i].SetBounds(columnX + 120, y, 48, 21);
                 box.Controls.Add(seasonStats[i]);
             }
             return page;
@@ -884,8 +884,8 @@ namespace A3_Trainer.View
         {
             transferClub.Items.Clear();
             // Nothing is listed while no country is chosen.
-            if (transferCountry.SelectedItem is ClubChoice land)
-                transferClub.Items.AddRange(picker.ClubsOf(land.Club.Country).Cast<object>().ToArray());
+            if (transferCountry.SelectedItem is ClubChoice country)
+                transferClub.Items.AddRange(picker.ClubsOf(country.Club.Country).Cast<object>().ToArray());
             if (transferClub.Items.Count > 0) transferClub.SelectedIndex = 0;
         }
 
@@ -1137,15 +1137,15 @@ namespace A3_Trainer.View
             if (regularPlace.Checked) flags |= 0x4000;
             edited.ContractFlags = flags;
 
-            int big_audience = Array.FindIndex(audienceRadios, r => r.Checked);
+            int audience = Array.FindIndex(audienceRadios, r => r.Checked);
             // Audience fields are rewritten only when the choice differs from what Audience
             // derives. For example, choosing "Haßfigur" (2) sets Reputation 3, sets flag 0x400 and
             // clears 0x10000.
-            if (big_audience >= 0 && big_audience != Audience(shown))
+            if (audience >= 0 && audience != Audience(shown))
             {
-                edited.Reputation = big_audience + 1;
+                edited.Reputation = audience + 1;
                 edited.Flags = (edited.Flags & ~(0x10000u | 0x400)) |
-                    (big_audience == 1 ? 0x10000u : big_audience == 2 ? 0x400u : 0);
+                    (audience == 1 ? 0x10000u : audience == 2 ? 0x400u : 0);
             }
             // The bits outside the relationship and its state are kept.
             int relation = edited.Relationship & ~3;
