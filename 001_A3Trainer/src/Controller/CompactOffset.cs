@@ -16,7 +16,7 @@ namespace A3_Trainer.Controller
         internal const int ClubNumber = 0x07;
         internal const int Talent = 0x08;
         internal const int Skills = 0x0C;
-        internal const int Skills2 = 0x0E;
+        internal const int MinusSkills = 0x0E;
         internal const int Traits = 0x10;
         internal const int Character = 0x12;
         internal const int Health = 0x14;

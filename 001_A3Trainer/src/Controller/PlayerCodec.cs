@@ -53,7 +53,7 @@ namespace A3_Trainer.Controller {
                 Talent = Byte(RecordOffset.Talent), ShirtNumber = Byte(RecordOffset.ShirtNumber),
                 Foot = Byte(RecordOffset.FootAndReputation) & FootMask,
                 Reputation = (Byte(RecordOffset.FootAndReputation) & ReputationMask) >> ReputationShift,
-                Skills = Word(RecordOffset.Skills), Skills2 = Word(RecordOffset.Skills2),
+                Skills = Word(RecordOffset.Skills), MinusSkills = Word(RecordOffset.MinusSkills),
                 Traits = Word(RecordOffset.Traits), Character = Word(RecordOffset.Character),
                 Condition = Word(RecordOffset.Condition), Freshness = Word(RecordOffset.Freshness),
                 Morale = Word(RecordOffset.Morale), FormBase = Byte(RecordOffset.FormBase),
@@ -83,7 +83,7 @@ namespace A3_Trainer.Controller {
             player.ClubNumber = compact[CompactOffset.ClubNumber];
             player.Talent = compact[CompactOffset.Talent];
             player.Skills = Word(CompactOffset.Skills);
-            player.Skills2 = Word(CompactOffset.Skills2);
+            player.MinusSkills = Word(CompactOffset.MinusSkills);
             player.Traits = Word(CompactOffset.Traits);
             player.Character = Word(CompactOffset.Character);
             player.Health = compact[CompactOffset.Health];
@@ -160,7 +160,7 @@ namespace A3_Trainer.Controller {
                 | edited.Reputation << ReputationShift & ReputationMask;
             Byte(footAndReputation, foot, RecordOffset.FootAndReputation, -1);
             Word(original.Skills, edited.Skills, RecordOffset.Skills, CompactOffset.Skills);
-            Word(original.Skills2, edited.Skills2, RecordOffset.Skills2, CompactOffset.Skills2);
+            Word(original.MinusSkills, edited.MinusSkills, RecordOffset.MinusSkills, CompactOffset.MinusSkills);
             Word(original.Traits, edited.Traits, RecordOffset.Traits, CompactOffset.Traits);
             Word(original.Character, edited.Character, RecordOffset.Character, CompactOffset.Character);
             Word(original.Condition, edited.Condition, RecordOffset.Condition, CompactOffset.Condition);

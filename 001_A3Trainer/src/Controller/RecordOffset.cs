@@ -32,7 +32,7 @@ namespace A3_Trainer.Controller
         internal const int LastName = 0x1C0;
         internal const int ArtistName = 0x1C2;
         internal const int Skills = 0x1C4;
-        internal const int Skills2 = 0x1C6;
+        internal const int MinusSkills = 0x1C6;
         internal const int Traits = 0x1C8;
         internal const int Character = 0x1CA;
         internal const int Condition = 0x1CE;

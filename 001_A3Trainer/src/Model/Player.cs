@@ -252,7 +252,7 @@ internal sealed class Player
         set;
     }
 
-    internal int Skills2
+    internal int MinusSkills
     {
         get;
         set;

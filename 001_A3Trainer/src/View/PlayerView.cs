@@ -366,7 +366,7 @@ namespace A3_Trainer.View
                     // bits of the shown player, so unsaved skill ticks are lost when the main
                     // position changes.
                     if (((RadioButton)sender).Checked)
-                        ShowSkills(SelectedPosition(), shown?.Skills ?? 0, shown?.Skills2 ?? 0);
+                        ShowSkills(SelectedPosition(), shown?.Skills ?? 0, shown?.MinusSkills ?? 0);
                 };
                 positionRadios[i] = mainPosition;
                 main.Controls.Add(mainPosition);
@@ -835,7 +835,7 @@ namespace A3_Trainer.View
             foot.SelectedIndex = player.Foot >= 1 && player.Foot <= 3 ? player.Foot - 1 : -1;
             SetNumber(shirt, player.ShirtNumber);
             ShowInjury(player);
-            ShowSkills(player.Position, player.Skills, player.Skills2);
+            ShowSkills(player.Position, player.Skills, player.MinusSkills);
             SetBits(traits, player.Traits);
             SetBits(character, player.Character);
 
@@ -1037,7 +1037,7 @@ namespace A3_Trainer.View
 
         private void ShowSkills(int position, int plusBits, int minusBits)
         {
-            // Position 1 is the goalkeeper. Skills and Skills2 hold either the keeper bits or the
+            // Position 1 is the goalkeeper. Skills and MinusSkills hold either the keeper bits or the
             // field bits, and the other group is cleared and disabled.
             bool goalkeeper = position == 1;
             fieldGroup.Enabled = !goalkeeper;
@@ -1119,7 +1119,7 @@ namespace A3_Trainer.View
             // The current main position decides which checkbox group is saved. Bits of the other
             // group are dropped.
             edited.Skills = GetBits(goalkeeper ? keeperPlus : fieldPlus);
-            edited.Skills2 = GetBits(goalkeeper ? keeperMinus : fieldMinus);
+            edited.MinusSkills = GetBits(goalkeeper ? keeperMinus : fieldMinus);
             edited.Traits = GetBits(traits);
             edited.Character = GetBits(character);
 
