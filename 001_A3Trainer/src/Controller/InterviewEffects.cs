@@ -93,19 +93,19 @@ namespace A3_Trainer.Controller {
         internal static byte[] BuildStub(uint stub) {
             byte[] block = new byte[StubSize];
             Signature.CopyTo(block, 0);
-            List<byte> c = new List<byte>();
-            void Dword(uint value) { c.AddRange(BitConverter.GetBytes(value)); }
-            c.AddRange(new byte[] { 0x51, 0x56, 0x57 });                 // push ecx; push esi; push edi
-            c.AddRange(new byte[] { 0x8B, 0x74, 0x24, 0x10 });           // mov esi, [esp+16]
-            c.AddRange(new byte[] { 0x85, 0xF6, 0x74, 0x12 });           // test esi, esi; jz skip
-            c.Add(0xBF); Dword(stub + EffectsOffset);                    // mov edi, effects
-            c.Add(0xB9); Dword((uint)EffectNames.Length);                // mov ecx, 4
-            c.AddRange(new byte[] { 0xF3, 0xA5 });                       // rep movsd
-            c.AddRange(new byte[] { 0xFF, 0x05 }); Dword(stub + CounterOffset); // inc dword [counter]
-            c.AddRange(new byte[] { 0x5F, 0x5E, 0x59 });                 // skip: pop edi; pop esi; pop ecx
-            c.Add(0xB8); Dword(A3Addresses.InterviewFunction);           // mov eax, routine
-            c.AddRange(new byte[] { 0xFF, 0xE0 });                       // jmp eax
-            c.CopyTo(block, CodeOffset);
+            List<byte> code = new List<byte>();
+            void Dword(uint value) { code.AddRange(BitConverter.GetBytes(value)); }
+            code.AddRange(new byte[] { 0x51, 0x56, 0x57 });              // push ecx; push esi; push edi
+            code.AddRange(new byte[] { 0x8B, 0x74, 0x24, 0x10 });        // mov esi, [esp+16]
+            code.AddRange(new byte[] { 0x85, 0xF6, 0x74, 0x12 });        // test esi, esi; jz skip
+            code.Add(0xBF); Dword(stub + EffectsOffset);                 // mov edi, effects
+            code.Add(0xB9); Dword((uint)EffectNames.Length);             // mov ecx, 4
+            code.AddRange(new byte[] { 0xF3, 0xA5 });                    // rep movsd
+            code.AddRange(new byte[] { 0xFF, 0x05 }); Dword(stub + CounterOffset); // inc dword [counter]
+            code.AddRange(new byte[] { 0x5F, 0x5E, 0x59 });              // skip: pop edi; pop esi; pop ecx
+            code.Add(0xB8); Dword(A3Addresses.InterviewFunction);        // mov eax, routine
+            code.AddRange(new byte[] { 0xFF, 0xE0 });                    // jmp eax
+            code.CopyTo(block, CodeOffset);
             return block;
         }
     }

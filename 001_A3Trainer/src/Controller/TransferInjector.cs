@@ -128,25 +128,25 @@ namespace A3_Trainer.Controller {
         internal static byte[] BuildStub(uint stub) {
             byte[] block = new byte[StubSize];
             Signature.CopyTo(block, 0);
-            var c = new System.Collections.Generic.List<byte>();
-            void Dword(uint value) { c.AddRange(BitConverter.GetBytes(value)); }
-            c.AddRange(new byte[] { 0x83, 0x3D }); Dword(stub + FlagOffset); c.Add(0x00);  // cmp dword [flag], 0
-            int skip = c.Count + 1;
-            c.AddRange(new byte[] { 0x74, 0x00 });                                           // je done
-            c.Add(0x60);                                                                     // pushad
+            var code = new System.Collections.Generic.List<byte>();
+            void Dword(uint value) { code.AddRange(BitConverter.GetBytes(value)); }
+            code.AddRange(new byte[] { 0x83, 0x3D }); Dword(stub + FlagOffset); code.Add(0x00);  // cmp dword [flag], 0
+            int skip = code.Count + 1;
+            code.AddRange(new byte[] { 0x74, 0x00 });                                        // je done
+            code.Add(0x60);                                                                  // pushad
             for (int i = ArgumentCount - 1; i >= 0; i--) {
-                c.AddRange(new byte[] { 0xFF, 0x35 }); Dword(stub + ArgumentsOffset + (uint)(i * 4)); // push [argument]
+                code.AddRange(new byte[] { 0xFF, 0x35 }); Dword(stub + ArgumentsOffset + (uint)(i * 4)); // push [argument]
             }
-            c.Add(0xB8); Dword(A3Addresses.TransferFunction);                                // mov eax, transfer
-            c.AddRange(new byte[] { 0xFF, 0xD0 });                                           // call eax
-            c.AddRange(new byte[] { 0x83, 0xC4, ArgumentCount * 4 });                        // add esp, 28
-            c.Add(0xA3); Dword(stub + OutcomeOffset);                                        // mov [outcome], eax
-            c.AddRange(new byte[] { 0xC7, 0x05 }); Dword(stub + FlagOffset); Dword(0);       // mov dword [flag], 0
-            c.Add(0x61);                                                                     // popad
-            c[skip] = (byte)(c.Count - skip - 1);
-            c.Add(0xB8); Dword(A3Addresses.DayEndFunction);                                  // mov eax, day end
-            c.AddRange(new byte[] { 0xFF, 0xE0 });                                           // jmp eax
-            c.CopyTo(block, CodeOffset);
+            code.Add(0xB8); Dword(A3Addresses.TransferFunction);                             // mov eax, transfer
+            code.AddRange(new byte[] { 0xFF, 0xD0 });                                        // call eax
+            code.AddRange(new byte[] { 0x83, 0xC4, ArgumentCount * 4 });                     // add esp, 28
+            code.Add(0xA3); Dword(stub + OutcomeOffset);                                     // mov [outcome], eax
+            code.AddRange(new byte[] { 0xC7, 0x05 }); Dword(stub + FlagOffset); Dword(0);    // mov dword [flag], 0
+            code.Add(0x61);                                                                  // popad
+            code[skip] = (byte)(code.Count - skip - 1);
+            code.Add(0xB8); Dword(A3Addresses.DayEndFunction);                               // mov eax, day end
+            code.AddRange(new byte[] { 0xFF, 0xE0 });                                        // jmp eax
+            code.CopyTo(block, CodeOffset);
             return block;
         }
     }
