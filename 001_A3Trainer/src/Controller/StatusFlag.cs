@@ -1,6 +1,7 @@
 namespace A3_Trainer.Controller
 {
-    // Status flag bits on the player flags (CompactOffset.Flags / RecordOffset.Flags).
+    // Status flag bits on the player flags (CompactOffset.Flags / RecordOffset.Flags); NationalTeamRetired
+    // and OnTransferList are bits of the player's national-team byte (Player.NationalTeam).
     internal static class StatusFlag
     {
         /// <summary>

@@ -128,7 +128,7 @@ internal sealed class Player
     }
 
     // Transfer-list flag, bit 0 of the national-team value
-    internal bool OnTransferList => (NationalTeam & 0x01) != 0;
+    internal bool OnTransferList => (NationalTeam & StatusFlag.OnTransferList) != 0;
 
     internal int Relationship
     {
@@ -183,9 +183,9 @@ internal sealed class Player
     /// <summary>
     /// Bit 16 of Flags; Hated below reads bit 10.
     /// </summary>
-    internal bool Darling => (Flags & 0x00010000) != 0;
+    internal bool Darling => (Flags & CrowdFlag.Darling) != 0;
 
-    internal bool Hated => (Flags & 0x00000400) != 0;
+    internal bool Hated => (Flags & CrowdFlag.Hated) != 0;
 
     internal int Strength
     {

@@ -43,12 +43,12 @@ namespace A3_Trainer.View
         private CheckBox[] beardChecks;
         private readonly RadioButton[] positionRadios = new RadioButton[Tables.EditorPositions.Length];
         private readonly CheckBox[] sideChecks = new CheckBox[Tables.EditorPositions.Length - 1];
-        private readonly NumericUpDown strength = Number(1, 255);
+        private readonly NumericUpDown strength = Number(1, Tables.MaxStrength);
         private readonly ComboBox talent = DropDown(Tables.Talents);
         private readonly NumericUpDown condition = Number(0, 100);
         private readonly NumericUpDown freshness = Number(0, 100);
         private readonly Label morale = new Label();
-        private readonly NumericUpDown formBase = Number(0, 20);
+        private readonly NumericUpDown formBase = Number(0, Tables.MaxFormBase);
         private readonly ComboBox foot = DropDown(Tables.Feet.Skip(1));
         private readonly NumericUpDown shirt = Number(0, 99);
         private RadioButton[] audienceRadios;
@@ -809,7 +809,7 @@ namespace A3_Trainer.View
             nationalPlayer.Checked = player.NationalPlayer;
             // Bit value 2 of NationalTeam is shown as "retired from the national team". Save also
             // writes the transfer list tick into bit value 1.
-            nationalTeamRetired.Checked = (player.NationalTeam & 2) != 0;
+            nationalTeamRetired.Checked = (player.NationalTeam & StatusFlag.NationalTeamRetired) != 0;
             transferListed.Checked = player.OnTransferList;
             captainRetired.Checked = player.CaptainRetired;
             int audience = Audience(player);
@@ -828,7 +828,7 @@ namespace A3_Trainer.View
             SetNumber(formBase, player.FormBase);
             // Only the low 7 bits are shown, as one radio per bit. For example, 0x84 gives 4,
             // which checks radio 2. A value with several bits set checks none.
-            int health = player.Health & 127;
+            int health = player.Health & Tables.HealthTypeMask;
             for (int i = 0; i < healthRadios.Length; i++) healthRadios[i].Checked = health == 1 << i;
             // Stored feet 1 to 3 map to list entries 0 to 2. Any other value shows no selection
             // and is kept on save.
@@ -846,14 +846,14 @@ namespace A3_Trainer.View
             SetNumber(contractEnd, player.ContractEndYear);
             // The low 2 bits of ContractFlags select the validity, and 0x2000, 0x1000 and 0x4000
             // drive the three checkboxes.
-            validity.SelectedIndex = player.ContractFlags & 3;
-            clubOption.Checked = (player.ContractFlags & 0x2000) != 0;
-            playerOption.Checked = (player.ContractFlags & 0x1000) != 0;
-            regularPlace.Checked = (player.ContractFlags & 0x4000) != 0;
+            validity.SelectedIndex = player.ContractFlags & ContractFlag.ValidityMask;
+            clubOption.Checked = (player.ContractFlags & ContractFlag.ClubOption) != 0;
+            playerOption.Checked = (player.ContractFlags & ContractFlag.PlayerOption) != 0;
+            regularPlace.Checked = (player.ContractFlags & ContractFlag.RegularPlace) != 0;
             // Bits 0 and 1 hold the relationship, and bits 2 to 4 (mask 28) hold the state. For
             // example, 13 gives relationship 1 and state 3.
-            relationship.SelectedIndex = player.Relationship & 3;
-            relationshipState.SelectedIndex = Clamp((player.Relationship & 28) >> 2,
+            relationship.SelectedIndex = player.Relationship & Tables.RelationshipMask;
+            relationshipState.SelectedIndex = Clamp((player.Relationship & Tables.RelationshipStateMask) >> Tables.RelationshipStateShift,
                                                     relationshipState.Items.Count);
             ShowPrivateNames(player);
             hobby.SelectedIndex = Clamp(player.Hobby, hobby.Items.Count);
@@ -1039,7 +1039,7 @@ namespace A3_Trainer.View
         {
             // Position 1 is the goalkeeper. Skills and MinusSkills hold either the keeper bits or the
             // field bits, and the other group is cleared and disabled.
-            bool goalkeeper = position == 1;
+            bool goalkeeper = position == Tables.Goalkeeper;
             fieldGroup.Enabled = !goalkeeper;
             keeperGroup.Enabled = goalkeeper;
             SetBits(fieldPlus, goalkeeper ? 0 : plusBits);
@@ -1098,9 +1098,9 @@ namespace A3_Trainer.View
             edited.NationalPlayer = nationalPlayer.Checked;
             edited.CaptainRetired = captainRetired.Checked;
             edited.NationalTeam = nationalTeamRetired.Checked
-                ? edited.NationalTeam | 2 : edited.NationalTeam & ~2;
+                ? edited.NationalTeam | StatusFlag.NationalTeamRetired : edited.NationalTeam & ~StatusFlag.NationalTeamRetired;
             edited.NationalTeam = transferListed.Checked
-                ? edited.NationalTeam | 1 : edited.NationalTeam & ~1;
+                ? edited.NationalTeam | StatusFlag.OnTransferList : edited.NationalTeam & ~StatusFlag.OnTransferList;
             // Side positions are stored in table order, not in the order they were ticked. Without
             // a tick, 0 is written.
             int[] sides = sideChecks.Where(c => c.Checked).Select(c => (int)c.Tag).ToArray();
@@ -1115,7 +1115,7 @@ namespace A3_Trainer.View
             edited.Freshness = KeepHundredths(shown.Freshness, (int)freshness.Value);
             if (foot.SelectedIndex >= 0) edited.Foot = foot.SelectedIndex + 1;
             edited.ShirtNumber = (int)shirt.Value;
-            bool goalkeeper = edited.Position == 1;
+            bool goalkeeper = edited.Position == Tables.Goalkeeper;
             // The current main position decides which checkbox group is saved. Bits of the other
             // group are dropped.
             edited.Skills = GetBits(goalkeeper ? keeperPlus : fieldPlus);
@@ -1130,11 +1130,11 @@ namespace A3_Trainer.View
             edited.ContractEndYear = (int)contractEnd.Value;
             // Only the validity bits and the three option bits are replaced. For example, 0x8005
             // with validity 2 and only the club option ticked becomes 0xA006.
-            int flags = edited.ContractFlags & ~(0x4000 | 0x2000 | 0x1000 | 3);
+            int flags = edited.ContractFlags & ~(ContractFlag.RegularPlace | ContractFlag.ClubOption | ContractFlag.PlayerOption | ContractFlag.ValidityMask);
             flags |= Math.Max(validity.SelectedIndex, 0);
-            if (clubOption.Checked) flags |= 0x2000;
-            if (playerOption.Checked) flags |= 0x1000;
-            if (regularPlace.Checked) flags |= 0x4000;
+            if (clubOption.Checked) flags |= ContractFlag.ClubOption;
+            if (playerOption.Checked) flags |= ContractFlag.PlayerOption;
+            if (regularPlace.Checked) flags |= ContractFlag.RegularPlace;
             edited.ContractFlags = flags;
 
             int audience = Array.FindIndex(audienceRadios, r => r.Checked);
@@ -1144,14 +1144,14 @@ namespace A3_Trainer.View
             if (audience >= 0 && audience != Audience(shown))
             {
                 edited.Reputation = audience + 1;
-                edited.Flags = (edited.Flags & ~(0x10000u | 0x400)) |
-                    (audience == 1 ? 0x10000u : audience == 2 ? 0x400u : 0);
+                edited.Flags = (edited.Flags & ~(CrowdFlag.Darling | CrowdFlag.Hated)) |
+                    (audience == 1 ? CrowdFlag.Darling : audience == 2 ? CrowdFlag.Hated : 0);
             }
             // The bits outside the relationship and its state are kept.
-            int relation = edited.Relationship & ~3;
+            int relation = edited.Relationship & ~Tables.RelationshipMask;
             relation |= Math.Max(relationship.SelectedIndex, 0);
             if (relationshipState.SelectedIndex >= 0)
-                relation = (relation & ~28) | (relationshipState.SelectedIndex << 2);
+                relation = (relation & ~Tables.RelationshipStateMask) | (relationshipState.SelectedIndex << Tables.RelationshipStateShift);
             edited.Relationship = relation;
             if (hobby.SelectedIndex >= 0) edited.Hobby = hobby.SelectedIndex;
             for (int i = 0; i < SeasonStat.All.Length; i++)
@@ -1159,12 +1159,12 @@ namespace A3_Trainer.View
                                         | (int)seasonStats[i].Value;
             // FormBase is written only if the box differs from the clamped stored value, so an
             // out-of-range value such as 25 is not cut to 20 by a plain save.
-            if ((int)formBase.Value != Math.Min(Math.Max(shown.FormBase, 0), 20))
+            if ((int)formBase.Value != Math.Min(Math.Max(shown.FormBase, 0), Tables.MaxFormBase))
                 edited.FormBase = (int)formBase.Value;
             int shownHealth = Array.FindIndex(healthRadios, r => r.Checked);
             // Only a changed health radio replaces the low 7 bits. The bits above them are kept.
-            if (shownHealth >= 0 && (edited.Health & 127) != 1 << shownHealth)
-                edited.Health = (edited.Health & ~127) | (1 << shownHealth);
+            if (shownHealth >= 0 && (edited.Health & Tables.HealthTypeMask) != 1 << shownHealth)
+                edited.Health = (edited.Health & ~Tables.HealthTypeMask) | (1 << shownHealth);
 
             string state;
             try
