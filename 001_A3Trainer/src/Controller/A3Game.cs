@@ -556,13 +556,13 @@ namespace A3_Trainer.Controller {
             // VIP words start at 64, standing at 72 and seats at 80, four each. The condition
             // bytes are at 88–91.
             return new Stadium {
-                Address = address.Value, Name = ReadString(address.Value + 2, 30),
-                City = ReadString(address.Value + 32, 21),
-                Vip = Enumerable.Range(0, TierCount).Select(t => (int)At(64 + t * 2)).ToArray(),
-                Seats = Enumerable.Range(0, TierCount).Select(t => (int)At(80 + t * 2)).ToArray(),
-                Standing = Enumerable.Range(0, TierCount).Select(t => (int)At(72 + t * 2)).ToArray(),
-                Condition = Enumerable.Range(0, TierCount).Select(t => (int)data[88 + t]).ToArray(),
-                TribuneBits = (ushort)At(96), Comfort = (ushort)At(100), Scoreboard = data[102]
+                Address = address.Value, Name = ReadString(address.Value + StadiumOffset.Name, StadiumOffset.NameSize),
+                City = ReadString(address.Value + StadiumOffset.City, StadiumOffset.CitySize),
+                Vip = Enumerable.Range(0, TierCount).Select(t => (int)At(StadiumOffset.Vip + t * 2)).ToArray(),
+                Seats = Enumerable.Range(0, TierCount).Select(t => (int)At(StadiumOffset.Seats + t * 2)).ToArray(),
+                Standing = Enumerable.Range(0, TierCount).Select(t => (int)At(StadiumOffset.Standing + t * 2)).ToArray(),
+                Condition = Enumerable.Range(0, TierCount).Select(t => (int)data[StadiumOffset.Condition + t]).ToArray(),
+                TribuneBits = (ushort)At(StadiumOffset.TribuneBits), Comfort = (ushort)At(StadiumOffset.Comfort), Scoreboard = data[StadiumOffset.Scoreboard]
             };
         }
 
@@ -576,21 +576,21 @@ namespace A3_Trainer.Controller {
         void WriteStadium(uint address, Stadium original, Stadium edited) {
             void WriteWord(int offset, int was, int now) { if (now != was) memory.Write(address + (uint)offset, BitConverter.GetBytes((ushort)now)); }
             // An empty name or city is never written, so neither can be cleared.
-            if (edited.Name != original.Name && edited.Name.Length > 0) memory.Write(address + 2, Field(edited.Name, 30));
-            if (edited.City != original.City && edited.City.Length > 0) memory.Write(address + 32, Field(edited.City, 21));
+            if (edited.Name != original.Name && edited.Name.Length > 0) memory.Write(address + StadiumOffset.Name, Field(edited.Name, StadiumOffset.NameSize));
+            if (edited.City != original.City && edited.City.Length > 0) memory.Write(address + StadiumOffset.City, Field(edited.City, StadiumOffset.CitySize));
             for (int t = 0; t < 4; t++) {
-                WriteWord(64 + t * 2, original.Vip[t], edited.Vip[t]);
-                WriteWord(80 + t * 2, original.Seats[t], edited.Seats[t]);
-                WriteWord(72 + t * 2, original.Standing[t], edited.Standing[t]);
-                if (edited.Condition[t] != original.Condition[t]) memory.Write(address + (uint)(88 + t), new byte[] { (byte)edited.Condition[t] });
+                WriteWord(StadiumOffset.Vip + t * 2, original.Vip[t], edited.Vip[t]);
+                WriteWord(StadiumOffset.Seats + t * 2, original.Seats[t], edited.Seats[t]);
+                WriteWord(StadiumOffset.Standing + t * 2, original.Standing[t], edited.Standing[t]);
+                if (edited.Condition[t] != original.Condition[t]) memory.Write(address + (uint)(StadiumOffset.Condition + t), new byte[] { (byte)edited.Condition[t] });
             }
-            WriteWord(96, original.TribuneBits, edited.TribuneBits);
-            WriteWord(100, original.Comfort, edited.Comfort);
-            if (edited.Scoreboard != original.Scoreboard) memory.Write(address + 102, new[] { (byte)edited.Scoreboard });
+            WriteWord(StadiumOffset.TribuneBits, original.TribuneBits, edited.TribuneBits);
+            WriteWord(StadiumOffset.Comfort, original.Comfort, edited.Comfort);
+            if (edited.Scoreboard != original.Scoreboard) memory.Write(address + StadiumOffset.Scoreboard, new[] { (byte)edited.Scoreboard });
             // Capacity is written to both 0x38 and 0x3C.
             if (edited.Capacity != original.Capacity) {
-                memory.Write(address + 0x38, BitConverter.GetBytes(edited.Capacity));
-                memory.Write(address + 0x3C, BitConverter.GetBytes(edited.Capacity));
+                memory.Write(address + StadiumOffset.Capacity, BitConverter.GetBytes(edited.Capacity));
+                memory.Write(address + StadiumOffset.Capacity2, BitConverter.GetBytes(edited.Capacity));
             }
         }
 
@@ -601,19 +601,19 @@ namespace A3_Trainer.Controller {
         IEnumerable<uint> StadiumCopies(uint stadium) {
             yield return stadium;
             // The dword at 0x1C6BF4C points to a block whose +17144 holds the game-block pointer.
-            uint copy = ReadUInt32(ReadUInt32(0x1C6BF4C) + 17144);
+            uint copy = ReadUInt32(ReadUInt32(StadiumAddress.PageHolder) + StadiumAddress.CurrentPage);
             // The block is used only if it starts with its marker value.
-            if (copy == 0 || ReadUInt32(copy) != 0x82891Cu) yield break;
-            uint threadClub = ReadUInt32(copy + 14168);
+            if (copy == 0 || ReadUInt32(copy) != StadiumAddress.PageVtable) yield break;
+            uint threadClub = ReadUInt32(copy + StadiumAddress.PageClubCopy);
             if (threadClub == 0) yield break;
             // Here the country byte is at +260 and the number at +259, the reverse of other
             // layouts.
             ClubKey key = new ClubKey(ReadByte(threadClub + 260), ReadByte(threadClub + 259));
             // Copies are yielded only when the game block's club uses this very stadium.
             if (FindStadium(key) != stadium) yield break;
-            yield return copy + 18736;
+            yield return copy + StadiumAddress.PageSlots;
             // The second copy at +19360 is included only while the word at +18732 is zero.
-            if (ReadUInt16(copy + 18732) == 0) yield return copy + 19360;
+            if (ReadUInt16(copy + StadiumAddress.PageSlot) == 0) yield return copy + StadiumAddress.PageShown;
         }
 
         /// <summary>Stadionblock eines Klubs: 656 Bytes je Satz bis zur Grenze bei 0xAE6304, danach 240 Bytes.</summary>
@@ -624,14 +624,14 @@ namespace A3_Trainer.Controller {
             // lower ones use 656-byte blocks from 0x1A48138, the rest 240-byte blocks from
             // 0x1A3AF38. With a split at 300, serial 310 lies at 0x1A3AF38 + 2,400.
             int serial = ReadUInt16((uint)(0xAE5EF0 + key.Country * 2)) + key.Number;
-            int split = ReadUInt16(0xAE6304);
+            int split = ReadUInt16(StadiumAddress.OtherFirst);
             uint address = (uint)(serial < split
-                ? 0x1A48138 + serial * 656
-                : 0x1A3AF38 + (serial - split) * 240);
+                ? StadiumAddress.CityStadiums + serial * StadiumAddress.CityStadiumSize
+                : StadiumAddress.OtherStadiums + (serial - split) * StadiumAddress.OtherStadiumSize);
             // The stadium data starts 32 bytes into the block. An empty stadium name means there
             // is no stadium.
-            if (ReadString(address + 32 + 2, 30).Length <= 0) return null;
-            return address + 32;
+            if (ReadString(address + StadiumAddress.Data + StadiumOffset.Name, StadiumOffset.NameSize).Length <= 0) return null;
+            return address + StadiumAddress.Data;
         }
 
         /// <summary>Fans, Vorstand und Beziehungen eines Klubs; im laufenden Spiel aus der Spielkopie.</summary>

@@ -27,7 +27,7 @@ namespace A3_Trainer.Controller
 
         // Page holder and its fields.
         internal const uint PageHolder = 0x01C6BF4C;
-        internal const int CurrentPage = 0x42F8;       // word: current page
+        internal const int CurrentPage = 0x42F8;       // dword: current page
         internal const uint PageVtable = 0x0082891C;
         internal const int PageClubCopy = 0x3758;
         internal const int PageSlot = 0x492C;

@@ -24,12 +24,12 @@ namespace A3_Trainer.View
         /// <summary>
         /// Tag holds this option's bit in Stadium.Comfort.
         /// </summary>
-        private readonly CheckBox undersoilHeating = new CheckBox { Text = "Rasenheizung", Tag = 0x0080 };
-        private readonly CheckBox heatedSeats = new CheckBox { Text = "beheizbare Sitze", Tag = 0x0400 };
-        private readonly CheckBox retractablePitch = new CheckBox { Text = "ausfahrbares Spielfeld", Tag = 0x0800 };
-        private readonly CheckBox seatCushions = new CheckBox { Text = "Sitzkissen", Tag = 0x0200 };
-        private readonly CheckBox luxuryBoxes = new CheckBox { Text = "Luxuskabinen", Tag = 0x0100 };
-        private readonly CheckBox floodlight = new CheckBox { Text = "Flutlicht", Tag = 0x0040 };
+        private readonly CheckBox undersoilHeating = new CheckBox { Text = "Rasenheizung", Tag = StadiumComfort.UndersoilHeating };
+        private readonly CheckBox heatedSeats = new CheckBox { Text = "beheizbare Sitze", Tag = StadiumComfort.HeatedSeats };
+        private readonly CheckBox retractablePitch = new CheckBox { Text = "ausfahrbares Spielfeld", Tag = StadiumComfort.RetractablePitch };
+        private readonly CheckBox seatCushions = new CheckBox { Text = "Sitzkissen", Tag = StadiumComfort.SeatCushions };
+        private readonly CheckBox luxuryBoxes = new CheckBox { Text = "Luxuskabinen", Tag = StadiumComfort.LuxuryBoxes };
+        private readonly CheckBox floodlight = new CheckBox { Text = "Flutlicht", Tag = StadiumComfort.Floodlight };
         private readonly Button save = new Button { Text = "Speichern" };
         private readonly Button reload = new Button { Text = "Neu laden" };
         private readonly Label status = new Label();
