@@ -64,7 +64,7 @@ namespace A3_Trainer.Controller {
             for (int slot = 0; slot < 17006; slot++) {
                 int record = slot * 852;
                 if (!PlayerCodec.IsUsed(table, record)) continue;
-                ClubKey club = new ClubKey(table[record + 0x220], table[record + 0x221]);
+                ClubKey club = new ClubKey(table[record + RecordOffset.ClubCountry], table[record + RecordOffset.ClubNumber]);
                 uint? address;
                 // ClubAddress runs only for clubs not yet found. The first address per club is
                 // kept so the result can be sorted by memory position.
@@ -147,9 +147,9 @@ namespace A3_Trainer.Controller {
                 // Names are read only for the requested club, because each name costs two extra
                 // reads.
                 if (player.ClubCountry == club.Country && player.ClubNumber == club.Number) {
-                    player.FirstName = ReadName(BitConverter.ToUInt16(table, record + 0x1BE));
-                    player.LastName = ReadName(BitConverter.ToUInt16(table, record + 0x1C0));
-                    player.ArtistName = ReadName(BitConverter.ToUInt16(table, record + 0x1C2));
+                    player.FirstName = ReadName(BitConverter.ToUInt16(table, record + RecordOffset.FirstName));
+                    player.LastName = ReadName(BitConverter.ToUInt16(table, record + RecordOffset.LastName));
+                    player.ArtistName = ReadName(BitConverter.ToUInt16(table, record + RecordOffset.ArtistName));
                     players.Add(player);
                 }
             }
@@ -168,7 +168,7 @@ namespace A3_Trainer.Controller {
             // Only players present in the cache are counted, and the own club is skipped.
             foreach (int slot in ReadPlayerCache().Keys) {
                 int record = slot * 852;
-                ClubKey club = new ClubKey(table[record + 0x220], table[record + 0x221]);
+                ClubKey club = new ClubKey(table[record + RecordOffset.ClubCountry], table[record + RecordOffset.ClubNumber]);
                 if (club.Equals(own)) continue;
                 int count;
                 counts[club] = counts.TryGetValue(club, out count) ? count + 1 : 1;
@@ -217,8 +217,8 @@ namespace A3_Trainer.Controller {
             uint record = 0xC02550 + (uint)(edited.Index * 852);
             // The bytes at 0x282 and 0x21A are passed to Changes. An unreadable byte is passed as
             // 0.
-            byte[] footAndReputation = memory.Read(record + 0x282, 1);
-            byte[] appearance = memory.Read(record + 0x21A, 1);
+            byte[] footAndReputation = memory.Read(record + RecordOffset.FootAndReputation, 1);
+            byte[] appearance = memory.Read(record + RecordOffset.Appearance, 1);
             foreach (MemoryWrite write in PlayerCodec.Changes(original, edited, BaseYear(), footAndReputation == null ? 0 : footAndReputation[0], appearance == null ? 0 : appearance[0]))
                 memory.Write(write.Address, write.Data);
             // The transfer list is its own table, so it is updated separately from the player
@@ -227,15 +227,15 @@ namespace A3_Trainer.Controller {
             // Names are trimmed. An empty first or last name leaves the stored index unchanged, so
             // those names cannot be cleared.
             string first = edited.FirstName.Trim(), last = edited.LastName.Trim(), artist = edited.ArtistName.Trim();
-            if (first.Length > 0 && first != original.FirstName) WriteNameIndex(record + 0x1BE, NameIndex(first));
-            if (last.Length > 0 && last != original.LastName) WriteNameIndex(record + 0x1C0, NameIndex(last));
+            if (first.Length > 0 && first != original.FirstName) WriteNameIndex(record + RecordOffset.FirstName, NameIndex(first));
+            if (last.Length > 0 && last != original.LastName) WriteNameIndex(record + RecordOffset.LastName, NameIndex(last));
             // An empty artist name stores index 0 and clears bit 31 of the flags. A non-empty one
             // sets that bit.
             if (artist != original.ArtistName) {
-                WriteNameIndex(record + 0x1C2, artist.Length > 0 ? NameIndex(artist) : 0);
-                uint flags = ReadUInt32(record + 0x1B4);
-                flags = artist.Length > 0 ? flags | 0x80000000u : flags & 0x7FFFFFFFu;
-                memory.Write(record + 0x1B4, BitConverter.GetBytes(flags));
+                WriteNameIndex(record + RecordOffset.ArtistName, artist.Length > 0 ? NameIndex(artist) : 0);
+                uint flags = ReadUInt32(record + RecordOffset.MoreFlags);
+                flags = artist.Length > 0 ? flags | MoreFlag.HasArtistName : flags & ~MoreFlag.HasArtistName;
+                memory.Write(record + RecordOffset.MoreFlags, BitConverter.GetBytes(flags));
             }
         }
 
@@ -295,13 +295,13 @@ namespace A3_Trainer.Controller {
             info.ManagerFirstName = ReadString(ManagerField(manager, 0x1B995E8), 10);
             info.ManagerLastName = ReadString(ManagerField(manager, 0x1B995F2), 16);
             info.ManagerSalary = (int)ReadUInt32(contract);
-            info.PointBonus = (int)ReadUInt32(contract + 4);
-            info.CupBonus = (int)ReadUInt32(contract + 8);
-            info.TitleBonus = (int)ReadUInt32(contract + 12);
-            info.GoalBonus = (int)ReadUInt32(contract + 16);
-            info.ClubOption = ReadByte(contract + 24) != 0;
-            info.ContractYears = ReadUInt16(contract + 22);
-            info.ExitClause = ReadByte(contract + 28) != 0;
+            info.PointBonus = (int)ReadUInt32(contract + ContractOffset.PointBonus);
+            info.CupBonus = (int)ReadUInt32(contract + ContractOffset.CupBonus);
+            info.TitleBonus = (int)ReadUInt32(contract + ContractOffset.TitleBonus);
+            info.GoalBonus = (int)ReadUInt32(contract + ContractOffset.GoalBonus);
+            info.ClubOption = ReadByte(contract + ContractOffset.ClubOption) != 0;
+            info.ContractYears = ReadUInt16(contract + ContractOffset.Years);
+            info.ExitClause = ReadByte(contract + ContractOffset.ExitClause) != 0;
             info.ManagerPrivateMoney = (int)ReadUInt32(ManagerField(manager, 0x1B99680));
             info.MediaPopularity = ReadByte(ManagerField(manager, 0x1B99622));
             info.PublicPopularity = ReadByte(ManagerField(manager, 0x1B99623));
