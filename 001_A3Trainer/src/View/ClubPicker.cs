@@ -21,7 +21,7 @@ ClubKey? shown;
 /// without this flag Picked would fire.
 /// </summary>
 bool filling;
-Func<ClubKey, string> clubName = _ => _.ToString();
+Func<ClubKey, string> clubName = key => key.ToString();
 
 internal
 ClubPicker(ComboBox countryBox, ComboBox clubBox) {
@@ -47,19 +47,19 @@ void Fill(A3Game game, IList<string> countryNames, ClubKey? shown) {
         Clubs = game.ReadClubs();
         // One entry per distinct country, named from countryNames by index or shown as the number
         // when it is out of range. Entries are sorted by the current culture.
-        countryBox.Items.AddRange((from country in Clubs.Select(_ => _.Country).Distinct()
+        countryBox.Items.AddRange((from country in Clubs.Select(key => key.Country).Distinct()
                                   select new ClubChoice(country < countryNames.Count ? countryNames[country] : country.ToString(), new ClubKey(country, 0)))
-            .OrderBy(_ => _.Text, StringComparer.CurrentCulture).Cast<object>().ToArray());
-        countryBox.SelectedItem = Countries.FirstOrDefault(_ => _.Club.Country == shown.Value.Country);
+            .OrderBy(choice => choice.Text, StringComparer.CurrentCulture).Cast<object>().ToArray());
+        countryBox.SelectedItem = Countries.FirstOrDefault(choice => choice.Club.Country == shown.Value.Country);
         FillClubBox(shown.Value.Country);
     } finally { filling = false; }
 }
-internal IEnumerable<ClubChoice> ClubsOf(int country) => Clubs.Where(_ => _.Country == country).Select(key => new ClubChoice(clubName(key), key));
+internal IEnumerable<ClubChoice> ClubsOf(int country) => Clubs.Where(key => key.Country == country).Select(key => new ClubChoice(clubName(key), key));
 void FillClubBox(int country) {
     clubBox.Items.Clear();
     foreach (ClubChoice club in ClubsOf(country)) clubBox.Items.Add(club);
     // Leaves no selection when the shown club is not in this country.
-    clubBox.SelectedItem = clubBox.Items.Cast<ClubChoice>().FirstOrDefault(_ => _.Club.Equals(shown));
+    clubBox.SelectedItem = clubBox.Items.Cast<ClubChoice>().FirstOrDefault(choice => choice.Club.Equals(shown));
 }
 void CountryPicked() {
     if (filling || !(countryBox.SelectedItem is ClubChoice choice)) return;

@@ -45,7 +45,7 @@ internal static HelpDocument Parse(string html) {
     // Maps each navigation link's data-target to its text, which becomes the tab title. A
     // duplicate data-target throws.
     Dictionary<string, string> titles = Regex.Matches(html, "<a href=\"#[^\"]*\" data-target=\"([^\"]+)\">([^<]*)</a>").Cast<Match>()
-        .ToDictionary(_ => _.Groups[1].Value, _ => WebUtility.HtmlDecode(_.Groups[2].Value));
+        .ToDictionary(link => link.Groups[1].Value, link => WebUtility.HtmlDecode(link.Groups[2].Value));
     Stack<Element> stack = new Stack<Element>();
     string panel = null;
     StringBuilder intro = null;
@@ -81,7 +81,7 @@ internal static HelpDocument Parse(string html) {
     // comment span lines.
     foreach (Match token in Regex.Matches(html, "<!--.*?-->|<(/?)([a-zA-Z0-9]+)([^>]*)>|([^<]+)", RegexOptions.Singleline)) {
         if (token.Value.StartsWith("<!--")) continue;
-        bool skipped = stack.Any(_ => _.Skip);
+        bool skipped = stack.Any(open => open.Skip);
         if (token.Groups[4].Success) {
             string text = Regex.Replace(WebUtility.HtmlDecode(token.Value), @"\s+", " ");
             // Button text is collected even though buttons are skipped, because it becomes the
@@ -99,7 +99,7 @@ internal static HelpDocument Parse(string html) {
                 // closed as well.
                 while (stack.Count > 0) {
                     Element closed = stack.Pop();
-                    if (!closed.Skip && !stack.Any(_ => _.Skip) && closed.Close.Length > 0) Append(closed.Close, closed.Close.EndsWith("\\par "));
+                    if (!closed.Skip && !stack.Any(open => open.Skip) && closed.Close.Length > 0) Append(closed.Close, closed.Close.EndsWith("\\par "));
                     // Text after a subpanel goes back to the intro.
                     if (closed.Sub != null) target = intro;
                     if (closed.Tag == tag) break;
