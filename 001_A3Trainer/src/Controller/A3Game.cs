@@ -604,11 +604,11 @@ namespace A3_Trainer.Controller {
             uint copy = ReadUInt32(ReadUInt32(StadiumAddress.PageHolder) + StadiumAddress.CurrentPage);
             // The block is used only if it starts with its marker value.
             if (copy == 0 || ReadUInt32(copy) != StadiumAddress.PageVtable) yield break;
-            uint threadClub = ReadUInt32(copy + StadiumAddress.PageClubCopy);
-            if (threadClub == 0) yield break;
+            uint pageClub = ReadUInt32(copy + StadiumAddress.PageClubCopy);
+            if (pageClub == 0) yield break;
             // Here the country byte is at +260 and the number at +259, the reverse of other
             // layouts.
-            ClubKey key = new ClubKey(ReadByte(threadClub + 260), ReadByte(threadClub + 259));
+            ClubKey key = new ClubKey(ReadByte(pageClub + 260), ReadByte(pageClub + 259));
             // Copies are yielded only when the game block's club uses this very stadium.
             if (FindStadium(key) != stadium) yield break;
             yield return copy + StadiumAddress.PageSlots;

@@ -108,9 +108,9 @@ namespace AnstossTrainer.Shared {
                 // over repeated resizes.
                 foreach (KeyValuePair<Control, Rectangle> entry in this.baseBounds)
                     entry.Key.Bounds = this.ScaleRectangle(entry.Value);
-                foreach (var width in this.baseColumnWidths)
-                    width.Key.Width =
-                        (int)Math.Round(width.Value * this.ScaleX);
+                foreach (var entry in this.baseColumnWidths)
+                    entry.Key.Width =
+                        (int)Math.Round(entry.Value * this.ScaleX);
                 foreach (var richTextBox in this.richTextBoxes)     
                     this.ApplyZoom(richTextBox);
                 this.root.Size = size;
