@@ -270,12 +270,10 @@ sealed class MainWindow : TrainerShell {
             string owner = info == null ? "" : ": " +
                 (info.ManagerFirstName + " " + info.ManagerLastName).Trim() +
                 " (" + info.Name + ")";
-            // Copied per entry so each menu item selects its own player.
-            int picked = index;
             this.managerMenu.DropDownItems.Add(new ToolStripMenuItem(
                 string.Format("Spieler {0}{1}", index, owner), null,
                 delegate(object s, EventArgs e) {
-                    this.manager = picked;
+                    this.manager = index;
                     // Squad and club pages stay put for the new manager; any other page switches
                     // to the manager page.
                     this.Go(this.page == Page.Club || this.page == Page.Squad ?
