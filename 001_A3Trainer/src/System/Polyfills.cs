@@ -304,7 +304,7 @@ namespace System.Collections.Generic
 
     public interface ISet<T> : ICollection<T>
     {
-        bool Add(T item);
+        new bool Add(T item);
         void UnionWith(IEnumerable<T> other);
         void IntersectWith(IEnumerable<T> other);
         void ExceptWith(IEnumerable<T> other);
