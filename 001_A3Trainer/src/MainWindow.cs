@@ -40,7 +40,7 @@ sealed class MainWindow : TrainerShell {
     private readonly HelpView helpView = new HelpView();
     private readonly ToolStripMenuItem interviewItem = new ToolStripMenuItem(
         "Interviews: Wirkung der Antworten zeigen") { CheckOnClick = true };
-    private readonly A3_Trainer.Controller.InterviewEffects interviewEffects;
+    private readonly InterviewEffects interviewEffects;
     /// <summary>
     /// Drives the interview effects while the menu item is checked.
     /// </summary>
@@ -211,7 +211,7 @@ sealed class MainWindow : TrainerShell {
 
     private void Show(Page target) {
         this.page = target;
-        ClubKey? club = this.memory.mProc.Process == null ? (ClubKey?)null :
+        ClubKey? club = this.memory.mProc.Process == null ? null :
             this.game.OwnClub(this.manager);
         // Without an attached process or an own club for this manager, only the placeholder is
         // shown.
@@ -270,12 +270,10 @@ sealed class MainWindow : TrainerShell {
             string owner = info == null ? "" : ": " +
                 (info.ManagerFirstName + " " + info.ManagerLastName).Trim() +
                 " (" + info.Name + ")";
-            // Copied per entry so each menu item selects its own player.
-            int picked = index;
             this.managerMenu.DropDownItems.Add(new ToolStripMenuItem(
                 string.Format("Spieler {0}{1}", index, owner), null,
                 delegate(object s, EventArgs e) {
-                    this.manager = picked;
+                    this.manager = index;
                     // Squad and club pages stay put for the new manager; any other page switches
                     // to the manager page.
                     this.Go(this.page == Page.Club || this.page == Page.Squad ?

@@ -25,10 +25,10 @@ namespace A3_Trainer.Controller {
             int day = ReadUInt16(0xB5CBE0) + (short)ReadUInt16(0xB5CBD4);
             byte[] calendar = memory.Read((uint)(0xB1F874 + day * 4), 4);
             if (calendar == null) return null;
-            int year2 = BitConverter.ToInt16(calendar, 0), month = BitConverter.ToInt16(calendar, 2);
+            int year = BitConverter.ToInt16(calendar, 0), dayOfYear = BitConverter.ToInt16(calendar, 2);
             // Year first, then a day of the year in 0–365. Anything else, or an unreadable entry,
             // gives null rather than a wrong date.
-            return year2 >= 1900 && month >= 0 && month <= 365 ? GameDate.FromDayOfYear(year2, month) : (GameDate?)null;
+            return year >= 1900 && dayOfYear >= 0 && dayOfYear <= 365 ? GameDate.FromDayOfYear(year, dayOfYear) : null;
         }
 
         /// <summary>Der Klub des aktiven Managers.</summary>
@@ -36,7 +36,7 @@ namespace A3_Trainer.Controller {
         internal ClubKey? OwnClub(int manager) {
             ClubKey key = ManagerClub(manager);
             // Country 0 means no club.
-            return key.Country > 0 && ClubAddress(key).HasValue ? key : (ClubKey?)null;
+            return key.Country > 0 && ClubAddress(key).HasValue ? key : null;
         }
 
         /// <summary>Der Länderbeginn ab 0xAE5EF0 plus Nummer ergibt die laufende Satznummer. Null, wenn der Satz nicht aktiv ist.</summary>
@@ -50,7 +50,7 @@ namespace A3_Trainer.Controller {
             uint address = (uint)(0x1A72FF8 + serial * 2448);
             // A slot counts as active only if it carries the same marker as IsSupportedBuild
             // checks and has a non-empty name.
-            return ReadUInt32(address) == 0x8317AC && ReadString(address + 0x20, 20).Length > 0 ? address : (uint?)null;
+            return ReadUInt32(address) == 0x8317AC && ReadString(address + 0x20, 20).Length > 0 ? address : null;
         }
         internal string ClubName(ClubKey key) { uint? address = ClubAddress(key); return address == null ? "" : ReadString(address.Value + 0x20, 20); }
 
@@ -64,7 +64,7 @@ namespace A3_Trainer.Controller {
             for (int slot = 0; slot < 17006; slot++) {
                 int record = slot * 852;
                 if (!PlayerCodec.IsUsed(table, record)) continue;
-                ClubKey club = new ClubKey(table[record + 0x220], table[record + 0x221]);
+                ClubKey club = new ClubKey(table[record + RecordOffset.ClubCountry], table[record + RecordOffset.ClubNumber]);
                 uint? address;
                 // ClubAddress runs only for clubs not yet found. The first address per club is
                 // kept so the result can be sorted by memory position.
@@ -105,10 +105,10 @@ namespace A3_Trainer.Controller {
             while (nodes.Count > 0 && visited.Count < MaxCacheNodes) {
                 uint node = nodes.Pop();
                 if (!visited.Add(node)) continue;
-                byte[] n = memory.Read(node, 16);
-                if (n == null) continue;
+                byte[] data = memory.Read(node, 16);
+                if (data == null) continue;
                 // Node layout: left child at +0, right child at +4, entry pointer at +12.
-                uint left = BitConverter.ToUInt32(n, 0), right = BitConverter.ToUInt32(n, 4), copy = BitConverter.ToUInt32(n, 12);
+                uint left = BitConverter.ToUInt32(data, 0), right = BitConverter.ToUInt32(data, 4), copy = BitConverter.ToUInt32(data, 12);
                 if (left != 0) nodes.Push(left);
                 if (right != 0) nodes.Push(right);
                 // An entry begins with a 16-bit player index.
@@ -138,18 +138,18 @@ namespace A3_Trainer.Controller {
                 // A cached player gets the 208 bytes starting 8 past its entry applied over the
                 // table values. CacheEntry remembers where that entry was.
                 if (cache.TryGetValue(slot, out copy)) {
-                    byte[] ability = memory.Read(copy + 8, 208);
-                    if (ability != null) {
-                        PlayerCodec.ApplyCompact(player, ability, year);
+                    byte[] compact = memory.Read(copy + 8, 208);
+                    if (compact != null) {
+                        PlayerCodec.ApplyCompact(player, compact, year);
                         player.CacheEntry = copy;
                     }
                 }
                 // Names are read only for the requested club, because each name costs two extra
                 // reads.
                 if (player.ClubCountry == club.Country && player.ClubNumber == club.Number) {
-                    player.FirstName = ReadName(BitConverter.ToUInt16(table, record + 0x1BE));
-                    player.LastName = ReadName(BitConverter.ToUInt16(table, record + 0x1C0));
-                    player.ArtistName = ReadName(BitConverter.ToUInt16(table, record + 0x1C2));
+                    player.FirstName = ReadName(BitConverter.ToUInt16(table, record + RecordOffset.FirstName));
+                    player.LastName = ReadName(BitConverter.ToUInt16(table, record + RecordOffset.LastName));
+                    player.ArtistName = ReadName(BitConverter.ToUInt16(table, record + RecordOffset.ArtistName));
                     players.Add(player);
                 }
             }
@@ -168,12 +168,12 @@ namespace A3_Trainer.Controller {
             // Only players present in the cache are counted, and the own club is skipped.
             foreach (int slot in ReadPlayerCache().Keys) {
                 int record = slot * 852;
-                ClubKey club = new ClubKey(table[record + 0x220], table[record + 0x221]);
+                ClubKey club = new ClubKey(table[record + RecordOffset.ClubCountry], table[record + RecordOffset.ClubNumber]);
                 if (club.Equals(own)) continue;
                 int count;
                 counts[club] = counts.TryGetValue(club, out count) ? count + 1 : 1;
             }
-            return counts.Count == 0 ? (ClubKey?)null : counts.OrderByDescending(c => c.Value).First().Key;
+            return counts.Count == 0 ? null : counts.OrderByDescending(c => c.Value).First().Key;
         }
 
         internal string ReadName(int nameIndex) {
@@ -217,9 +217,9 @@ namespace A3_Trainer.Controller {
             uint record = 0xC02550 + (uint)(edited.Index * 852);
             // The bytes at 0x282 and 0x21A are passed to Changes. An unreadable byte is passed as
             // 0.
-            byte[] sold = memory.Read(record + 0x282, 1);
-            byte[] transfer = memory.Read(record + 0x21A, 1);
-            foreach (MemoryWrite write in PlayerCodec.Changes(original, edited, BaseYear(), sold == null ? 0 : sold[0], transfer == null ? 0 : transfer[0]))
+            byte[] footAndReputation = memory.Read(record + RecordOffset.FootAndReputation, 1);
+            byte[] appearance = memory.Read(record + RecordOffset.Appearance, 1);
+            foreach (MemoryWrite write in PlayerCodec.Changes(original, edited, BaseYear(), footAndReputation == null ? 0 : footAndReputation[0], appearance == null ? 0 : appearance[0]))
                 memory.Write(write.Address, write.Data);
             // The transfer list is its own table, so it is updated separately from the player
             // record.
@@ -227,15 +227,15 @@ namespace A3_Trainer.Controller {
             // Names are trimmed. An empty first or last name leaves the stored index unchanged, so
             // those names cannot be cleared.
             string first = edited.FirstName.Trim(), last = edited.LastName.Trim(), artist = edited.ArtistName.Trim();
-            if (first.Length > 0 && first != original.FirstName) WriteNameIndex(record + 0x1BE, NameIndex(first));
-            if (last.Length > 0 && last != original.LastName) WriteNameIndex(record + 0x1C0, NameIndex(last));
+            if (first.Length > 0 && first != original.FirstName) WriteNameIndex(record + RecordOffset.FirstName, NameIndex(first));
+            if (last.Length > 0 && last != original.LastName) WriteNameIndex(record + RecordOffset.LastName, NameIndex(last));
             // An empty artist name stores index 0 and clears bit 31 of the flags. A non-empty one
             // sets that bit.
             if (artist != original.ArtistName) {
-                WriteNameIndex(record + 0x1C2, artist.Length > 0 ? NameIndex(artist) : 0);
-                uint flags = ReadUInt32(record + 0x1B4);
-                flags = artist.Length > 0 ? flags | 0x80000000u : flags & 0x7FFFFFFFu;
-                memory.Write(record + 0x1B4, BitConverter.GetBytes(flags));
+                WriteNameIndex(record + RecordOffset.ArtistName, artist.Length > 0 ? NameIndex(artist) : 0);
+                uint flags = ReadUInt32(record + RecordOffset.MoreFlags);
+                flags = artist.Length > 0 ? flags | MoreFlag.HasArtistName : flags & ~MoreFlag.HasArtistName;
+                memory.Write(record + RecordOffset.MoreFlags, BitConverter.GetBytes(flags));
             }
         }
 
@@ -263,7 +263,7 @@ namespace A3_Trainer.Controller {
             byte[] bytes = Text.GetBytes(name + "\0");
             // The sum is computed in long so it cannot wrap around in uint. Appending stops at the
             // end of the block or at 34,000 names, the same limit that ReadName accepts.
-            if ((long)used + bytes.Length > end || count >= 34000) throw new InvalidOperationException("Namenstabelle voll");
+            if (used + bytes.Length > end || count >= 34000) throw new InvalidOperationException("Namenstabelle voll");
             // The order is: write the string, then its pointer, then advance the free pointer. The
             // new name gets index count, so a table with 20,000 names gives the new one index
             // 20000 and the count becomes 20001.
@@ -295,13 +295,13 @@ namespace A3_Trainer.Controller {
             info.ManagerFirstName = ReadString(ManagerField(manager, 0x1B995E8), 10);
             info.ManagerLastName = ReadString(ManagerField(manager, 0x1B995F2), 16);
             info.ManagerSalary = (int)ReadUInt32(contract);
-            info.PointBonus = (int)ReadUInt32(contract + 4);
-            info.CupBonus = (int)ReadUInt32(contract + 8);
-            info.TitleBonus = (int)ReadUInt32(contract + 12);
-            info.GoalBonus = (int)ReadUInt32(contract + 16);
-            info.ClubOption = ReadByte(contract + 24) != 0;
-            info.ContractYears = ReadUInt16(contract + 22);
-            info.ExitClause = ReadByte(contract + 28) != 0;
+            info.PointBonus = (int)ReadUInt32(contract + ContractOffset.PointBonus);
+            info.CupBonus = (int)ReadUInt32(contract + ContractOffset.CupBonus);
+            info.TitleBonus = (int)ReadUInt32(contract + ContractOffset.TitleBonus);
+            info.GoalBonus = (int)ReadUInt32(contract + ContractOffset.GoalBonus);
+            info.ClubOption = ReadByte(contract + ContractOffset.ClubOption) != 0;
+            info.ContractYears = ReadUInt16(contract + ContractOffset.Years);
+            info.ExitClause = ReadByte(contract + ContractOffset.ExitClause) != 0;
             info.ManagerPrivateMoney = (int)ReadUInt32(ManagerField(manager, 0x1B99680));
             info.MediaPopularity = ReadByte(ManagerField(manager, 0x1B99622));
             info.PublicPopularity = ReadByte(ManagerField(manager, 0x1B99623));
@@ -556,13 +556,13 @@ namespace A3_Trainer.Controller {
             // VIP words start at 64, standing at 72 and seats at 80, four each. The condition
             // bytes are at 88–91.
             return new Stadium {
-                Address = address.Value, Name = ReadString(address.Value + 2, 30),
-                City = ReadString(address.Value + 32, 21),
-                Vip = Enumerable.Range(0, TierCount).Select(t => (int)At(64 + t * 2)).ToArray(),
-                Seats = Enumerable.Range(0, TierCount).Select(t => (int)At(80 + t * 2)).ToArray(),
-                Standing = Enumerable.Range(0, TierCount).Select(t => (int)At(72 + t * 2)).ToArray(),
-                Condition = Enumerable.Range(0, TierCount).Select(t => (int)data[88 + t]).ToArray(),
-                TribuneBits = (ushort)At(96), Comfort = (ushort)At(100), Scoreboard = data[102]
+                Address = address.Value, Name = ReadString(address.Value + StadiumOffset.Name, StadiumOffset.NameSize),
+                City = ReadString(address.Value + StadiumOffset.City, StadiumOffset.CitySize),
+                Vip = Enumerable.Range(0, TierCount).Select(t => (int)At(StadiumOffset.Vip + t * 2)).ToArray(),
+                Seats = Enumerable.Range(0, TierCount).Select(t => (int)At(StadiumOffset.Seats + t * 2)).ToArray(),
+                Standing = Enumerable.Range(0, TierCount).Select(t => (int)At(StadiumOffset.Standing + t * 2)).ToArray(),
+                Condition = Enumerable.Range(0, TierCount).Select(t => (int)data[StadiumOffset.Condition + t]).ToArray(),
+                TribuneBits = (ushort)At(StadiumOffset.TribuneBits), Comfort = (ushort)At(StadiumOffset.Comfort), Scoreboard = data[StadiumOffset.Scoreboard]
             };
         }
 
@@ -576,21 +576,21 @@ namespace A3_Trainer.Controller {
         void WriteStadium(uint address, Stadium original, Stadium edited) {
             void WriteWord(int offset, int was, int now) { if (now != was) memory.Write(address + (uint)offset, BitConverter.GetBytes((ushort)now)); }
             // An empty name or city is never written, so neither can be cleared.
-            if (edited.Name != original.Name && edited.Name.Length > 0) memory.Write(address + 2, Field(edited.Name, 30));
-            if (edited.City != original.City && edited.City.Length > 0) memory.Write(address + 32, Field(edited.City, 21));
+            if (edited.Name != original.Name && edited.Name.Length > 0) memory.Write(address + StadiumOffset.Name, Field(edited.Name, StadiumOffset.NameSize));
+            if (edited.City != original.City && edited.City.Length > 0) memory.Write(address + StadiumOffset.City, Field(edited.City, StadiumOffset.CitySize));
             for (int t = 0; t < 4; t++) {
-                WriteWord(64 + t * 2, original.Vip[t], edited.Vip[t]);
-                WriteWord(80 + t * 2, original.Seats[t], edited.Seats[t]);
-                WriteWord(72 + t * 2, original.Standing[t], edited.Standing[t]);
-                if (edited.Condition[t] != original.Condition[t]) memory.Write(address + (uint)(88 + t), new byte[] { (byte)edited.Condition[t] });
+                WriteWord(StadiumOffset.Vip + t * 2, original.Vip[t], edited.Vip[t]);
+                WriteWord(StadiumOffset.Seats + t * 2, original.Seats[t], edited.Seats[t]);
+                WriteWord(StadiumOffset.Standing + t * 2, original.Standing[t], edited.Standing[t]);
+                if (edited.Condition[t] != original.Condition[t]) memory.Write(address + (uint)(StadiumOffset.Condition + t), new byte[] { (byte)edited.Condition[t] });
             }
-            WriteWord(96, original.TribuneBits, edited.TribuneBits);
-            WriteWord(100, original.Comfort, edited.Comfort);
-            if (edited.Scoreboard != original.Scoreboard) memory.Write(address + 102, new[] { (byte)edited.Scoreboard });
+            WriteWord(StadiumOffset.TribuneBits, original.TribuneBits, edited.TribuneBits);
+            WriteWord(StadiumOffset.Comfort, original.Comfort, edited.Comfort);
+            if (edited.Scoreboard != original.Scoreboard) memory.Write(address + StadiumOffset.Scoreboard, new[] { (byte)edited.Scoreboard });
             // Capacity is written to both 0x38 and 0x3C.
             if (edited.Capacity != original.Capacity) {
-                memory.Write(address + 0x38, BitConverter.GetBytes(edited.Capacity));
-                memory.Write(address + 0x3C, BitConverter.GetBytes(edited.Capacity));
+                memory.Write(address + StadiumOffset.Capacity, BitConverter.GetBytes(edited.Capacity));
+                memory.Write(address + StadiumOffset.Capacity2, BitConverter.GetBytes(edited.Capacity));
             }
         }
 
@@ -598,22 +598,22 @@ namespace A3_Trainer.Controller {
         /// Der Stadionblock selbst und, wenn das laufende Spiel dieses Stadion nutzt,
         /// dessen Kopien im Spielblock.
         /// </summary>
-        System.Collections.Generic.IEnumerable<uint> StadiumCopies(uint stadium) {
+        IEnumerable<uint> StadiumCopies(uint stadium) {
             yield return stadium;
             // The dword at 0x1C6BF4C points to a block whose +17144 holds the game-block pointer.
-            uint copy = ReadUInt32(ReadUInt32(0x1C6BF4C) + 17144);
+            uint copy = ReadUInt32(ReadUInt32(StadiumAddress.PageHolder) + StadiumAddress.CurrentPage);
             // The block is used only if it starts with its marker value.
-            if (copy == 0 || ReadUInt32(copy) != 0x82891Cu) yield break;
-            uint threadClub = ReadUInt32(copy + 14168);
-            if (threadClub == 0) yield break;
+            if (copy == 0 || ReadUInt32(copy) != StadiumAddress.PageVtable) yield break;
+            uint pageClub = ReadUInt32(copy + StadiumAddress.PageClubCopy);
+            if (pageClub == 0) yield break;
             // Here the country byte is at +260 and the number at +259, the reverse of other
             // layouts.
-            ClubKey key = new ClubKey(ReadByte(threadClub + 260), ReadByte(threadClub + 259));
+            ClubKey key = new ClubKey(ReadByte(pageClub + 260), ReadByte(pageClub + 259));
             // Copies are yielded only when the game block's club uses this very stadium.
             if (FindStadium(key) != stadium) yield break;
-            yield return copy + 18736;
+            yield return copy + StadiumAddress.PageSlots;
             // The second copy at +19360 is included only while the word at +18732 is zero.
-            if (ReadUInt16(copy + 18732) == 0) yield return copy + 19360;
+            if (ReadUInt16(copy + StadiumAddress.PageSlot) == 0) yield return copy + StadiumAddress.PageShown;
         }
 
         /// <summary>Stadionblock eines Klubs: 656 Bytes je Satz bis zur Grenze bei 0xAE6304, danach 240 Bytes.</summary>
@@ -624,14 +624,14 @@ namespace A3_Trainer.Controller {
             // lower ones use 656-byte blocks from 0x1A48138, the rest 240-byte blocks from
             // 0x1A3AF38. With a split at 300, serial 310 lies at 0x1A3AF38 + 2,400.
             int serial = ReadUInt16((uint)(0xAE5EF0 + key.Country * 2)) + key.Number;
-            int aligned = ReadUInt16(0xAE6304);
-            uint address = (uint)(serial < aligned
-                ? 0x1A48138 + serial * 656
-                : 0x1A3AF38 + (serial - aligned) * 240);
+            int split = ReadUInt16(StadiumAddress.OtherFirst);
+            uint address = (uint)(serial < split
+                ? StadiumAddress.CityStadiums + serial * StadiumAddress.CityStadiumSize
+                : StadiumAddress.OtherStadiums + (serial - split) * StadiumAddress.OtherStadiumSize);
             // The stadium data starts 32 bytes into the block. An empty stadium name means there
             // is no stadium.
-            if (ReadString(address + 32 + 2, 30).Length <= 0) return null;
-            return address + 32;
+            if (ReadString(address + StadiumAddress.Data + StadiumOffset.Name, StadiumOffset.NameSize).Length <= 0) return null;
+            return address + StadiumAddress.Data;
         }
 
         /// <summary>Fans, Vorstand und Beziehungen eines Klubs; im laufenden Spiel aus der Spielkopie.</summary>
@@ -707,7 +707,7 @@ namespace A3_Trainer.Controller {
         }
 
         /// <summary>Finanzblöcke: die Spielkopie zuerst, dann der Vereinssatz.</summary>
-        System.Collections.Generic.List<uint> FinanceBlocks(ClubKey key) {
+        List<uint> FinanceBlocks(ClubKey key) {
             // The order of blocks matters. Readers take blocks[0] as the current values, so the
             // game copy wins over the club record whenever a copy exists.
             List<uint> blocks = new List<uint>();
@@ -867,12 +867,12 @@ namespace A3_Trainer.Controller {
         };
 
         internal void SaveRates(InterestRates original, InterestRates edited) {
-            void W(uint address, int was, int now) { if (now != was) memory.Write(address, BitConverter.GetBytes((short)now)); }
-            W(0xB5CC80, original.Interest, edited.Interest);
-            W(0xB5CC84, original.Overdraft, edited.Overdraft);
-            W(0xB5CC82, original.Savings, edited.Savings);
-            W(0xB5CC86, original.Loan, edited.Loan);
-            W(0xB5CC8A, original.Deposit, edited.Deposit);
+            void WriteWord(uint address, int was, int now) { if (now != was) memory.Write(address, BitConverter.GetBytes((short)now)); }
+            WriteWord(0xB5CC80, original.Interest, edited.Interest);
+            WriteWord(0xB5CC84, original.Overdraft, edited.Overdraft);
+            WriteWord(0xB5CC82, original.Savings, edited.Savings);
+            WriteWord(0xB5CC86, original.Loan, edited.Loan);
+            WriteWord(0xB5CC8A, original.Deposit, edited.Deposit);
         }
 
         /// <summary>Spielerindizes der Transferliste.</summary>
@@ -941,7 +941,7 @@ namespace A3_Trainer.Controller {
                 stocks.Add(new StockQuote {
                     Index = stock,
                     Name = Text.GetString(data, record, 28).Split('\0')[0],
-                    Club = country >= 0 ? new ClubKey(country, BitConverter.ToInt16(data, record + 30)) : (ClubKey?)null,
+                    Club = country >= 0 ? new ClubKey(country, BitConverter.ToInt16(data, record + 30)) : null,
                     Shares = BitConverter.ToInt32(data, record + 32),
                     Price = today >= 0 && today < 52 ? BitConverter.ToSingle(data, record + 56 + today * 4) : 0
                 });
@@ -1088,7 +1088,7 @@ namespace A3_Trainer.Controller {
         internal bool ReadDismissals() { return ReadByte(0xB5D158) != 0; }
         internal void SaveDismissals(bool on) { memory.Write(0xB5D158, new[] { (byte)(on ? 1 : 0) }); }
 
-        int ReadInt16(uint address) { byte[] d = memory.Read(address, 2); return d == null ? 0 : BitConverter.ToInt16(d, 0); }
+        int ReadInt16(uint address) { byte[] data = memory.Read(address, 2); return data == null ? 0 : BitConverter.ToInt16(data, 0); }
 
         internal ClubBoard ReadBoard(ClubKey key) {
             uint? address = ClubAddress(key);
@@ -1147,7 +1147,7 @@ namespace A3_Trainer.Controller {
             int number = ReadByte(address.Value + 0x873);
             if (number == 255) return null;
             ClubKey amateur = new ClubKey(club.Country, number);
-            return ClubAddress(amateur) == null ? (ClubKey?)null : amateur;
+            return ClubAddress(amateur) == null ? null : amateur;
         }
 
         /// <summary>Alle besetzten Plätze eines Landes: Nummer und Name.</summary>

@@ -43,12 +43,12 @@ namespace A3_Trainer.View
         private CheckBox[] beardChecks;
         private readonly RadioButton[] positionRadios = new RadioButton[Tables.EditorPositions.Length];
         private readonly CheckBox[] sideChecks = new CheckBox[Tables.EditorPositions.Length - 1];
-        private readonly NumericUpDown strength = Number(1, 255);
+        private readonly NumericUpDown strength = Number(1, Tables.MaxStrength);
         private readonly ComboBox talent = DropDown(Tables.Talents);
         private readonly NumericUpDown condition = Number(0, 100);
         private readonly NumericUpDown freshness = Number(0, 100);
         private readonly Label morale = new Label();
-        private readonly NumericUpDown formBase = Number(0, 20);
+        private readonly NumericUpDown formBase = Number(0, Tables.MaxFormBase);
         private readonly ComboBox foot = DropDown(Tables.Feet.Skip(1));
         private readonly NumericUpDown shirt = Number(0, 99);
         private RadioButton[] audienceRadios;
@@ -339,7 +339,7 @@ namespace A3_Trainer.View
             {
                 Rectangle place = new Rectangle(8 + (i / rows) * width,
                                                 14 + (i % rows) * 18, width, 18);
-                box.Controls.Add(checks ? (Control)new CheckBox { Text = names[i], Bounds = place }
+                box.Controls.Add(checks ? new CheckBox { Text = names[i], Bounds = place }
                                         : new RadioButton { Text = names[i], Bounds = place });
             }
             parent.Controls.Add(box);
@@ -354,41 +354,41 @@ namespace A3_Trainer.View
 
             for (int i = 0; i < Tables.EditorPositions.Length; i++)
             {
-                RadioButton main_position = new RadioButton
+                RadioButton mainPosition = new RadioButton
                 {
                     Text = Tables.EditorPositionNames[i],
                     Bounds = new Rectangle(10, 20 + i * 22, 168, 18),
                     Tag = Tables.EditorPositions[i],
                 };
-                main_position.CheckedChanged += (sender, arguments) =>
+                mainPosition.CheckedChanged += (sender, arguments) =>
                 {
                     // Only the radio that becomes checked redraws the skills. It uses the stored
                     // bits of the shown player, so unsaved skill ticks are lost when the main
                     // position changes.
                     if (((RadioButton)sender).Checked)
-                        ShowSkills(SelectedPosition(), shown?.Skills ?? 0, shown?.Skills2 ?? 0);
+                        ShowSkills(SelectedPosition(), shown?.Skills ?? 0, shown?.MinusSkills ?? 0);
                 };
-                positionRadios[i] = main_position;
-                main.Controls.Add(main_position);
+                positionRadios[i] = mainPosition;
+                main.Controls.Add(mainPosition);
 
                 // The first editor position has no side checkbox, so sideChecks[i - 1] belongs to
                 // position i.
                 if (i == 0) continue;
-                CheckBox side_position = new CheckBox
+                CheckBox sidePosition = new CheckBox
                 {
                     Text = Tables.EditorPositionNames[i],
                     Bounds = new Rectangle(10, 20 + (i - 1) * 22, 162, 18),
                     Tag = Tables.EditorPositions[i],
                 };
-                side_position.CheckedChanged += (sender, arguments) =>
+                sidePosition.CheckedChanged += (sender, arguments) =>
                 {
                     // A third tick is undone at once, because Save stores at most two side
                     // positions.
                     if (((CheckBox)sender).Checked &&
                         sideChecks.Count(c => c.Checked) > 2) ((CheckBox)sender).Checked = false;
                 };
-                sideChecks[i - 1] = side_position;
-                side.Controls.Add(side_position);
+                sideChecks[i - 1] = sidePosition;
+                side.Controls.Add(sidePosition);
             }
             page.Controls.AddRange(new Control[] { main, side });
             return page;
@@ -425,15 +425,15 @@ namespace A3_Trainer.View
         private TabPage TraitsPage()
         {
             TabPage page = new TabPage("Eig. 1");
-            GroupBox trait_box = new GroupBox { Text = "Eigenschaften", Bounds = new Rectangle(6, 6, 177, 344) };
-            GroupBox character_box = new GroupBox { Text = "Charakter", Bounds = new Rectangle(187, 6, 177, 344) };
+            GroupBox traitBox = new GroupBox { Text = "Eigenschaften", Bounds = new Rectangle(6, 6, 177, 344) };
+            GroupBox characterBox = new GroupBox { Text = "Charakter", Bounds = new Rectangle(187, 6, 177, 344) };
             traits.SetBounds(8, 18, 161, 318);
             character.SetBounds(8, 18, 161, 318);
             traits.Items.AddRange(Tables.Traits);
             character.Items.AddRange(Tables.Character);
-            trait_box.Controls.Add(traits);
-            character_box.Controls.Add(character);
-            page.Controls.AddRange(new Control[] { trait_box, character_box });
+            traitBox.Controls.Add(traits);
+            characterBox.Controls.Add(character);
+            page.Controls.AddRange(new Control[] { traitBox, characterBox });
             return page;
         }
 
@@ -466,14 +466,14 @@ namespace A3_Trainer.View
             heal.SetBounds(270, y, 75, 23);
             box.Controls.Add(heal);
 
-            GroupBox all_players = teamGroup = Group(page, "Ganze Mannschaft", 188, 104);
+            GroupBox allPlayers = teamGroup = Group(page, "Ganze Mannschaft", 188, 104);
             y = 20;
             freezeCondition.SetBounds(200, y + 1, 100, 20);
-            y = Row(all_players, y, "Kondition", teamCondition, 70);
+            y = Row(allPlayers, y, "Kondition", teamCondition, 70);
             freezeFreshness.SetBounds(200, y + 1, 100, 20);
-            y = Row(all_players, y, "Frische", teamFreshness, 70);
+            y = Row(allPlayers, y, "Frische", teamFreshness, 70);
             teamApply.SetBounds(115, y, 110, 23);
-            all_players.Controls.AddRange(new Control[]
+            allPlayers.Controls.AddRange(new Control[]
             {
                 freezeCondition, freezeFreshness, teamApply,
             });
@@ -496,14 +496,14 @@ namespace A3_Trainer.View
             int rows = (SeasonStat.All.Length + 1) / 2;
             for (int i = 0; i < SeasonStat.All.Length; i++)
             {
-                int column_x = i < rows ? 10 : 184;
+                int columnX = i < rows ? 10 : 184;
                 int y = 16 + (i % rows) * 24;
                 box.Controls.Add(new Label { Text = SeasonStat.All[i].Caption,
-                    Bounds = new Rectangle(column_x, y + 3, 118, 18) });
+                    Bounds = new Rectangle(columnX, y + 3, 118, 18) });
                 // The upper limit is the field's mask, so the edited value never leaves the bits
                 // that Save replaces.
                 seasonStats[i] = Number(0, SeasonStat.All[i].Mask);
-                seasonStats[i].SetBounds(column_x + 120, y, 48, 21);
+                seasonStats[i].SetBounds(columnX + 120, y, 48, 21);
                 box.Controls.Add(seasonStats[i]);
             }
             return page;
@@ -667,7 +667,7 @@ namespace A3_Trainer.View
             if (running) FillCountries();
             // Without a running game, no club is preselected in the picker.
             picker.Fill(game, nationality.Items.Cast<string>().ToList(),
-                        running ? club : (ClubKey?)null);
+                        running ? club : null);
             transferCountry.Items.Clear();
             // The transfer country list is a copy of the picker's countries, refilled on every
             // call.
@@ -809,7 +809,7 @@ namespace A3_Trainer.View
             nationalPlayer.Checked = player.NationalPlayer;
             // Bit value 2 of NationalTeam is shown as "retired from the national team". Save also
             // writes the transfer list tick into bit value 1.
-            nationalTeamRetired.Checked = (player.NationalTeam & 2) != 0;
+            nationalTeamRetired.Checked = (player.NationalTeam & StatusFlag.NationalTeamRetired) != 0;
             transferListed.Checked = player.OnTransferList;
             captainRetired.Checked = player.CaptainRetired;
             int audience = Audience(player);
@@ -828,14 +828,14 @@ namespace A3_Trainer.View
             SetNumber(formBase, player.FormBase);
             // Only the low 7 bits are shown, as one radio per bit. For example, 0x84 gives 4,
             // which checks radio 2. A value with several bits set checks none.
-            int health = player.Health & 127;
+            int health = player.Health & Tables.HealthTypeMask;
             for (int i = 0; i < healthRadios.Length; i++) healthRadios[i].Checked = health == 1 << i;
             // Stored feet 1 to 3 map to list entries 0 to 2. Any other value shows no selection
             // and is kept on save.
             foot.SelectedIndex = player.Foot >= 1 && player.Foot <= 3 ? player.Foot - 1 : -1;
             SetNumber(shirt, player.ShirtNumber);
             ShowInjury(player);
-            ShowSkills(player.Position, player.Skills, player.Skills2);
+            ShowSkills(player.Position, player.Skills, player.MinusSkills);
             SetBits(traits, player.Traits);
             SetBits(character, player.Character);
 
@@ -846,14 +846,14 @@ namespace A3_Trainer.View
             SetNumber(contractEnd, player.ContractEndYear);
             // The low 2 bits of ContractFlags select the validity, and 0x2000, 0x1000 and 0x4000
             // drive the three checkboxes.
-            validity.SelectedIndex = player.ContractFlags & 3;
-            clubOption.Checked = (player.ContractFlags & 0x2000) != 0;
-            playerOption.Checked = (player.ContractFlags & 0x1000) != 0;
-            regularPlace.Checked = (player.ContractFlags & 0x4000) != 0;
+            validity.SelectedIndex = player.ContractFlags & ContractFlag.ValidityMask;
+            clubOption.Checked = (player.ContractFlags & ContractFlag.ClubOption) != 0;
+            playerOption.Checked = (player.ContractFlags & ContractFlag.PlayerOption) != 0;
+            regularPlace.Checked = (player.ContractFlags & ContractFlag.RegularPlace) != 0;
             // Bits 0 and 1 hold the relationship, and bits 2 to 4 (mask 28) hold the state. For
             // example, 13 gives relationship 1 and state 3.
-            relationship.SelectedIndex = player.Relationship & 3;
-            relationshipState.SelectedIndex = Clamp((player.Relationship & 28) >> 2,
+            relationship.SelectedIndex = player.Relationship & Tables.RelationshipMask;
+            relationshipState.SelectedIndex = Clamp((player.Relationship & Tables.RelationshipStateMask) >> Tables.RelationshipStateShift,
                                                     relationshipState.Items.Count);
             ShowPrivateNames(player);
             hobby.SelectedIndex = Clamp(player.Hobby, hobby.Items.Count);
@@ -884,8 +884,8 @@ namespace A3_Trainer.View
         {
             transferClub.Items.Clear();
             // Nothing is listed while no country is chosen.
-            if (transferCountry.SelectedItem is ClubChoice land)
-                transferClub.Items.AddRange(picker.ClubsOf(land.Club.Country).Cast<object>().ToArray());
+            if (transferCountry.SelectedItem is ClubChoice country)
+                transferClub.Items.AddRange(picker.ClubsOf(country.Club.Country).Cast<object>().ToArray());
             if (transferClub.Items.Count > 0) transferClub.SelectedIndex = 0;
         }
 
@@ -1037,9 +1037,9 @@ namespace A3_Trainer.View
 
         private void ShowSkills(int position, int plusBits, int minusBits)
         {
-            // Position 1 is the goalkeeper. Skills and Skills2 hold either the keeper bits or the
+            // Position 1 is the goalkeeper. Skills and MinusSkills hold either the keeper bits or the
             // field bits, and the other group is cleared and disabled.
-            bool goalkeeper = position == 1;
+            bool goalkeeper = position == Tables.Goalkeeper;
             fieldGroup.Enabled = !goalkeeper;
             keeperGroup.Enabled = goalkeeper;
             SetBits(fieldPlus, goalkeeper ? 0 : plusBits);
@@ -1098,9 +1098,9 @@ namespace A3_Trainer.View
             edited.NationalPlayer = nationalPlayer.Checked;
             edited.CaptainRetired = captainRetired.Checked;
             edited.NationalTeam = nationalTeamRetired.Checked
-                ? edited.NationalTeam | 2 : edited.NationalTeam & ~2;
+                ? edited.NationalTeam | StatusFlag.NationalTeamRetired : edited.NationalTeam & ~StatusFlag.NationalTeamRetired;
             edited.NationalTeam = transferListed.Checked
-                ? edited.NationalTeam | 1 : edited.NationalTeam & ~1;
+                ? edited.NationalTeam | StatusFlag.OnTransferList : edited.NationalTeam & ~StatusFlag.OnTransferList;
             // Side positions are stored in table order, not in the order they were ticked. Without
             // a tick, 0 is written.
             int[] sides = sideChecks.Where(c => c.Checked).Select(c => (int)c.Tag).ToArray();
@@ -1115,11 +1115,11 @@ namespace A3_Trainer.View
             edited.Freshness = KeepHundredths(shown.Freshness, (int)freshness.Value);
             if (foot.SelectedIndex >= 0) edited.Foot = foot.SelectedIndex + 1;
             edited.ShirtNumber = (int)shirt.Value;
-            bool goalkeeper = edited.Position == 1;
+            bool goalkeeper = edited.Position == Tables.Goalkeeper;
             // The current main position decides which checkbox group is saved. Bits of the other
             // group are dropped.
             edited.Skills = GetBits(goalkeeper ? keeperPlus : fieldPlus);
-            edited.Skills2 = GetBits(goalkeeper ? keeperMinus : fieldMinus);
+            edited.MinusSkills = GetBits(goalkeeper ? keeperMinus : fieldMinus);
             edited.Traits = GetBits(traits);
             edited.Character = GetBits(character);
 
@@ -1130,28 +1130,28 @@ namespace A3_Trainer.View
             edited.ContractEndYear = (int)contractEnd.Value;
             // Only the validity bits and the three option bits are replaced. For example, 0x8005
             // with validity 2 and only the club option ticked becomes 0xA006.
-            int flags = edited.ContractFlags & ~(0x4000 | 0x2000 | 0x1000 | 3);
+            int flags = edited.ContractFlags & ~(ContractFlag.RegularPlace | ContractFlag.ClubOption | ContractFlag.PlayerOption | ContractFlag.ValidityMask);
             flags |= Math.Max(validity.SelectedIndex, 0);
-            if (clubOption.Checked) flags |= 0x2000;
-            if (playerOption.Checked) flags |= 0x1000;
-            if (regularPlace.Checked) flags |= 0x4000;
+            if (clubOption.Checked) flags |= ContractFlag.ClubOption;
+            if (playerOption.Checked) flags |= ContractFlag.PlayerOption;
+            if (regularPlace.Checked) flags |= ContractFlag.RegularPlace;
             edited.ContractFlags = flags;
 
-            int big_audience = Array.FindIndex(audienceRadios, r => r.Checked);
+            int audience = Array.FindIndex(audienceRadios, r => r.Checked);
             // Audience fields are rewritten only when the choice differs from what Audience
             // derives. For example, choosing "Haßfigur" (2) sets Reputation 3, sets flag 0x400 and
             // clears 0x10000.
-            if (big_audience >= 0 && big_audience != Audience(shown))
+            if (audience >= 0 && audience != Audience(shown))
             {
-                edited.Reputation = big_audience + 1;
-                edited.Flags = (edited.Flags & ~(0x10000u | 0x400)) |
-                    (big_audience == 1 ? 0x10000u : big_audience == 2 ? 0x400u : 0);
+                edited.Reputation = audience + 1;
+                edited.Flags = (edited.Flags & ~(CrowdFlag.Darling | CrowdFlag.Hated)) |
+                    (audience == 1 ? CrowdFlag.Darling : audience == 2 ? CrowdFlag.Hated : 0);
             }
             // The bits outside the relationship and its state are kept.
-            int relation = edited.Relationship & ~3;
+            int relation = edited.Relationship & ~Tables.RelationshipMask;
             relation |= Math.Max(relationship.SelectedIndex, 0);
             if (relationshipState.SelectedIndex >= 0)
-                relation = (relation & ~28) | (relationshipState.SelectedIndex << 2);
+                relation = (relation & ~Tables.RelationshipStateMask) | (relationshipState.SelectedIndex << Tables.RelationshipStateShift);
             edited.Relationship = relation;
             if (hobby.SelectedIndex >= 0) edited.Hobby = hobby.SelectedIndex;
             for (int i = 0; i < SeasonStat.All.Length; i++)
@@ -1159,12 +1159,12 @@ namespace A3_Trainer.View
                                         | (int)seasonStats[i].Value;
             // FormBase is written only if the box differs from the clamped stored value, so an
             // out-of-range value such as 25 is not cut to 20 by a plain save.
-            if ((int)formBase.Value != Math.Min(Math.Max(shown.FormBase, 0), 20))
+            if ((int)formBase.Value != Math.Min(Math.Max(shown.FormBase, 0), Tables.MaxFormBase))
                 edited.FormBase = (int)formBase.Value;
             int shownHealth = Array.FindIndex(healthRadios, r => r.Checked);
             // Only a changed health radio replaces the low 7 bits. The bits above them are kept.
-            if (shownHealth >= 0 && (edited.Health & 127) != 1 << shownHealth)
-                edited.Health = (edited.Health & ~127) | (1 << shownHealth);
+            if (shownHealth >= 0 && (edited.Health & Tables.HealthTypeMask) != 1 << shownHealth)
+                edited.Health = (edited.Health & ~Tables.HealthTypeMask) | (1 << shownHealth);
 
             string state;
             try
