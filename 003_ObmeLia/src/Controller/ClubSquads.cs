@@ -100,7 +100,7 @@ namespace ObmeLia.Controller {
       for (int group = 0; group < offsets.Length; group++) {
         // Byte 1 + group holds the number of players in the group. It is capped at the group's
         // capacity.
-        int count = Math.Min((int)team[1 + group], capacities[group]);
+        int count = Math.Min(team[1 + group], capacities[group]);
         for (int slot = 0; slot < count; slot++) {
           result.Add(BitConverter.ToUInt16(team, (int)offsets[group] + slot * 2));
         }
@@ -135,7 +135,7 @@ namespace ObmeLia.Controller {
       int[] capacities = Settings.YouthCapacities;
       int slot = -1;
       for (int group = 0; group < offsets.Length && slot < 0; group++) {
-        int count = Math.Min((int)buffer[1 + group], capacities[group]);
+        int count = Math.Min(buffer[1 + group], capacities[group]);
         for (int index = 0; index < count && slot < 0; index++) {
           if (BitConverter.ToUInt16(buffer, (int)offsets[group] + index * 2) == playerId) {
             from = group;
@@ -149,7 +149,7 @@ namespace ObmeLia.Controller {
       if (from == to || (!ageChanged && to > from)) return YouthMove.Unchanged;
       // A full target group leaves the buffer untouched and nothing is written.
       if (buffer[1 + to] >= capacities[to]) return YouthMove.GroupFull;
-      int count1 = Math.Min((int)buffer[1 + from], capacities[from]);
+      int count1 = Math.Min(buffer[1 + from], capacities[from]);
       // Closes the gap. With a count of 4 and slot 1, slots 2 and 3 move to 1 and 2, then slot 3
       // is zeroed.
       for (int index = slot; index < count1 - 1; index++) {

@@ -309,7 +309,7 @@ namespace ObmeLia.Controller
                 ? $"FixedAddresses: Terminsperren: Woche 0x{appointmentLock.WeeklyFunction:X}, je Verein {string.Join(", ", appointmentLock.ClubLimitSites.Select(s => $"0x{s:X}").ToArray())}."
                 : "FixedAddresses: Terminsperren nicht eindeutig gefunden.");
 
-            return new FixedAddresses((uint)runtimeShift, (uint)shift, jobOffer, transfer,
+            return new FixedAddresses(runtimeShift, shift, jobOffer, transfer,
                 nationalCoach: national,
                 coachPoolTable: coachPool, goalkeeperCoachTable: goalkeeperCoaches, interview: interview,
                 goalLimit: goalLimit, matchInit: matchInit, speechList: speechList,

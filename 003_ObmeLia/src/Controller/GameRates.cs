@@ -29,7 +29,7 @@ namespace ObmeLia.Controller {
         byte[] bytes = memory.ReadBytesAtAddress(fixedAddresses.Runtime(memory, RateOffsets[index]), 2);
         if (bytes == null) return null;
         // Rates are stored as signed 16-bit hundredths of a percent, so a raw 725 reads as 7.25.
-        rates[index] = (decimal)BitConverter.ToInt16(bytes, 0) / 100m;
+        rates[index] = BitConverter.ToInt16(bytes, 0) / 100m;
       }
       byte[] taxBytes = memory.ReadBytesAtAddress(fixedAddresses.Runtime(memory, Settings.CorporationTaxOffset), 1);
       if (taxBytes == null) return null;

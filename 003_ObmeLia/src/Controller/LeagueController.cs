@@ -38,7 +38,7 @@ namespace ObmeLia.Controller
             // Without a main module the entity stays empty and no countries are read.
             if (memory.mProc.MainModule != null)
             {
-                entity.MainCountry = (PlayerEnums.Country)(byte)memory.ReadByte(
+                entity.MainCountry = (PlayerEnums.Country)memory.ReadByte(
                     GetAddress(memory, entity, entity.Addresses[LeagueEnums.AddressKey.MAIN_COUNTRY]));
                 entity.WithDismissals = memory.ReadByte(
                     GetAddress(memory, entity, entity.Addresses[LeagueEnums.AddressKey.WITH_DISMISSALS])) != 0;

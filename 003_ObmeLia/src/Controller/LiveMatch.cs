@@ -101,7 +101,7 @@ namespace ObmeLia.Controller
         /// </summary>
         private uint Team
         {
-            get { return match + (uint)(IsHome ? 0 : AwayShift); }
+            get { return match + (IsHome ? 0 : AwayShift); }
         }
 
         /// <summary>
@@ -160,7 +160,7 @@ namespace ObmeLia.Controller
 
         private uint OpponentTeam
         {
-            get { return match + (uint)(IsHome ? AwayShift : 0); }
+            get { return match + (IsHome ? AwayShift : 0); }
         }
 
         private byte ReadByte(uint offset)

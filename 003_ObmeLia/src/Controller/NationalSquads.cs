@@ -170,7 +170,7 @@ namespace ObmeLia.Controller
         private static int? CurrentYear(ProcessMemory memory, FixedAddresses fixedAddresses)
         {
             byte[] bytes = memory.ReadBytesAtAddress(fixedAddresses.Runtime(memory, Settings.AgeReferenceYearOffset), 2);
-            return bytes != null ? (int)BitConverter.ToUInt16(bytes, 0) : (int?)null;
+            return bytes != null ? BitConverter.ToUInt16(bytes, 0) : (int?)null;
         }
 
         private static bool IsCountry(PlayerEnums.Country country)
