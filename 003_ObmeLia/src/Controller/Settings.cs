@@ -741,8 +741,7 @@ namespace ObmeLia.Controller
         /// </summary>
         internal static uint ClubRecordMirrorOffset(ClubEnums.AddressKey key)
         {
-            uint clubRecordSnapshotOffset = clubRecordMirrorOffsets[key];
-            return clubRecordSnapshotOffset;
+            return clubRecordMirrorOffsets[key];
         }
         /// <summary>
         /// Yields the map's live key collection, not a copy. Dictionary does not promise an
