@@ -254,8 +254,8 @@ namespace ObmeLia.Controller
             // A working copy, where there is one, is read in place of the plan data. Both hold the
             // trainer, the manager and the units.
             uint copy = copies.Count > 0 ? copies[0] : 0;
-            byte[] trainer = copy != 0 ? memory.ReadBytesAtAddress(copy + Settings.ClubTrainerPlanOffset, 42 * 12) : memory.ReadBytesAtAddress(dataBlock + Settings.ClubPlanDataTrainerOffset, 42 * 12);
-            byte[] manager = copy != 0 ? memory.ReadBytesAtAddress(copy + Settings.ClubManagerPlanOffset, 42 * 8) : memory.ReadBytesAtAddress(dataBlock + Settings.ClubPlanDataManagerOffset, 42 * 8);
+            byte[] trainer = copy != 0 ? memory.ReadBytesAtAddress(copy + Settings.ClubTrainerPlanOffset, Days * TrainerEntrySize) : memory.ReadBytesAtAddress(dataBlock + Settings.ClubPlanDataTrainerOffset, Days * TrainerEntrySize);
+            byte[] manager = copy != 0 ? memory.ReadBytesAtAddress(copy + Settings.ClubManagerPlanOffset, Days * ManagerEntrySize) : memory.ReadBytesAtAddress(dataBlock + Settings.ClubPlanDataManagerOffset, Days * ManagerEntrySize);
             byte[] units = copy != 0 ? memory.ReadBytesAtAddress(copy + Settings.ClubTrainingUnitsOffset, Days * UnitsSize) : memory.ReadBytesAtAddress(dataBlock + Settings.ClubPlanDataUnitsOffset, Days * UnitsSize);
             // The human managers of the club, whose coach records get the week overview.
             byte[] human = copy != 0 ? memory.ReadBytesAtAddress(copy + Settings.ClubHumanOffset, 2) : null;

@@ -85,7 +85,7 @@ namespace ObmeLia.Controller
             BitWriter writer = new BitWriter(Math.Min(data.Length, 1 << 16));
             int[] head = new int[1 << 16];
             // Chain links, indexed by position modulo WindowSize.
-            int[] previous = new int[1024];
+            int[] previous = new int[WindowSize];
             for (int i = 0; i < head.Length; i++) head[i] = -1;
 
             int position = 0;

@@ -28,7 +28,7 @@ namespace ObmeLia.Controller
         /// <summary>
         /// Only the low byte of the stored 16-bit value is used as the country.
         /// </summary>
-        public Country MainCountry { get { return (Country)(byte)File.ReadInt16(0x400000u + Settings.BonusCountryCountOffset + MainCountryOffset); } }
+        public Country MainCountry { get { return (Country)(byte)File.ReadInt16(Settings.RamBegin + Settings.BonusCountryCountOffset + MainCountryOffset); } }
         public SaveGameOverview Overview { get { return new SaveGameOverview(this); } }
 
         public IEnumerable<Country> Countries
@@ -46,7 +46,7 @@ namespace ObmeLia.Controller
         public IList<SaveGameClub> Clubs(Country country)
         {
             List<SaveGameClub> clubs = new List<SaveGameClub>();
-            byte system = File.ReadByte(0x400000u + Settings.LeagueSystemByCountryOffset + (byte)country);
+            byte system = File.ReadByte(Settings.RamBegin + Settings.LeagueSystemByCountryOffset + (byte)country);
             // A system byte with no table entry yields no clubs.
             if (system >= LeagueBases.Length)
                 return clubs;
@@ -80,7 +80,7 @@ namespace ObmeLia.Controller
         {
             get
             {
-                int count = File.ReadInt16(0x400000u + Settings.ActiveTrainerCountOffset);
+                int count = File.ReadInt16(Settings.RamBegin + Settings.ActiveTrainerCountOffset);
                 // Clamped to 0..4; zero gives an empty list.
                 count = System.Math.Max(0, System.Math.Min(4, count));
                 return Enumerable.Range(1, count)
@@ -88,7 +88,7 @@ namespace ObmeLia.Controller
                     {
                         // Entries are 16-bit at place * 2, so entry 0 is never read. An order
                         // outside 1..4 falls back to the place itself.
-                        int order = File.ReadInt16(0x400000u + Settings.MitspielerOrderTableOffset + (uint)(place * 2));
+                        int order = File.ReadInt16(Settings.RamBegin + Settings.MitspielerOrderTableOffset + (uint)(place * 2));
                         return new SaveGameCoach(this, order >= 1 && order <= 4 ? order : place);
                     })
                     .ToList();
@@ -98,7 +98,7 @@ namespace ObmeLia.Controller
         public SaveGamePlayer Player(ushort id)
         {
             // Valid ids are 0..15005.
-            if (id >= 15006)
+            if (id >= SaveGamePlayer.RecordCount)
                 throw new System.ArgumentOutOfRangeException("id");
             return new SaveGamePlayer(File, Calendar, id);
         }
@@ -113,7 +113,7 @@ namespace ObmeLia.Controller
 
             // Starts at id 1 and stops after limit matches; a limit of zero or less returns
             // nothing.
-            for (ushort id = 1; id < 15006 && result.Count < limit; id++)
+            for (ushort id = 1; id < SaveGamePlayer.RecordCount && result.Count < limit; id++)
             {
                 SaveGamePlayer player = Player(id);
                 if (player.IsUsed && player.ToString().IndexOf(text, System.StringComparison.CurrentCultureIgnoreCase) >= 0)
