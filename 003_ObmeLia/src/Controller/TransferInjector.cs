@@ -374,13 +374,13 @@ namespace ObmeLia.Controller
             // The outcome is set to NotInClub before the search, so every early exit leaves a
             // meaningful outcome. It becomes SquadFull after the player is found, and Done only
             // after the move.
-            market.Op(0xC7, 0x05).U32(outcome).U32(2);
-            market.Op(0x68).U32(0xFFFF).Op(0xFF, 0x35).U32(Arg(2)).Op(0xFF, 0x35).U32(Arg(1));
+            market.Op(0xC7, 0x05).U32(outcome).U32((uint)Outcome.NotInClub);
+            market.Op(0x68).U32(0xFFFF).Op(0xFF, 0x35).U32(Arg(ArgOldClub)).Op(0xFF, 0x35).U32(Arg(ArgOldCountry));
             market.Call(t.FetchClub, 3).Op(0x89, 0xC6);
-            market.Op(0x68).U32(0xFFFF).Op(0xFF, 0x35).U32(Arg(4)).Op(0xFF, 0x35).U32(Arg(3));
+            market.Op(0x68).U32(0xFFFF).Op(0xFF, 0x35).U32(Arg(ArgNewClub)).Op(0xFF, 0x35).U32(Arg(ArgNewCountry));
             market.Call(t.FetchClub, 3).Op(0x89, 0xC7);
             market.Op(0x0F, 0xBF, 0x8E).U32(Settings.ClubSquadCountOffset);
-            market.Op(0x8B, 0x15).U32(Arg(0));
+            market.Op(0x8B, 0x15).U32(Arg(ArgPlayer));
             market.Op(0x31, 0xDB);
             // Scans the old club's squad backwards and compares the first 16 bits of each entry
             // with the player id. A count of zero or less skips the scan, which leaves NotInClub.
@@ -395,10 +395,10 @@ namespace ObmeLia.Controller
             market.Label("searched");
             market.Op(0x85, 0xDB);
             market.Jcc(0x84, "releaseClubs");
-            market.Op(0xC7, 0x05).U32(outcome).U32(3);
+            market.Op(0xC7, 0x05).U32(outcome).U32((uint)Outcome.SquadFull);
             market.Op(0x66, 0x81, 0xBF).U32(Settings.ClubSquadCountOffset).U16((ushort)Settings.ClubSquadCapacity);
             market.Jcc(0x8D, "releaseClubs");
-            market.Op(0xFF, 0x35).U32(Arg(0)).Call(t.FetchPlayer, 1).Op(0x89, 0xC3);
+            market.Op(0xFF, 0x35).U32(Arg(ArgPlayer)).Call(t.FetchPlayer, 1).Op(0x89, 0xC3);
             market.Op(0x31, 0xC0);
             for (uint word = 0; word < 16; word += 4)
             {
@@ -408,25 +408,25 @@ namespace ObmeLia.Controller
             market.Op(0x57, 0x53, 0x68).U32(contract);
             market.Call(t.BuildContract, 3);
             // A contract length below 2 is raised to 2 at byte 12 of the contract block.
-            market.Op(0x80, 0x3D).U32(contract + 12).Op(2);
+            market.Op(0x80, 0x3D).U32(contract + ContractYearsOffset).Op(2);
             market.Jcc(0x8D, "yearsOk");
-            market.Op(0xC6, 0x05).U32(contract + 12).Op(2);
+            market.Op(0xC6, 0x05).U32(contract + ContractYearsOffset).Op(2);
             market.Label("yearsOk");
             // The immediate flag is copied in only for the duration of the move call, then cleared
             // again, so the deadline hook skips the game's routine only during this move.
-            market.Op(0xA1).U32(Arg(8)).Op(0xA3).U32(immediateActive);
-            market.Op(0x83, 0x3D).U32(Arg(5)).Op(0);
+            market.Op(0xA1).U32(Arg(ArgImmediate)).Op(0xA3).U32(immediateActive);
+            market.Op(0x83, 0x3D).U32(Arg(ArgKind)).Op(0);
             market.Jcc(0x85, "loan");
-            market.Op(0x68).U32(contract).Op(0xFF, 0x35).U32(Arg(6)).Op(0x56, 0x57, 0x53);
+            market.Op(0x68).U32(contract).Op(0xFF, 0x35).U32(Arg(ArgFee)).Op(0x56, 0x57, 0x53);
             market.Call(t.Move, 5);
             market.Jmp("moved");
             market.Label("loan");
-            market.Op(0xFF, 0x35).U32(Arg(5)).Op(0x68).U32(contract);
-            market.Op(0xFF, 0x35).U32(Arg(7)).Op(0xFF, 0x35).U32(Arg(6)).Op(0x56, 0x57, 0x53);
+            market.Op(0xFF, 0x35).U32(Arg(ArgKind)).Op(0x68).U32(contract);
+            market.Op(0xFF, 0x35).U32(Arg(ArgBuyPrice)).Op(0xFF, 0x35).U32(Arg(ArgFee)).Op(0x56, 0x57, 0x53);
             market.Call(t.Loan, 7);
             market.Label("moved");
             market.Op(0x31, 0xC0).Op(0xA3).U32(immediateActive);
-            market.Op(0xC7, 0x05).U32(outcome).U32(1);
+            market.Op(0xC7, 0x05).U32(outcome).U32((uint)Outcome.Done);
             market.Op(0x53).Call(t.ReleasePlayer, 1);
             // Both clubs are released on every path that fetched them, in reverse order. The
             // player is released only on the path that fetched it.
