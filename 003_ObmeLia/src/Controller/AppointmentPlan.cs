@@ -779,7 +779,7 @@ namespace ObmeLia.Controller
             memory.WriteBytesAtAddress(dataBlock + Settings.ClubPlanDataUnitsOffset, units);
             // The coach's slot and record hold the overview of the first week; only the days that
             // changed since the last write are rewritten.
-            foreach (byte office in managers.Where(m => m != 0 && m <= 4).Distinct())
+            foreach (byte office in managers.Where(m => m != 0 && m <= Model.Coach.MaxTrainers).Distinct())
             {
                 uint slot = fixedAddresses.Runtime(memory, Settings.CoachSlotTableOffset) + office * Settings.CoachSlotStride + Settings.CoachSlotWeekOffset;
                 uint record = fixedAddresses.Runtime(memory, Settings.CoachRecordTableOffset) + office * Settings.CoachRecordStride + Settings.CoachRecordWeekOffset;

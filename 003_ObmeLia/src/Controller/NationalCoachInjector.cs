@@ -73,7 +73,7 @@ namespace ObmeLia.Controller
         public bool Request(int mitspielerId, Country country, int salary, int bonus)
         {
             // Only mitspieler ids 1..4 have slots.
-            if (!IsSupported || mitspielerId < 1 || mitspielerId > 4)
+            if (!IsSupported || mitspielerId < 1 || mitspielerId > Coach.MaxTrainers)
                 return false;
             uint? stub = EnsureInstalled();
             if (!stub.HasValue)
@@ -97,7 +97,7 @@ namespace ObmeLia.Controller
         public Country? PendingCountry(int mitspielerId)
         {
             uint? stub = FindInstalledStub();
-            if (!stub.HasValue || mitspielerId < 1 || mitspielerId > 4)
+            if (!stub.HasValue || mitspielerId < 1 || mitspielerId > Coach.MaxTrainers)
                 return null;
             byte[] slot = memory.ReadBytesAtAddress(stub.Value + SlotOffset(mitspielerId), 8);
             // The stub only tests the flag's first byte, and only the country's low byte is
@@ -186,7 +186,7 @@ namespace ObmeLia.Controller
             var code = new List<byte>();
             // Slot addresses are built into the code as absolute values, so the stub only works at
             // stubBase.
-            for (int mitspielerId = 1; mitspielerId <= 4; mitspielerId++)
+            for (int mitspielerId = 1; mitspielerId <= Coach.MaxTrainers; mitspielerId++)
             {
                 uint slot = stubBase + SlotOffset(mitspielerId);
                 byte[] id = BitConverter.GetBytes(mitspielerId);

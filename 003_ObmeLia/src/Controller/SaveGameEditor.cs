@@ -82,14 +82,14 @@ namespace ObmeLia.Controller
             {
                 int count = File.ReadInt16(Settings.RamBegin + Settings.ActiveTrainerCountOffset);
                 // Clamped to 0..4; zero gives an empty list.
-                count = System.Math.Max(0, System.Math.Min(4, count));
+                count = System.Math.Max(0, System.Math.Min(Coach.MaxTrainers, count));
                 return Enumerable.Range(1, count)
                     .Select(place =>
                     {
                         // Entries are 16-bit at place * 2, so entry 0 is never read. An order
                         // outside 1..4 falls back to the place itself.
                         int order = File.ReadInt16(Settings.RamBegin + Settings.MitspielerOrderTableOffset + (uint)(place * 2));
-                        return new SaveGameCoach(this, order >= 1 && order <= 4 ? order : place);
+                        return new SaveGameCoach(this, order >= 1 && order <= Coach.MaxTrainers ? order : place);
                     })
                     .ToList();
             }
