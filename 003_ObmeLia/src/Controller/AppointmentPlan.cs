@@ -498,8 +498,8 @@ namespace ObmeLia.Controller
         // friendly partners and the trainer's diary entry. The date is stored as a day number.
         internal bool AddTestMatch(int day, Country opponentCountry, ushort opponentId, bool away, byte fee)
         {
-            // This looks up kind 20, the value of TestMatchStride.
-            Kind kind = KindOf(TestMatchStride);
+            // Kind 20 is the Freundschaftsspiel.
+            Kind kind = KindOf(20);
             if (!Fits(kind, day) || opponentCountry == Country && opponentId == ClubId)
             {
                 return false;

@@ -204,7 +204,7 @@ namespace ObmeLia.Controller {
             // sits.
             m.Emit(0x80, 0x7C, 0x24, 0x0B); m.Emit(0x40); // cmp byte [esp+11], 0x40
             m.Jump(0x75, "morale");                       // keine Geldstrafe
-            m.Emit(0x8B, 0x44, 0x24, FlagOffset);         // Wert vom Stapel
+            m.Emit(0x8B, 0x44, 0x24, 0x08);               // Wert vom Stapel
             m.Emit(0x25); m.Dword(0x00FFFFFF);            // Markierung entfernen
             // The fine is scaled in percent and rounded toward zero by idiv. For example, 500 * 80
             // / 100 = 400.

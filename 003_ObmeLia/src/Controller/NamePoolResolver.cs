@@ -207,7 +207,7 @@ namespace ObmeLia.Controller
                         break;
                     }
                     for (int i = at; i < end; i++)
-                        if (pool[i] < MaxNameLength) return null; // a control byte: a pool entry only ever holds text
+                        if (pool[i] < ' ') return null; // a control byte: a pool entry only ever holds text
                     // The length test comes first; target carries no terminator, so only an
                     // exact-length entry can match.
                     if (end - at == target.Length && SequenceEqualAt(pool, at, target))

@@ -112,7 +112,7 @@ namespace ObmeLia.Controller
             // stub.
             uint start = codeAddress - CodeOffset;
             // 12 bytes cover the 8-byte signature and the 4-byte continue address.
-            byte[] header = memory.ReadBytesAtAddress(start, BonusOffset);
+            byte[] header = memory.ReadBytesAtAddress(start, 12);
             if (header == null || !header.Take(Signature.Length).SequenceEqual(Signature))
                 return null;
             return BitConverter.ToUInt32(header, ContinueOffset);

@@ -29,8 +29,8 @@ namespace ObmeLia.Controller {
         internal static int RuleIndex(byte factor) => Array.IndexOf(Factors, factor) + 1;
 
         /// <summary>
-        /// OwnOffset and FunctionOffset also serve as stack offsets in BuildStub, so changing the
-        /// layout changes which arguments are read.
+        /// The stub holds the own factor at 8, the opponents' factor at 9, the game's function at 12
+        /// and its code from 32.
         /// </summary>
         internal const int OwnOffset = 8;
         internal const int OpponentOffset = 9;
@@ -127,14 +127,14 @@ namespace ObmeLia.Controller {
             X86Assembler a = new X86Assembler();
             // Each push lowers esp by 4, so the same [esp+12] reaches the next argument. The three
             // arguments are pushed again in their original order.
-            for (int i = 0; i < 3; i++) a.Emit(0xFF, 0x74, 0x24, FunctionOffset);
+            for (int i = 0; i < 3; i++) a.Emit(0xFF, 0x74, 0x24, 0x0C);
             a.Emit(0xFF, 0x15); a.Dword(stubBase + FunctionOffset);
             // The caller removes the three copies. Afterwards the game's arguments are back at
             // esp+4, +8 and +12.
-            a.Emit(0x83, 0xC4, FunctionOffset);
+            a.Emit(0x83, 0xC4, 0x0C);
             // For home, the club is at esp+8 and the opponent at esp+12; away swaps them.
-            Team(a, stubBase, "home", OwnOffset, FunctionOffset, HomeFactorOffset);
-            Team(a, stubBase, "away", FunctionOffset, OwnOffset, AwayFactorOffset);
+            Team(a, stubBase, "home", 0x08, 0x0C, HomeFactorOffset);
+            Team(a, stubBase, "away", 0x0C, 0x08, AwayFactorOffset);
             a.Emit(0xC3);
             a.ToArray().CopyTo(code, CodeOffset);
             return code;
