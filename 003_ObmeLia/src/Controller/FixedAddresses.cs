@@ -604,10 +604,10 @@ namespace ObmeLia.Controller
         /// </summary>
         private static TransferCode DiscoverTransfer(ProcessMemory memory, uint runtimeShift)
         {
-            // Both patterns embed absolute runtime addresses. gkTab is the counter itself and
-            // nextPlayer lies 2 bytes after it, so deadline and market are found only if
+            // Both patterns embed absolute runtime addresses. globalCounter is the counter itself
+            // and nextPlayer lies 2 bytes after it, so deadline and market are found only if
             // runtimeShift is right.
-            byte[] gkTab = BitConverter.GetBytes(memory.ModuleBase + Settings.GlobalCounterOffset + runtimeShift);
+            byte[] globalCounter = BitConverter.GetBytes(memory.ModuleBase + Settings.GlobalCounterOffset + runtimeShift);
             byte[] nextPlayer = BitConverter.GetBytes(memory.ModuleBase + Settings.GlobalCounterOffset + 2 + runtimeShift);
 
             byte[] marketPattern = Concat(Settings.TransferMarketPatternHead, nextPlayer);
@@ -618,7 +618,7 @@ namespace ObmeLia.Controller
             uint? buildContract = FindUnique(memory, Settings.TransferBuildContractOffset, Settings.TransferBuildContractPattern);
             uint? loan = FindUnique(memory, Settings.TransferLoanOffset, Settings.TransferLoanPattern);
             uint? deadline = FindUnique(memory, Settings.TransferDeadlineFunctionOffset,
-                Concat(Settings.TransferDeadlinePatternHead, gkTab, Settings.TransferDeadlinePatternTail));
+                Concat(Settings.TransferDeadlinePatternHead, globalCounter, Settings.TransferDeadlinePatternTail));
             uint? market = FindUnique(memory, Settings.TransferMarketFunctionOffset,
                 Concat(marketPattern, Settings.TransferMarketPatternTail));
             if (fetchPlayer == null || releasePlayer == null || fetchClub == null ||

@@ -62,11 +62,11 @@ namespace ObmeLia.Controller {
       // The stored site addresses point at the start of each search pattern. The bytes to patch
       // follow the pattern, so the pattern length is added.
       uint limitShift = (uint)Settings.GoalLimitPattern.Length;
-      uint brakeShift = (uint)Settings.GoalHomeBrakePattern.Length;
+      uint homeShift = (uint)Settings.GoalHomeBrakePattern.Length;
       uint awayShift = (uint)Settings.GoalAwayBrakePattern.Length;
       Located[] located = new Located[3];
       located[0] = this.Locate(this.memory.ModuleBase + code.LimitSite + limitShift, 8, delegate(byte[] bytes) { return GoalLimitBytes.Limit(bytes); });
-      located[1] = this.Locate(this.memory.ModuleBase + code.HomeBrakeSite + brakeShift, 1, delegate(byte[] bytes) { return GoalLimitBytes.Jump(bytes[0]); });
+      located[1] = this.Locate(this.memory.ModuleBase + code.HomeBrakeSite + homeShift, 1, delegate(byte[] bytes) { return GoalLimitBytes.Jump(bytes[0]); });
       located[2] = this.Locate(this.memory.ModuleBase + code.AwayBrakeSite + awayShift, 1, delegate(byte[] bytes) { return GoalLimitBytes.Jump(bytes[0]); });
       if (Array.Exists(located, delegate(Located s) { return s == null; })) {
         Logger.Warn("GoalLimitPatch: Code der Torgrenzen nicht wie erwartet - nichts geändert.");

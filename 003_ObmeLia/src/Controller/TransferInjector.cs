@@ -200,10 +200,10 @@ namespace ObmeLia.Controller
             }
 
             uint[] callSites = code.MarketCallSites.Select(Module).ToArray();
-            uint codeCallSite = Module(code.DeadlineCallSite);
-            uint?[] uponMarketDay = callSites.Select(ReadCallTarget).ToArray();
-            uint? inDeadline = ReadCallTarget(codeCallSite);
-            if (uponMarketDay.Any((t) => t == null) || inDeadline == null)
+            uint deadlineCallSite = Module(code.DeadlineCallSite);
+            uint?[] marketTargets = callSites.Select(ReadCallTarget).ToArray();
+            uint? deadlineTarget = ReadCallTarget(deadlineCallSite);
+            if (marketTargets.Any((t) => t == null) || deadlineTarget == null)
             {
                 return null;
             }
@@ -212,7 +212,7 @@ namespace ObmeLia.Controller
             // carrying the signature, and all such sites must agree on one stub. A mix or a
             // foreign target returns null rather than installing a second stub.
             uint? stub = null;
-            foreach (uint target in uponMarketDay.Select((t) => t.Value).Where((t) => t != MarketFunction))
+            foreach (uint target in marketTargets.Select((t) => t.Value).Where((t) => t != MarketFunction))
             {
                 uint? candidate = StubAt(target - CodeOffset);
                 if (candidate == null || (stub != null && stub.Value != candidate.Value))
@@ -223,9 +223,9 @@ namespace ObmeLia.Controller
                 stub = candidate;
             }
 
-            if (inDeadline.Value != DeadlineFunction)
+            if (deadlineTarget.Value != DeadlineFunction)
             {
-                uint? candidate = StubAt(inDeadline.Value - DeadlineCodeOffset);
+                uint? candidate = StubAt(deadlineTarget.Value - DeadlineCodeOffset);
                 if (candidate == null || (stub != null && stub.Value != candidate.Value))
                 {
                     return null;
@@ -247,7 +247,7 @@ namespace ObmeLia.Controller
 
             // The deadline call is redirected before the market calls, so the deadline hook is
             // already in place when a market call first reaches the stub.
-            if (inDeadline.Value == DeadlineFunction && !Redirect(codeCallSite, stub.Value + DeadlineCodeOffset))
+            if (deadlineTarget.Value == DeadlineFunction && !Redirect(deadlineCallSite, stub.Value + DeadlineCodeOffset))
             {
                 return null;
             }
@@ -256,7 +256,7 @@ namespace ObmeLia.Controller
             // same stub and change nothing.
             for (int site = 0; site < callSites.Length; site++)
             {
-                if (uponMarketDay[site].Value == MarketFunction && !Redirect(callSites[site], stub.Value + CodeOffset))
+                if (marketTargets[site].Value == MarketFunction && !Redirect(callSites[site], stub.Value + CodeOffset))
                 {
                     return null;
                 }
