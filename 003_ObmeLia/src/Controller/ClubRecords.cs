@@ -227,8 +227,8 @@ namespace ObmeLia.Controller
             // first.
             foreach (uint copy in WorkingCopies(memory, fixedAddresses, country, clubId))
             {
-                byte[] translation = memory.ReadBytesAtAddress(copy + Settings.ClubListedOffset, 1);
-                if (translation != null) return translation[0] != 0;
+                byte[] listed = memory.ReadBytesAtAddress(copy + Settings.ClubListedOffset, 1);
+                if (listed != null) return listed[0] != 0;
             }
             byte[] mirror = memory.ReadBytesAtAddress(record.Value + Settings.ClubRecordListedOffset, 1);
             return mirror == null ? (bool?)null : mirror[0] != 0;

@@ -88,9 +88,9 @@ namespace ObmeLia.Controller
                 memory.ModuleBase + Settings.CalendarTableOffset + shift + (uint)(index * 4), 4);
             if (entry == null)
                 return null;
-            var day = BitConverter.ToInt16(entry, 0);
+            var year = BitConverter.ToInt16(entry, 0);
             // A year of 0 marks a missing entry.
-            return day == 0 ? null : Tuple.Create(day, BitConverter.ToInt16(entry, 2));
+            return year == 0 ? null : Tuple.Create(year, BitConverter.ToInt16(entry, 2));
         }
 
         /// <summary>

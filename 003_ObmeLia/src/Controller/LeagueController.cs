@@ -205,8 +205,8 @@ namespace ObmeLia.Controller
             return data == null ? (short?)null : (short)data[0];
         }
 
-        /// <summary>Whether the first club of the league system's top level holds data; the table gives the first
-        /// club's index per league system.</summary>
+        /// <summary>Whether the league system's top league holds clubs; the range table gives the index of the
+        /// system's first league.</summary>
         internal static bool? HasClubsInTopLeague(ProcessMemory memory, short leagueSystem)
         {
             var code = FixedAddresses.For(memory);
@@ -216,11 +216,12 @@ namespace ObmeLia.Controller
                 code.Static(memory, Settings.LeagueRangeTableOffset) + (uint)(leagueSystem * 2), 2);
             if (range == null)
                 return null;
-            var firstIndex = code.Runtime(memory, Settings.LeagueTableOffset)
+            var topLeague = code.Runtime(memory, Settings.LeagueTableOffset)
                 + (uint)BitConverter.ToInt16(range, 0) * Settings.LeagueStride;
-            var name = memory.ReadBytesAtAddress(firstIndex, 2);
-            // The club counts as present when the first short of its record is positive.
-            return name == null ? (bool?)null : BitConverter.ToInt16(name, 0) > 0;
+            var clubCount = memory.ReadBytesAtAddress(topLeague, 2);
+            // Clubs count as present when the first short of the top league's table, its club
+            // count, is positive.
+            return clubCount == null ? (bool?)null : BitConverter.ToInt16(clubCount, 0) > 0;
         }
     }
 }

@@ -324,7 +324,7 @@ namespace ObmeLia.Controller
                 if (pool == null) return null;
 
                 int offset = 0;
-                bool foundAll = false;
+                bool windowTooSmall = false;
                 // Index n starts after the nth terminator; index 0 is the pool start itself.
                 for (int i = 0; i < targetIndex; i++)
                 {
@@ -333,13 +333,13 @@ namespace ObmeLia.Controller
                     {
                         // Set when the window holds too few terminators; the outer loop then reads
                         // a larger window.
-                        foundAll = true;
+                        windowTooSmall = true;
                         break;
                     }
                     offset = separatorAt + 1;
                 }
 
-                if (!foundAll) return start.Value + (uint)offset;
+                if (!windowTooSmall) return start.Value + (uint)offset;
             }
             // Null once even the largest window can't reach the index.
             return null;

@@ -149,11 +149,11 @@ namespace ObmeLia.Controller
         private static Member ToMember(ProcessMemory memory, NamePoolResolver namePool, ushort id,
             byte[] records, int at, int? year)
         {
-            var windows = System.Text.Encoding.GetEncoding("iso-8859-1");
+            var latin1 = System.Text.Encoding.GetEncoding("iso-8859-1");
             uint? firstAddress = namePool.ResolveFirstnameAddress(id);
             uint? lastAddress = namePool.ResolveLastnameAddress(id);
-            string first = firstAddress.HasValue ? memory.ReadStringAtAddress(firstAddress.Value, 32, windows) : "";
-            string last = lastAddress.HasValue ? memory.ReadStringAtAddress(lastAddress.Value, 32, windows) : "";
+            string first = firstAddress.HasValue ? memory.ReadStringAtAddress(firstAddress.Value, 32, latin1) : "";
+            string last = lastAddress.HasValue ? memory.ReadStringAtAddress(lastAddress.Value, 32, latin1) : "";
             // Trim drops the blank when one part is missing; an empty name falls back to "Spieler
             // {id}".
             string name = (first + " " + last).Trim();

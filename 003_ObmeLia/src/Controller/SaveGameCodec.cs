@@ -188,7 +188,7 @@ namespace ObmeLia.Controller
         {
             // Flag bit, 3 class bits and c+1 distance bits, followed by the same length groups
             // WriteMatch emits.
-            int countClass = DistanceClass(distance), cost = 4 + countClass + 1;
+            int distanceClass = DistanceClass(distance), cost = 4 + distanceClass + 1;
             int low = length - MinMatch, groupSize = 2;
             while (true)
             {
@@ -203,11 +203,11 @@ namespace ObmeLia.Controller
 
         private static void WriteMatch(BitWriter writer, int distance, int length)
         {
-            int countClass = DistanceClass(distance);
+            int distanceClass = DistanceClass(distance);
             writer.Write(1, 1);
-            writer.Write((uint)countClass, 3);
+            writer.Write((uint)distanceClass, 3);
             // Stores the offset inside the class range; distance 1 writes 0.
-            writer.Write((uint)(distance - 1) - ((1u << (countClass + 1)) - 2u), countClass + 1);
+            writer.Write((uint)(distance - 1) - ((1u << (distanceClass + 1)) - 2u), distanceClass + 1);
 
             int low = length - MinMatch, groupSize = 2;
             while (true)
