@@ -420,7 +420,7 @@ namespace ObmeLia.Controller
             byte[][] managerEntries = Enumerable.Range(appointment.Day, appointment.Length).Select(ManagerEntry).ToArray();
             byte[][] unitEntries = Enumerable.Range(appointment.Day, appointment.Length).Select(d => this.units.Skip(d * UnitsSize).Take(UnitsSize).ToArray()).ToArray();
             // Training weeks and camps carry their training units along.
-            bool units = appointment.Kind.Code == 1 || appointment.Kind.Code == 3;
+            bool withUnits = appointment.Kind.Code == 1 || appointment.Kind.Code == 3;
             Clear(appointment);
             for (int i = 0; i < appointment.Length; i++)
             {
@@ -432,7 +432,7 @@ namespace ObmeLia.Controller
                 {
                     managerEntries[i].CopyTo(manager, (day + i) * ManagerEntrySize);
                 }
-                if (units)
+                if (withUnits)
                 {
                     unitEntries[i].CopyTo(this.units, (day + i) * UnitsSize);
                 }

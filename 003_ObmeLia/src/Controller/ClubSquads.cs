@@ -149,14 +149,14 @@ namespace ObmeLia.Controller {
       if (from == to || (!ageChanged && to > from)) return YouthMove.Unchanged;
       // A full target group leaves the buffer untouched and nothing is written.
       if (buffer[1 + to] >= capacities[to]) return YouthMove.GroupFull;
-      int count1 = Math.Min(buffer[1 + from], capacities[from]);
+      int fromCount = Math.Min(buffer[1 + from], capacities[from]);
       // Closes the gap. With a count of 4 and slot 1, slots 2 and 3 move to 1 and 2, then slot 3
       // is zeroed.
-      for (int index = slot; index < count1 - 1; index++) {
+      for (int index = slot; index < fromCount - 1; index++) {
         Array.Copy(buffer, (int)offsets[from] + (index + 1) * 2, buffer, (int)offsets[from] + index * 2, 2);
       }
-      Array.Clear(buffer, (int)offsets[from] + (count1 - 1) * 2, 2);
-      buffer[1 + from] = (byte)(count1 - 1);
+      Array.Clear(buffer, (int)offsets[from] + (fromCount - 1) * 2, 2);
+      buffer[1 + from] = (byte)(fromCount - 1);
       // The player goes to the end of the target group. The whole block is written back in a
       // single write.
       BitConverter.GetBytes(playerId).CopyTo(buffer, (int)offsets[to] + buffer[1 + to] * 2);

@@ -118,8 +118,8 @@ namespace ObmeLia.Controller {
       // Only kinds 0 to 4 exist. Any other kind, or a failed read, gives 0, which looks the same
       // as a real index of 0.
       if (fixedAddresses == null || kind < 0 || kind > 4) return 0;
-      byte[] b = memory.ReadBytesAtAddress(fixedAddresses.Runtime(memory, Settings.InvestmentIndexOffset) + (uint)(kind * 4), 4);
-      return b == null ? 0 : BitConverter.ToInt32(b, 0);
+      byte[] bytes = memory.ReadBytesAtAddress(fixedAddresses.Runtime(memory, Settings.InvestmentIndexOffset) + (uint)(kind * 4), 4);
+      return bytes == null ? 0 : BitConverter.ToInt32(bytes, 0);
     }
   }
 }
