@@ -24,7 +24,7 @@ namespace ObmeLia.Controller
         private readonly byte[] signature;
         private readonly Action<X86Assembler, uint> part;
         private readonly uint siteOffset, functionOffset;
-        private readonly string code;
+        private readonly string codeName;
         private readonly Action off;
         private bool switchedOn;
 
@@ -41,15 +41,15 @@ namespace ObmeLia.Controller
 
         /// <summary>
         /// A hook on a call site known in the original build only (module offsets of the call and
-        /// the game's function), switched through Enabled; code names the game's code in the
+        /// the game's function), switched through Enabled; codeName names the game's code in the
         /// warning, off runs after a switch-off.
         /// </summary>
-        protected CallHook(ProcessMemory memory, byte[] signature, uint siteOffset, uint functionOffset, string code,
+        protected CallHook(ProcessMemory memory, byte[] signature, uint siteOffset, uint functionOffset, string codeName,
             Action<X86Assembler, uint> part, Action off = null) : this(memory, signature, part)
         {
             this.siteOffset = siteOffset;
             this.functionOffset = functionOffset;
-            this.code = code;
+            this.codeName = codeName;
             this.off = off;
         }
 
@@ -60,7 +60,7 @@ namespace ObmeLia.Controller
                 bool done = memory.Layout.HasOriginalBuildAnchors && Switch(
                     memory.ModuleBase + siteOffset, memory.ModuleBase + functionOffset, value);
                 if (!done && value)
-                    Logger.Warn($"{GetType().Name}: {code}-Code nicht gefunden - nichts geändert.");
+                    Logger.Warn($"{GetType().Name}: {codeName}-Code nicht gefunden - nichts geändert.");
                 if (done && !value)
                     off?.Invoke();
                 switchedOn = value && done;
