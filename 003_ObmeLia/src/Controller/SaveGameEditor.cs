@@ -13,7 +13,6 @@ namespace ObmeLia.Controller
         /// </summary>
         private static readonly short[] LeagueBases = { 0, 124, 199, 245, 269 };
         private static readonly short[] LeagueClubCounts = { 124, 75, 46, 24, 26 };
-        private const uint MainCountryOffset = 2;
 
         private SaveGameEditor(SaveGameFile file)
         {
@@ -28,7 +27,7 @@ namespace ObmeLia.Controller
         /// <summary>
         /// Only the low byte of the stored 16-bit value is used as the country.
         /// </summary>
-        public Country MainCountry { get { return (Country)(byte)File.ReadInt16(Settings.RamBegin + Settings.BonusCountryCountOffset + MainCountryOffset); } }
+        public Country MainCountry { get { return (Country)(byte)File.ReadInt16(Settings.RamBegin + Settings.MainCountryOffset); } }
         public SaveGameOverview Overview { get { return new SaveGameOverview(this); } }
 
         public IEnumerable<Country> Countries
