@@ -254,8 +254,8 @@ namespace ObmeLia.Controller
             // A working copy, where there is one, is read in place of the plan data. Both hold the
             // trainer, the manager and the units.
             uint copy = copies.Count > 0 ? copies[0] : 0;
-            byte[] trainer = copy != 0 ? memory.ReadBytesAtAddress(copy + Settings.ClubTrainerPlanOffset, 42 * 12) : memory.ReadBytesAtAddress(dataBlock + Settings.ClubPlanDataTrainerOffset, 42 * 12);
-            byte[] manager = copy != 0 ? memory.ReadBytesAtAddress(copy + Settings.ClubManagerPlanOffset, 42 * 8) : memory.ReadBytesAtAddress(dataBlock + Settings.ClubPlanDataManagerOffset, 42 * 8);
+            byte[] trainer = copy != 0 ? memory.ReadBytesAtAddress(copy + Settings.ClubTrainerPlanOffset, Days * TrainerEntrySize) : memory.ReadBytesAtAddress(dataBlock + Settings.ClubPlanDataTrainerOffset, Days * TrainerEntrySize);
+            byte[] manager = copy != 0 ? memory.ReadBytesAtAddress(copy + Settings.ClubManagerPlanOffset, Days * ManagerEntrySize) : memory.ReadBytesAtAddress(dataBlock + Settings.ClubPlanDataManagerOffset, Days * ManagerEntrySize);
             byte[] units = copy != 0 ? memory.ReadBytesAtAddress(copy + Settings.ClubTrainingUnitsOffset, Days * UnitsSize) : memory.ReadBytesAtAddress(dataBlock + Settings.ClubPlanDataUnitsOffset, Days * UnitsSize);
             // The human managers of the club, whose coach records get the week overview.
             byte[] human = copy != 0 ? memory.ReadBytesAtAddress(copy + Settings.ClubHumanOffset, 2) : null;
@@ -420,7 +420,7 @@ namespace ObmeLia.Controller
             byte[][] managerEntries = Enumerable.Range(appointment.Day, appointment.Length).Select(ManagerEntry).ToArray();
             byte[][] unitEntries = Enumerable.Range(appointment.Day, appointment.Length).Select(d => this.units.Skip(d * UnitsSize).Take(UnitsSize).ToArray()).ToArray();
             // Training weeks and camps carry their training units along.
-            bool units = appointment.Kind.Code == 1 || appointment.Kind.Code == 3;
+            bool withUnits = appointment.Kind.Code == 1 || appointment.Kind.Code == 3;
             Clear(appointment);
             for (int i = 0; i < appointment.Length; i++)
             {
@@ -432,7 +432,7 @@ namespace ObmeLia.Controller
                 {
                     managerEntries[i].CopyTo(manager, (day + i) * ManagerEntrySize);
                 }
-                if (units)
+                if (withUnits)
                 {
                     unitEntries[i].CopyTo(this.units, (day + i) * UnitsSize);
                 }
@@ -498,8 +498,8 @@ namespace ObmeLia.Controller
         // friendly partners and the trainer's diary entry. The date is stored as a day number.
         internal bool AddTestMatch(int day, Country opponentCountry, ushort opponentId, bool away, byte fee)
         {
-            // This looks up kind 20, the value of TestMatchStride.
-            Kind kind = KindOf(TestMatchStride);
+            // Kind 20 is the Freundschaftsspiel.
+            Kind kind = KindOf(20);
             if (!Fits(kind, day) || opponentCountry == Country && opponentId == ClubId)
             {
                 return false;
@@ -779,7 +779,7 @@ namespace ObmeLia.Controller
             memory.WriteBytesAtAddress(dataBlock + Settings.ClubPlanDataUnitsOffset, units);
             // The coach's slot and record hold the overview of the first week; only the days that
             // changed since the last write are rewritten.
-            foreach (byte office in managers.Where(m => m != 0 && m <= 4).Distinct())
+            foreach (byte office in managers.Where(m => m != 0 && m <= Model.Coach.MaxTrainers).Distinct())
             {
                 uint slot = fixedAddresses.Runtime(memory, Settings.CoachSlotTableOffset) + office * Settings.CoachSlotStride + Settings.CoachSlotWeekOffset;
                 uint record = fixedAddresses.Runtime(memory, Settings.CoachRecordTableOffset) + office * Settings.CoachRecordStride + Settings.CoachRecordWeekOffset;

@@ -29,7 +29,7 @@ namespace ObmeLia.Controller {
         byte[] bytes = memory.ReadBytesAtAddress(fixedAddresses.Runtime(memory, RateOffsets[index]), 2);
         if (bytes == null) return null;
         // Rates are stored as signed 16-bit hundredths of a percent, so a raw 725 reads as 7.25.
-        rates[index] = (decimal)BitConverter.ToInt16(bytes, 0) / 100m;
+        rates[index] = BitConverter.ToInt16(bytes, 0) / 100m;
       }
       byte[] taxBytes = memory.ReadBytesAtAddress(fixedAddresses.Runtime(memory, Settings.CorporationTaxOffset), 1);
       if (taxBytes == null) return null;
@@ -118,8 +118,8 @@ namespace ObmeLia.Controller {
       // Only kinds 0 to 4 exist. Any other kind, or a failed read, gives 0, which looks the same
       // as a real index of 0.
       if (fixedAddresses == null || kind < 0 || kind > 4) return 0;
-      byte[] b = memory.ReadBytesAtAddress(fixedAddresses.Runtime(memory, Settings.InvestmentIndexOffset) + (uint)(kind * 4), 4);
-      return b == null ? 0 : BitConverter.ToInt32(b, 0);
+      byte[] bytes = memory.ReadBytesAtAddress(fixedAddresses.Runtime(memory, Settings.InvestmentIndexOffset) + (uint)(kind * 4), 4);
+      return bytes == null ? 0 : BitConverter.ToInt32(bytes, 0);
     }
   }
 }
