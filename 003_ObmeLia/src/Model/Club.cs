@@ -300,7 +300,7 @@ namespace ObmeLia.Model
 			get { return clubName; }
 			set
 			{
-				if (Tools.LimitedStringEquals(value, clubName, 19))
+				if (Tools.LimitedStringDiffers(value, clubName, 19))
 				{
 					// Names longer than 19 characters are cut to 19; null is stored as null.
 					clubName = value != null && value.Length > 19 ? value.Substring(0, 19) : value;
@@ -314,7 +314,7 @@ namespace ObmeLia.Model
 			get { return stadiumName; }
 			set
 			{
-				if (Tools.LimitedStringEquals(value, stadiumName, 28))
+				if (Tools.LimitedStringDiffers(value, stadiumName, 28))
 				{
 					// Stadium names longer than 28 characters are cut to 28; null is stored as
 					// null.

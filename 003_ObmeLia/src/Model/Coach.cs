@@ -25,7 +25,7 @@ namespace ObmeLia.Model
             get { return firstname; }
             set
             {
-                if (Tools.LimitedStringEquals(value, firstname, 9))
+                if (Tools.LimitedStringDiffers(value, firstname, 9))
                 {
                     // Longer values are cut to their first 9 characters. Null is stored unchanged.
                     firstname = value != null && value.Length > 9 ? value.Substring(0, 9) : value;
@@ -41,7 +41,7 @@ namespace ObmeLia.Model
             get { return lastname; }
             set
             {
-                if (Tools.LimitedStringEquals(value, lastname, 15))
+                if (Tools.LimitedStringDiffers(value, lastname, 15))
                 {
                     // Longer values are cut to their first 15 characters. Null is stored
                     // unchanged.

@@ -22,9 +22,9 @@ namespace ObmeLia.Model
 
         /// <summary>
         /// True when the first length characters of the two texts differ. The setters write the
-        /// new value only then, so despite the name it answers "changed", not "equal".
+        /// new value only then.
         /// </summary>
-        public static bool LimitedStringEquals(string value, string current, int length)
+        public static bool LimitedStringDiffers(string value, string current, int length)
         {
             return !string.Equals(Limit(value, length), Limit(current, length), StringComparison.Ordinal);
         }
