@@ -226,73 +226,73 @@ namespace ObmeLia.Model
 		public bool IsBlockARoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockA); }
-			set { Multiplex(ClubEnums.Roof.BlockA, value, "IsBlockARoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockA, value, "IsBlockARoof"); }
 		}
 
 		public bool IsBlockBRoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockB); }
-			set { Multiplex(ClubEnums.Roof.BlockB, value, "IsBlockBRoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockB, value, "IsBlockBRoof"); }
 		}
 
 		public bool IsBlockCRoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockC); }
-			set { Multiplex(ClubEnums.Roof.BlockC, value, "IsBlockCRoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockC, value, "IsBlockCRoof"); }
 		}
 
 		public bool IsBlockDRoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockD); }
-			set { Multiplex(ClubEnums.Roof.BlockD, value, "IsBlockDRoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockD, value, "IsBlockDRoof"); }
 		}
 
 		public bool IsBlockERoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockE); }
-			set { Multiplex(ClubEnums.Roof.BlockE, value, "IsBlockERoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockE, value, "IsBlockERoof"); }
 		}
 
 		public bool IsBlockFRoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockF); }
-			set { Multiplex(ClubEnums.Roof.BlockF, value, "IsBlockFRoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockF, value, "IsBlockFRoof"); }
 		}
 
 		public bool IsBlockGRoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockG); }
-			set { Multiplex(ClubEnums.Roof.BlockG, value, "IsBlockGRoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockG, value, "IsBlockGRoof"); }
 		}
 
 		public bool IsBlockHRoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockH); }
-			set { Multiplex(ClubEnums.Roof.BlockH, value, "IsBlockHRoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockH, value, "IsBlockHRoof"); }
 		}
 
 		public bool IsBlockIRoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockI); }
-			set { Multiplex(ClubEnums.Roof.BlockI, value, "IsBlockIRoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockI, value, "IsBlockIRoof"); }
 		}
 		
 		public bool IsBlockJRoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockJ); }
-			set { Multiplex(ClubEnums.Roof.BlockJ, value, "IsBlockJRoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockJ, value, "IsBlockJRoof"); }
 		}
 		
 		public bool IsBlockKRoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockK); }
-			set { Multiplex(ClubEnums.Roof.BlockK, value, "IsBlockKRoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockK, value, "IsBlockKRoof"); }
 		}
 		
 		public bool IsBlockLRoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockL); }
-			set { Multiplex(ClubEnums.Roof.BlockL, value, "IsBlockLRoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockL, value, "IsBlockLRoof"); }
 		}
 
 		public string ClubName
@@ -1787,7 +1787,7 @@ namespace ObmeLia.Model
 		/// Sets or clears one roof flag and leaves the others alone. It then raises Roof and the
 		/// per-block property so bindings on either one refresh.
 		/// </summary>
-		private void Multiplex(ClubEnums.Roof roof, bool enabled, string helper)
+		private void SetRoofFlag(ClubEnums.Roof roof, bool enabled, string helper)
 		{
 			if (enabled)
 				this.roof |= roof;
