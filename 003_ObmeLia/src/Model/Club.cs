@@ -988,8 +988,7 @@ namespace ObmeLia.Model
 		}
 		/// <summary>
 		/// Layout of teamSkills: free kicks in bits 0-2, corners in 3-5, throw-ins in 6-8, dirty
-		/// tricks in 12-14 (its shift is BlockCount, 12). No named skill here uses bits 9-11 or bit
-		/// 15.
+		/// tricks in 12-14. No named skill here uses bits 9-11 or bit 15.
 		/// </summary>
 		public const byte MaxTeamSkill = 5;
 		public byte FreeKicks
@@ -1009,8 +1008,8 @@ namespace ObmeLia.Model
 		}
 		public byte DirtyTricks
 		{
-			get { return Skill(BlockCount); }
-			set { SetSkill(BlockCount, value, "DirtyTricks"); }
+			get { return Skill(12); }
+			set { SetSkill(12, value, "DirtyTricks"); }
 		}
 
 		// An unsigned 3-bit integer, ranging from 0 to MaxTeamSkill.

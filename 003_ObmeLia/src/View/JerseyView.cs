@@ -124,7 +124,7 @@ namespace ObmeLia.View
                     for (float x = 42f; x < 106; x += 16) yield return new RectangleF(x, 40, 8, 110);
                     break;
                 case ClubEnums.ShirtPattern.Quer:
-                    for (float y = 60; y < FigureWidth; y += 18) yield return new RectangleF(0, y, FigureWidth, 9);
+                    for (float y = 60; y < 140; y += 18) yield return new RectangleF(0, y, FigureWidth, 9);
                     break;
                 case ClubEnums.ShirtPattern.HalbHalb:
                     yield return new RectangleF(0, 40, 70, 110);
