@@ -36,7 +36,7 @@ namespace ObmeLia.Model
         private const uint RoadGameSupportOffset = 0x5D6;
         private readonly SaveGameEditor editor;
         internal SaveGameClub(SaveGameEditor editor, int recordIndex)
-            : base(editor.File, 0x400000u + Settings.ClubRecordTableOffset + (uint)recordIndex * Settings.ClubRecordStride) { this.editor = editor; RecordIndex = recordIndex; }
+            : base(editor.File, Settings.RamBegin + Settings.ClubRecordTableOffset + (uint)recordIndex * Settings.ClubRecordStride) { this.editor = editor; RecordIndex = recordIndex; }
         /// <summary>
         /// Hidden from the grid. This is the position used to compute the record address.
         /// </summary>
@@ -178,7 +178,7 @@ namespace ObmeLia.Model
             List<ushort> ids = new List<ushort>();
             for (int i = 0; i < Math.Min(count, SquadCapacity); i++) {
                 ushort item = U16(offset + (uint)i * 2);
-                if (item < 15006) { ids.Add(item); }
+                if (item < SaveGamePlayer.RecordCount) { ids.Add(item); }
             }
             return ids;
         }
@@ -208,7 +208,7 @@ namespace ObmeLia.Model
         /// are kept. Example: shift 3, stored 0x1234, value 2: 0x1234 &amp; ~0x38 = 0x1204, then |
         /// 0x10 = 0x1214. Values up to 5 fit in three bits.
         /// </summary>
-        private void SetSkill(int shift, byte value, string name) { Check(value, 0, 5); SetU16(TeamSkillsOffset, (ushort)((U16(TeamSkillsOffset) & ~(7 << shift)) | (value << shift)), name); }
+        private void SetSkill(int shift, byte value, string name) { Check(value, 0, Club.MaxTeamSkill); SetU16(TeamSkillsOffset, (ushort)((U16(TeamSkillsOffset) & ~(7 << shift)) | (value << shift)), name); }
 
         private int Money(string key) { return I32(WorkingToRecord(key)); }
         private void SetMoney(string key, int value, string name) { SetI32(WorkingToRecord(key), value, name); }
@@ -300,7 +300,7 @@ namespace ObmeLia.Model
             // part. Example: A with 1000 standing and 500 seats at 0 weeks, B with 2000 seats at 3
             // weeks, the rest empty, gives a capacity of 1500.
             int capacity = 0;
-            for (int i = 0; i < 12; i++) {
+            for (int i = 0; i < Club.BlockCount; i++) {
                 if (BlockWeeks(i) == 0) { capacity += BlockStandings(i) + BlockSeats(i); }
             }
             File.WriteInt32(Address + Stadium("850"), capacity);
@@ -319,7 +319,7 @@ namespace ObmeLia.Model
     {
         private readonly SaveGameClub club;
         internal StadiumBlocks(SaveGameClub club) { this.club = club; }
-        public override string ToString() { return string.Format("{0} Blöcke", 12); }
+        public override string ToString() { return string.Format("{0} Blöcke", Club.BlockCount); }
         /// <summary>
         /// Each access builds a new StadiumBlock over the same club, so nothing is cached.
         /// </summary>

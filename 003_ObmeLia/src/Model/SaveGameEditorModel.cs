@@ -146,7 +146,7 @@ public sealed class SaveGameCoach : SaveGameEntry
     {
         // The read width is 10 bytes while the setter passes 9 as its limit; the last name uses 16
         // and 15 in the same way.
-        get => Text(Field(CoachEnums.AddressKey.FIRSTNAME), 10);
+        get => Text(Field(CoachEnums.AddressKey.FIRSTNAME), Coach.FirstnameSize);
 
         set => SetText(Field(CoachEnums.AddressKey.FIRSTNAME), value, 9, nameof(this.Firstname));
     }
@@ -155,7 +155,7 @@ public sealed class SaveGameCoach : SaveGameEntry
     [DisplayName("Nachname")]
     public string Lastname
     {
-        get => Text(Field(CoachEnums.AddressKey.LAST_NAME), 16);
+        get => Text(Field(CoachEnums.AddressKey.LAST_NAME), Coach.LastnameSize);
 
         set => SetText(Field(CoachEnums.AddressKey.LAST_NAME), value, 15, nameof(this.Lastname));
     }
@@ -179,7 +179,7 @@ public sealed class SaveGameCoach : SaveGameEntry
         {
             // Level also picks the competency row, so changing it switches which values the
             // competency properties show.
-            Check(value, 0, 15);
+            Check(value, Coach.MinLevel, Coach.MaxLevel);
             SetB(Field(CoachEnums.AddressKey.LEVEL), value, nameof(this.Level));
         }
     }
@@ -336,7 +336,7 @@ public sealed class SaveGameCoach : SaveGameEntry
 
         set
         {
-            Check(value, 0, 100);
+            Check(value, 0, Coach.MaxBoardTrust);
             // The chosen value is turned back into a base for the current bonus, so only the base
             // is written and the bonus bytes stay as they are.
             SetI16(Field(CoachEnums.AddressKey.TRUST), Coach.BoardTrustBaseFor(value, this.BoardTrustBonus), nameof(this.BoardTrust));
@@ -508,7 +508,7 @@ public sealed class SaveGameStocks
     /// <summary>
     /// Always reports six places, whatever the slots hold.
     /// </summary>
-    public override string ToString() => string.Format(CultureInfo.CurrentCulture, "{0} Plätze", 6);
+    public override string ToString() => string.Format(CultureInfo.CurrentCulture, "{0} Plätze", Coach.MaxStocks);
 
     /// <summary>
     /// Slot indices 0 to 5 back Stock1 to Stock6; each access creates a new view on the same

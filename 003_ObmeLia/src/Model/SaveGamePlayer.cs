@@ -19,11 +19,11 @@ namespace ObmeLia.Model
             this.file = file;
             // All calendar values are read once here. The conversions in this class and in
             // SaveGamePlayer use this snapshot, not the file's current contents.
-            Year = file.ReadInt16(0x400000u + Settings.AgeReferenceYearOffset);
-            StartYear = file.ReadInt16(0x400000u + Settings.StartYearOffset);
-            DayCounter = file.ReadInt16(0x400000u + Settings.DayCounterOffset);
-            DaysPerYear = file.ReadInt16(0x400000u + Settings.DaysPerYearOffset);
-            GlobalCounter = file.ReadInt16(0x400000u + Settings.GlobalCounterOffset);
+            Year = file.ReadInt16(Settings.RamBegin + Settings.AgeReferenceYearOffset);
+            StartYear = file.ReadInt16(Settings.RamBegin + Settings.StartYearOffset);
+            DayCounter = file.ReadInt16(Settings.RamBegin + Settings.DayCounterOffset);
+            DaysPerYear = file.ReadInt16(Settings.RamBegin + Settings.DaysPerYearOffset);
+            GlobalCounter = file.ReadInt16(Settings.RamBegin + Settings.GlobalCounterOffset);
         }
 
         public short Year { get; }
@@ -41,7 +41,7 @@ namespace ObmeLia.Model
             // Each table entry is four bytes, a year then a day of the year, indexed by day
             // number, so day 10 sits at offset 40. A negative day number would wrap in the UInt32
             // cast, which is why it is rejected before the address is used.
-            var address = 0x400000u + Settings.CalendarTableOffset + (UInt32)dayCounter * 4;
+            var address = Settings.RamBegin + Settings.CalendarTableOffset + (UInt32)dayCounter * 4;
             if (dayCounter < 0 || !file.Contains(address, 4))
                 return null;
             var year = file.ReadInt16(address);
@@ -124,7 +124,7 @@ namespace ObmeLia.Model
         /// table.
         /// </summary>
         internal static UInt32 AddressOf(UInt16 id) =>
-            0x400000u + Settings.PlayerRecordTableOffset + id * Settings.PlayerRecordStride;
+            Settings.RamBegin + Settings.PlayerRecordTableOffset + id * Settings.PlayerRecordStride;
 
         // Allgemein
         [DisplayName("ID"), ReadOnly(true), SaveGameCategory("Allgemein")] public UInt16 Id { get; }
