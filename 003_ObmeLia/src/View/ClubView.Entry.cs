@@ -172,7 +172,7 @@ namespace ObmeLia.View
           item.SubItems.Add(appointment.InTrainerPlan && appointment.InManagerPlan ? "Trainer, Manager" : appointment.InTrainerPlan ? "Trainer" : "Manager");
           // Kind 21 with club number 200 is listed as "Länderspiel". AppointmentDetails then shows
           // the country instead of a club.
-          item.SubItems.Add(appointment.Kind.Code == 21 && appointment.Club != null && appointment.Club.Value.Value == 200 ? "Länderspiel" : appointment.Kind.Name);
+          item.SubItems.Add(appointment.Kind.Code == 21 && appointment.Club != null && appointment.Club.Value.Value == Settings.NationalTeamClubId ? "Länderspiel" : appointment.Kind.Name);
           item.SubItems.Add(AppointmentDetails(appointment, clubOnly, playerNames));
           item.Tag = appointment;
           appointmentList.Items.Add(item);
@@ -224,7 +224,7 @@ namespace ObmeLia.View
         case 21:
           var club = appointment.Club;
           if (club == null) return "Gegner offen";
-          if (club.Value.Value == 200) return PlayerEnums.GetDescription(club.Value.Key);
+          if (club.Value.Value == Settings.NationalTeamClubId) return PlayerEnums.GetDescription(club.Value.Key);
           return (appointment.TrainerEntry[8] == 1 ? "bei " : "gegen ") + ClubName(club.Value);
       }
 
@@ -261,7 +261,7 @@ namespace ObmeLia.View
     /// own current day is excluded.
     /// </summary>
     private List<DayChoice> FreeDays(AppointmentPlan.Kind kind, AppointmentPlan.Appointment except = null) =>
-      Enumerable.Range(0, 42).Where(d => (except == null || d != except.Day) && this.appointmentPlan.Fits(kind, d, except))
+      Enumerable.Range(0, AppointmentPlan.Days).Where(d => (except == null || d != except.Day) && this.appointmentPlan.Fits(kind, d, except))
         .Select(d => new DayChoice { Day = d, Text = DayText(d) }).ToList();
 
     private void ShowNewAppointmentKind()
@@ -350,7 +350,7 @@ namespace ObmeLia.View
       this.showingLive = true;
       try
       {
-        for (int i = 0; i < 7; i++)
+        for (int i = 0; i < LiveMatch.BenchSize; i++)
         {
           // The box the user just changed is left alone. Resetting its DataSource would rebuild
           // the list under the open selection.

@@ -57,7 +57,7 @@ namespace ObmeLia.View
             // Ersatzbank: 7 Plätze
             liveBenchBox = new GroupBox { Text = "Ersatzbank", Location = new System.Drawing.Point(282, 36), Size = new System.Drawing.Size(298, 210) };
             // Seven bench places at a 26 px pitch, from 20 to 176, fit inside the 210 px box.
-            for (int i = 0; i < 7; i++)
+            for (int i = 0; i < LiveMatch.BenchSize; i++)
             {
                 AddLabel(liveBenchBox, string.Format("{0}.", i + 1), 7, 20 + i * 26);
                 liveBenchInputs[i] = new ComboBox { DropDownStyle = ComboBoxStyle.DropDownList, Location = new System.Drawing.Point(30, 20 + i * 26), Size = new System.Drawing.Size(260, 21) };

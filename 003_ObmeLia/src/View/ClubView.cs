@@ -31,7 +31,7 @@ namespace ObmeLia.View
         /// <summary>
         /// Holds exactly seven bench combo boxes.
         /// </summary>
-        private readonly ComboBox[] liveBenchInputs = new ComboBox[7];
+        private readonly ComboBox[] liveBenchInputs = new ComboBox[LiveMatch.BenchSize];
         /// <summary>
         /// A HashSet, so a control that changes several times is held only once.
         /// </summary>
@@ -450,7 +450,7 @@ namespace ObmeLia.View
         {
             // Team skills always offer the fixed levels 0 through 5, whatever the club's current
             // values are.
-            BindLevels(input, property, 5);
+            BindLevels(input, property, Club.MaxTeamSkill);
         }
 
         private void BindLevels(ComboBox input, string property, byte max)

@@ -82,9 +82,9 @@ namespace ObmeLia.View
             if (!string.IsNullOrEmpty(tb.Text))
             {
                 int val;
-                if (!int.TryParse(tb.Text, out val) || val > 100)
+                if (!int.TryParse(tb.Text, out val) || val > Model.Coach.MaxBoardTrust)
                 {
-                    tb.Text = ((byte)100).ToString();
+                    tb.Text = Model.Coach.MaxBoardTrust.ToString();
                     // Assigning Text puts the caret back at the start, so it is moved to the end.
                     // The TextChanged raised by that assignment sees "100" and changes nothing
                     // more.
