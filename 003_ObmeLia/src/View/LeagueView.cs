@@ -330,9 +330,8 @@ namespace ObmeLia.View
 
             // Licence state is editable only in played or simulated leagues, not in inactive ones
             // or ones without games, and only with a club selected.
-            bool? finalStanding = SelectedRow != null
+            bool licenceWritable = SelectedRow != null
                 && (League?.Mode == LeagueMode.Played || League?.Mode == LeagueMode.Simulated);
-            bool licenceWritable = finalStanding == true;
             licenceRefusedInput.Enabled = licenceWritable;
             deductionInput.Enabled = licenceWritable;
 
