@@ -179,7 +179,7 @@ namespace ObmeLia
             MechanicsView.SetTrainers(activeTrainers);
         }
 
-        internal static string TrainerName(KeyValuePair<int, ObmeLia.Model.Coach> trainer)
+        internal static string TrainerName(KeyValuePair<int, Coach> trainer)
         {
             var name = (trainer.Value.Firstname + " " + trainer.Value.Lastname).Trim();
             // Null or blank names fall back to a 1-based label: key 0 gives "Trainer 1".

@@ -1,7 +1,5 @@
 using System.ComponentModel;
 
-using ObmeLia.Model;
-
 namespace ObmeLia.Model
 {
     /// <summary>

@@ -1,9 +1,5 @@
 using System.ComponentModel;
 
-using static ObmeLia.Model.CoachEnums;
-using static ObmeLia.Model.PlayerEnums;
-using ObmeLia.Model;
-
 namespace ObmeLia.Model
 {
     public class ClubLoan : INotifyPropertyChanged
@@ -33,7 +29,7 @@ namespace ObmeLia.Model
             set
             {
                 // Clamped to the last term, so values above 2 become 2.
-                term = (byte)System.Math.Min((int)value, TermYears.Length - 1);
+                term = (byte)System.Math.Min(value, TermYears.Length - 1);
                 OnPropertyChanged("Term");
                 // Rate reads the entry for the current term, so it changes with the term.
                 OnPropertyChanged("Rate");

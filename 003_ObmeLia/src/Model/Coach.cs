@@ -8,7 +8,7 @@ namespace ObmeLia.Model
     /// Coach record being edited. Every setter raises PropertyChanged for its own name and for each
     /// derived property that reads it, so bound controls refresh together.
     /// </summary>
-    public class Coach : ObmeLia.Model.Entity
+    public class Coach : Entity
     {
         private bool initilisation = true;
 
