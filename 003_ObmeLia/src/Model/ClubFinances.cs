@@ -79,7 +79,7 @@ namespace ObmeLia.Model
         /// </summary>
         public static ClubLoan New(int amount, byte term, bool cancellable, short baseRate)
         {
-            short kind = (short)(cancellable ? 0 : 150);
+            short discount = (short)(cancellable ? 0 : 150);
             ClubLoan loan = new ClubLoan()
             {
                 amount = amount,
@@ -89,7 +89,7 @@ namespace ObmeLia.Model
 
             for (int t = 0; t < TermYears.Length; t++)
             {
-                loan.Rates[t] = (short)(baseRate - kind - t * 25);
+                loan.Rates[t] = (short)(baseRate - discount - t * 25);
             }
 
             return loan;

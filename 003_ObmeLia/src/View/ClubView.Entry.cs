@@ -117,14 +117,14 @@ namespace ObmeLia.View
       newVenueInput = AddAppointmentChoice(newAppointmentBox, "Spielort", 124, out testVenueCaption);
       newVenueInput.Items.AddRange(new object[] { "Zu Hause", "Auswärts" });
       newFeeInput = AddInput(newAppointmentBox, "Antrittsprämie", 7, 110, 151, 40);
-      Label feeCaption2 = newAppointmentBox.Controls.OfType<Label>().Last();
+      Label feeCaption = newAppointmentBox.Controls.OfType<Label>().Last();
       newFeeInput.KeyPress += NumericOnly_KeyPress;
       newFeeInput.TextChanged += ByteMax255_TextChanged;
       appointmentAddButton = new Button { Text = "Anlegen", Location = new System.Drawing.Point(192, 150), Size = new System.Drawing.Size(98, 23), UseVisualStyleBackColor = true };
       appointmentAddButton.Click += (s, e) => AddAppointment();
       newAppointmentBox.Controls.Add(appointmentAddButton);
       campInputs = new Control[] { newCampKindInput, campKindCaption, newCampLocationInput, campLocationCaption };
-      testMatchInputs = new Control[] { newOpponentCountryInput, testCountryCaption, newOpponentInput, testClubCaption, newVenueInput, testVenueCaption, newFeeInput, feeCaption2 };
+      testMatchInputs = new Control[] { newOpponentCountryInput, testCountryCaption, newOpponentInput, testClubCaption, newVenueInput, testVenueCaption, newFeeInput, feeCaption };
       newKindInput.SelectedIndexChanged += (s, e) => ShowNewAppointmentKind();
 
       appointmentTab.Controls.AddRange(new Control[] { appointmentList, appointmentBox, appointmentStatus, newAppointmentBox });

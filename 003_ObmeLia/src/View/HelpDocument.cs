@@ -172,7 +172,7 @@ namespace ObmeLia.View
                 }
 
                 string classes = Attribute(attributes, "class") ?? "";
-                Element e2 = new Element { Tag = tag, Classes = classes };
+                Element element = new Element { Tag = tag, Classes = classes };
 
                 if (tag == "section" && classes.Contains("panel"))
                 {
@@ -182,7 +182,7 @@ namespace ObmeLia.View
                     // An id "panel-x" gives the panel name "x".
                     string name = (Attribute(attributes, "id") ?? "").Replace("panel-", "");
                     if (SkippedPanels.Contains(name))
-                        e2.Skip = true;
+                        element.Skip = true;
                     else
                     {
                         panel = name;
@@ -198,10 +198,10 @@ namespace ObmeLia.View
                 {
                     buttonSub = Attribute(attributes, "data-sub");
                     buttonRtf = new StringBuilder();
-                    e2.Skip = true;
+                    element.Skip = true;
                 }
                 else if (SkippedTags.Contains(tag) || Attribute(attributes, "id") == "download-version" || classes.Contains("download-banner"))
-                    e2.Skip = true;
+                    element.Skip = true;
                 else if (tag == "div" && classes.Split(' ').Contains("subpanel") && panel != null)
                 {
                     string key = Attribute(attributes, "data-sub");
@@ -209,7 +209,7 @@ namespace ObmeLia.View
                     // introduction.
                     if (key != "only")
                     {
-                        e2.Sub = key;
+                        element.Sub = key;
                         subOrder.Add(key);
                         subs[key] = new StringBuilder();
                         target = subs[key];
@@ -221,29 +221,29 @@ namespace ObmeLia.View
                     {
                         case "h1":
                             Write("\\pard\\sa120{\\fs28\\b ", true);
-                            e2.Close = "}\\par ";
+                            element.Close = "}\\par ";
                             break;
                         case "h2":
                         case "h3":
                         case "legend":
                             // Sub-headings underlined with a rule.
                             Write("\\pard\\sb200\\sa0{\\fs24\\b ", true);
-                            e2.Close = "}\\par\\pard\\sa120 " + Rule + "\\par ";
+                            element.Close = "}\\par\\pard\\sa120 " + Rule + "\\par ";
                             break;
                         case "p":
                             Write("\\pard\\qj\\sa120 ", true);
-                            e2.Close = "\\par ";
+                            element.Close = "\\par ";
                             break;
                         case "dt":
                             Write("\\pard\\qj\\sa120{\\b ", true);
-                            e2.Close = ":} ";
+                            element.Close = ":} ";
                             break;
                         case "dd":
-                            e2.Close = "\\par ";
+                            element.Close = "\\par ";
                             break;
                         case "li":
                             Write("\\pard\\li360\\fi-200\\sa60 \\bullet  ", true);
-                            e2.Close = "\\par ";
+                            element.Close = "\\par ";
                             break;
                         case "div":
                             if (!classes.Contains("callout")) break;
@@ -253,39 +253,39 @@ namespace ObmeLia.View
                             // callout's color.
                             footnoteColor = classes.Contains("warn") ? "\\cf1" : (classes.Contains("tip") ? "\\cf3" : "\\cf2");
                             Write("\\pard\\qj\\li280\\ri280\\sa120 ", true);
-                            e2.Close = "\\par ";
+                            element.Close = "\\par ";
                             break;
                         case "strong":
                         case "b":
                             Write(classes.Contains("label") ? "{\\b" + footnoteColor + " " : "{\\b ");
-                            e2.Close = classes.Contains("label") ? ":} " : "}";
+                            element.Close = classes.Contains("label") ? ":} " : "}";
                             break;
                         case "em":
                         case "i":
                             Write("{\\i ");
-                            e2.Close = "}";
+                            element.Close = "}";
                             break;
                         case "code":
                             Write("{\\f1 ");
-                            e2.Close = "}";
+                            element.Close = "}";
                             break;
                         case "span":
                             // A menu path bold, a bullet in front of a caption chip.
                             if (classes.Contains("menu-path"))
                             {
                                 Write("{\\b ");
-                                e2.Close = "}";
+                                element.Close = "}";
                             }
                             else if (classes.Contains("chip"))
                             {
                                 Write("\\bullet  ");
-                                e2.Close = "   ";
+                                element.Close = "   ";
                             }
 
                             break;
                     }
                 }
-                stack.Push(e2);
+                stack.Push(element);
             }
             SavePage();
             return document;

@@ -95,12 +95,12 @@ namespace ObmeLia.View {
             if (index < HighscoreFiles.ListNames.Length) {
                 // The last highscore list has its own layout: "Alter" instead of "Jahre" and an
                 // extra "Saisons" column.
-                bool coins = index == HighscoreFiles.ListNames.Length - 1;
+                bool recordManagers = index == HighscoreFiles.ListNames.Length - 1;
                 AddColumn("Rank", "Platz", 40, true);
                 AddColumn("Firstname", "Vorname", 90);
                 AddColumn("Lastname", "Nachname", 110);
-                AddColumn("Years", coins ? "Alter" : "Jahre", 50);
-                if (coins) {
+                AddColumn("Years", recordManagers ? "Alter" : "Jahre", 50);
+                if (recordManagers) {
                     AddColumn("Seasons", "Saisons", 55);
                 }
                 AddColumn("Points", "Punkte", 70);
@@ -141,9 +141,9 @@ namespace ObmeLia.View {
             try {
                 Files.Save();
                 return true;
-            } catch (Exception t) when (t is IOException || t is UnauthorizedAccessException) {
-                Logger.Warn("Highscores in " + Files.Folder + " konnten nicht gespeichert werden", t);
-                SaveFailed?.Invoke(t.Message);
+            } catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException) {
+                Logger.Warn("Highscores in " + Files.Folder + " konnten nicht gespeichert werden", ex);
+                SaveFailed?.Invoke(ex.Message);
                 return false;
             }
         }

@@ -54,9 +54,9 @@ namespace ObmeLia.View
         {
             // The label sits 3 pixels lower to line up with the text of the control in the same
             // row.
-            Label l = new Label { AutoSize = true, Location = new Point(x, y + 3), Text = text };
-            box.Controls.Add(l);
-            return l;
+            Label label = new Label { AutoSize = true, Location = new Point(x, y + 3), Text = text };
+            box.Controls.Add(label);
+            return label;
         }
 
         /// <summary>Beschriftung + Dropdown einer Zeile.</summary>
