@@ -69,9 +69,9 @@ namespace ObmeLia.View
         internal static HelpDocument Parse(string html)
         {
             // Page titles from the navigation links.
-            Dictionary<string, string> titles = System.Linq.Enumerable.ToDictionary(
+            Dictionary<string, string> titles =
                 Regex.Matches(html, "<a href=\"#[^\"]*\" data-target=\"([^\"]+)\">([^<]*)</a>")
-                     .Cast<Match>(), m => m.Groups[1].Value, m => WebUtility.HtmlDecode(m.Groups[2].Value));
+                     .Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => WebUtility.HtmlDecode(m.Groups[2].Value));
 
             HelpDocument document = new HelpDocument();
             Stack<Element> stack = new Stack<Element>();
