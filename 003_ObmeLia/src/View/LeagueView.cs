@@ -193,7 +193,7 @@ namespace ObmeLia.View
         /// <summary>The running half-week count, from the runtime block.</summary>
         private short? HalfWeek(FixedAddresses fixedAddresses)
         {
-            byte[] bytes = Memory.ReadBytesAtAddress(fixedAddresses.Runtime(Memory, ObmeLia.Controller.Settings.HalfWeekOffset), 2);
+            byte[] bytes = Memory.ReadBytesAtAddress(fixedAddresses.Runtime(Memory, Settings.HalfWeekOffset), 2);
             // Two bytes read as a little-endian Int16. A failed read gives null.
             return bytes == null ? null : (short?)BitConverter.ToInt16(bytes, 0);
         }
@@ -206,7 +206,7 @@ namespace ObmeLia.View
                     // Half-weeks are turned into whole weeks, rounding up. Example: a draw at
                     // half-week 20 seen at half-week 15 gives (20 - 15 + 1) / 2 = 3 weeks. A
                     // missing count is taken as 0.
-                    int weeks = (ObmeLia.Controller.Settings.HalfWeekCupDraw - halfWeek.GetValueOrDefault() + 1) / 2;
+                    int weeks = (Settings.HalfWeekCupDraw - halfWeek.GetValueOrDefault() + 1) / 2;
                     return "Europapokal noch nicht ausgelost, die Auslosung ist "
                         + (weeks <= 1 ? "in dieser Woche." : string.Format("in etwa {0} Wochen.", weeks));
                 case LeagueTables.SeasonPhase.Running:
