@@ -136,7 +136,7 @@ namespace ObmeLia.View
       // The plan is read only while a club is loaded and the game is running. Otherwise the tab
       // shows its disabled empty state.
       var fixedAddress = this.club != null && IsGameRunning(true) ? FixedAddresses.For(Memory) : null;
-      ShowAppointments(fixedAddress == null ? null : AppointmentPlan.Read(Memory, fixedAddress, this.club.Country, (ushort)this.club.Id));
+      ShowAppointments(fixedAddress == null ? null : AppointmentPlan.Read(Memory, fixedAddress, this.club.Country, this.club.Id));
     }
 
     private void ShowAppointments(AppointmentPlan plan)

@@ -74,7 +74,7 @@ namespace ObmeLia.View
             // A lookup happens only when a club is loaded and the game is running. Otherwise the
             // tab shows that no match is running.
             bool inMatch = club != null && IsGameRunning(true);
-            ShowLiveMatch(inMatch ? LiveMatch.Find(Memory, FixedAddresses.For(Memory), club.Country, (ushort)club.Id) : null);
+            ShowLiveMatch(inMatch ? LiveMatch.Find(Memory, FixedAddresses.For(Memory), club.Country, club.Id) : null);
         }
 
         private void ShowLiveMatch(LiveMatch match)

@@ -90,10 +90,10 @@ namespace ObmeLia.View
             overconfidenceRule = new OverconfidenceRule(Memory);
             appointmentLocks = new AppointmentLocks(Memory);
             // Supplies country and club id of each trainer with a club; trainers with club id 0
-            // are skipped, and the id is narrowed to ushort.
+            // are skipped.
             speechDisplay = new SpeechEffectsDisplay(Memory, () => trainers
                 .Where(t => t.Value != null && t.Value.CurrentClubId != 0)
-                .Select(t => new KeyValuePair<PlayerEnums.Country, ushort>(t.Value.CurrentCountry, (ushort)t.Value.CurrentClubId))
+                .Select(t => new KeyValuePair<PlayerEnums.Country, ushort>(t.Value.CurrentCountry, t.Value.CurrentClubId))
                 .ToList());
 
             tabControl = new TabControl { Name = "MainTabControl", Location = new Point(20, 13), Size = new Size(594, 372) };
