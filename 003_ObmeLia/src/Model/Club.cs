@@ -226,73 +226,73 @@ namespace ObmeLia.Model
 		public bool IsBlockARoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockA); }
-			set { Multiplex(ClubEnums.Roof.BlockA, value, "IsBlockARoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockA, value, "IsBlockARoof"); }
 		}
 
 		public bool IsBlockBRoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockB); }
-			set { Multiplex(ClubEnums.Roof.BlockB, value, "IsBlockBRoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockB, value, "IsBlockBRoof"); }
 		}
 
 		public bool IsBlockCRoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockC); }
-			set { Multiplex(ClubEnums.Roof.BlockC, value, "IsBlockCRoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockC, value, "IsBlockCRoof"); }
 		}
 
 		public bool IsBlockDRoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockD); }
-			set { Multiplex(ClubEnums.Roof.BlockD, value, "IsBlockDRoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockD, value, "IsBlockDRoof"); }
 		}
 
 		public bool IsBlockERoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockE); }
-			set { Multiplex(ClubEnums.Roof.BlockE, value, "IsBlockERoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockE, value, "IsBlockERoof"); }
 		}
 
 		public bool IsBlockFRoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockF); }
-			set { Multiplex(ClubEnums.Roof.BlockF, value, "IsBlockFRoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockF, value, "IsBlockFRoof"); }
 		}
 
 		public bool IsBlockGRoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockG); }
-			set { Multiplex(ClubEnums.Roof.BlockG, value, "IsBlockGRoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockG, value, "IsBlockGRoof"); }
 		}
 
 		public bool IsBlockHRoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockH); }
-			set { Multiplex(ClubEnums.Roof.BlockH, value, "IsBlockHRoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockH, value, "IsBlockHRoof"); }
 		}
 
 		public bool IsBlockIRoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockI); }
-			set { Multiplex(ClubEnums.Roof.BlockI, value, "IsBlockIRoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockI, value, "IsBlockIRoof"); }
 		}
 		
 		public bool IsBlockJRoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockJ); }
-			set { Multiplex(ClubEnums.Roof.BlockJ, value, "IsBlockJRoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockJ, value, "IsBlockJRoof"); }
 		}
 		
 		public bool IsBlockKRoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockK); }
-			set { Multiplex(ClubEnums.Roof.BlockK, value, "IsBlockKRoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockK, value, "IsBlockKRoof"); }
 		}
 		
 		public bool IsBlockLRoof
 		{
 			get { return Roof.HasFlag(ClubEnums.Roof.BlockL); }
-			set { Multiplex(ClubEnums.Roof.BlockL, value, "IsBlockLRoof"); }
+			set { SetRoofFlag(ClubEnums.Roof.BlockL, value, "IsBlockLRoof"); }
 		}
 
 		public string ClubName
@@ -300,7 +300,7 @@ namespace ObmeLia.Model
 			get { return clubName; }
 			set
 			{
-				if (Tools.LimitedStringEquals(value, clubName, 19))
+				if (Tools.LimitedStringDiffers(value, clubName, 19))
 				{
 					// Names longer than 19 characters are cut to 19; null is stored as null.
 					clubName = value != null && value.Length > 19 ? value.Substring(0, 19) : value;
@@ -314,7 +314,7 @@ namespace ObmeLia.Model
 			get { return stadiumName; }
 			set
 			{
-				if (Tools.LimitedStringEquals(value, stadiumName, 28))
+				if (Tools.LimitedStringDiffers(value, stadiumName, 28))
 				{
 					// Stadium names longer than 28 characters are cut to 28; null is stored as
 					// null.
@@ -988,8 +988,7 @@ namespace ObmeLia.Model
 		}
 		/// <summary>
 		/// Layout of teamSkills: free kicks in bits 0-2, corners in 3-5, throw-ins in 6-8, dirty
-		/// tricks in 12-14 (its shift is BlockCount, 12). No named skill here uses bits 9-11 or bit
-		/// 15.
+		/// tricks in 12-14. No named skill here uses bits 9-11 or bit 15.
 		/// </summary>
 		public const byte MaxTeamSkill = 5;
 		public byte FreeKicks
@@ -1009,8 +1008,8 @@ namespace ObmeLia.Model
 		}
 		public byte DirtyTricks
 		{
-			get { return Skill(BlockCount); }
-			set { SetSkill(BlockCount, value, "DirtyTricks"); }
+			get { return Skill(12); }
+			set { SetSkill(12, value, "DirtyTricks"); }
 		}
 
 		// An unsigned 3-bit integer, ranging from 0 to MaxTeamSkill.
@@ -1787,7 +1786,7 @@ namespace ObmeLia.Model
 		/// Sets or clears one roof flag and leaves the others alone. It then raises Roof and the
 		/// per-block property so bindings on either one refresh.
 		/// </summary>
-		private void Multiplex(ClubEnums.Roof roof, bool enabled, string helper)
+		private void SetRoofFlag(ClubEnums.Roof roof, bool enabled, string helper)
 		{
 			if (enabled)
 				this.roof |= roof;

@@ -1,9 +1,5 @@
 using System.ComponentModel;
 
-using static ObmeLia.Model.CoachEnums;
-using static ObmeLia.Model.PlayerEnums;
-using ObmeLia.Model;
-
 namespace ObmeLia.Model
 {
     public class ClubLoan : INotifyPropertyChanged
@@ -33,7 +29,7 @@ namespace ObmeLia.Model
             set
             {
                 // Clamped to the last term, so values above 2 become 2.
-                term = (byte)System.Math.Min((int)value, TermYears.Length - 1);
+                term = (byte)System.Math.Min(value, TermYears.Length - 1);
                 OnPropertyChanged("Term");
                 // Rate reads the entry for the current term, so it changes with the term.
                 OnPropertyChanged("Rate");
@@ -83,7 +79,7 @@ namespace ObmeLia.Model
         /// </summary>
         public static ClubLoan New(int amount, byte term, bool cancellable, short baseRate)
         {
-            short kind = (short)(cancellable ? 0 : 150);
+            short discount = (short)(cancellable ? 0 : 150);
             ClubLoan loan = new ClubLoan()
             {
                 amount = amount,
@@ -93,7 +89,7 @@ namespace ObmeLia.Model
 
             for (int t = 0; t < TermYears.Length; t++)
             {
-                loan.Rates[t] = (short)(baseRate - kind - t * 25);
+                loan.Rates[t] = (short)(baseRate - discount - t * 25);
             }
 
             return loan;
